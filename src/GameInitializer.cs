@@ -1,0 +1,89 @@
+using System.Collections;
+using LitJson;
+using UnityEngine;
+
+/// <summary>
+/// Loads the game variables and picks the active sample while the splash plays. It survives
+/// scene loads.
+/// </summary>
+public class GameInitializer : MonoBehaviour
+{
+	public delegate void DownloadProgressHandler(float _percent);
+
+	public event DownloadProgressHandler OnDownloadProgress;
+
+	/// <summary>
+	/// Resource holding the game variables as JSON.
+	/// </summary>
+	public const string GAME_VARS_RESOURCE = "GameVarsData";
+
+	public bool initialized;
+
+	public string sampleID;
+
+	private static GameInitializer instance;
+
+	private GameVarsData gameVars = new GameVarsData();
+
+	private GameVarsData.SampleData activeData;
+
+	private GameVarsData.SampleData defaultData = new GameVarsData.SampleData();
+
+	public static GameInitializer Instance
+	{
+		get
+		{
+			if (instance == null)
+			{
+				instance = FindObjectOfType<GameInitializer>();
+				if (instance == null)
+				{
+					GameObject go = new GameObject("GameInitializer");
+					instance = go.AddComponent<GameInitializer>();
+					DontDestroyOnLoad(go);
+				}
+			}
+			return instance;
+		}
+	}
+
+	public IEnumerator Initialize()
+	{
+		ReportProgress(0f);
+		yield return null;
+		// Without the data file the class defaults stay.
+		TextAsset data = Resources.Load(GAME_VARS_RESOURCE, typeof(TextAsset)) as TextAsset;
+		if (data != null)
+		{
+			gameVars = JsonMapper.ToObject<GameVarsData>(data.text);
+		}
+		ReportProgress(50f);
+		yield return null;
+		if (gameVars.availableSamples != null && gameVars.availableSamples.Count > 0)
+		{
+			GameVarsData.Sample sample = gameVars.availableSamples[Random.Range(0, gameVars.availableSamples.Count)];
+			sampleID = sample.id;
+			activeData = sample.data;
+		}
+		ReportProgress(100f);
+		initialized = true;
+	}
+
+	private void ReportProgress(float _percent)
+	{
+		if (OnDownloadProgress != null)
+		{
+			OnDownloadProgress(_percent);
+		}
+	}
+
+	public GameVarsData GetGVD()
+	{
+		return gameVars;
+	}
+
+	public GameVarsData.SampleData GetActiveData()
+	{
+		return activeData ?? defaultData;
+	}
+}

@@ -1,0 +1,203 @@
+// Stand-in for UnityEngine.Quaternion (the engine is not here): the members the game's scripts call.
+using System;
+
+namespace UnityEngine
+{
+	// Left-handed, Y up. Euler(x, y, z) in degrees turns about Z, then X, then Y: Y * X * Z.
+	public struct Quaternion : IEquatable<Quaternion>
+	{
+		public float x;
+		public float y;
+		public float z;
+		public float w;
+
+		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
+
+		static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
+
+		public static Quaternion Inverse(Quaternion q)
+		{
+			float n = Dot(q, q);
+			if (n <= 0f) return identity;
+			return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+		}
+
+		public static Quaternion AngleAxis(float angle, Vector3 axis)
+		{
+			Vector3 n = axis.normalized;
+			if (n.sqrMagnitude == 0f) return identity;
+			double half = angle * Mathf.Deg2Rad * 0.5;
+			float s = (float)Math.Sin(half);
+			return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
+		}
+
+		public static Quaternion Euler(float x, float y, float z)
+		{
+			return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+		}
+
+		public static Quaternion Euler(Vector3 euler) { return Euler(euler.x, euler.y, euler.z); }
+
+		public Vector3 eulerAngles
+		{
+			get
+			{
+				Quaternion q = Normalized(this);
+				// The rotation matrix entries that Y * X * Z leaves readable.
+				float m00 = 1f - 2f * (q.y * q.y + q.z * q.z);
+				float m01 = 2f * (q.x * q.y - q.w * q.z);
+				float m02 = 2f * (q.x * q.z + q.w * q.y);
+				float m10 = 2f * (q.x * q.y + q.w * q.z);
+				float m11 = 1f - 2f * (q.x * q.x + q.z * q.z);
+				float m12 = 2f * (q.y * q.z - q.w * q.x);
+				float m22 = 1f - 2f * (q.x * q.x + q.y * q.y);
+				float sx = Mathf.Clamp(-m12, -1f, 1f);
+				double ex = Math.Asin(sx);
+				double ey, ez;
+				if (Math.Abs(sx) < 0.9999995f)
+				{
+					ey = Math.Atan2(m02, m22);
+					ez = Math.Atan2(m10, m11);
+				}
+				else
+				{
+					// Gimbal lock: only Y +/- Z is known; put it all in Y.
+					ez = 0.0;
+					ey = sx > 0f ? Math.Atan2(m01, m00) : Math.Atan2(-m01, m00);
+				}
+				return new Vector3(Wrap360((float)(ex * Mathf.Rad2Deg)), Wrap360((float)(ey * Mathf.Rad2Deg)), Wrap360((float)(ez * Mathf.Rad2Deg)));
+			}
+		}
+
+		static float Wrap360(float a)
+		{
+			a %= 360f;
+			if (a < 0f) a += 360f;
+			if (a >= 360f || a == 0f) a = 0f;
+			return a;
+		}
+
+		static Quaternion Normalized(Quaternion q)
+		{
+			float n = (float)Math.Sqrt(Dot(q, q));
+			if (n < 1e-9f) return identity;
+			return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
+		}
+
+		// From an orthonormal basis given as the matrix columns right, up, forward.
+		static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
+		{
+			float m00 = r.x, m01 = u.x, m02 = f.x;
+			float m10 = r.y, m11 = u.y, m12 = f.y;
+			float m20 = r.z, m21 = u.z, m22 = f.z;
+			float trace = m00 + m11 + m22;
+			Quaternion q;
+			if (trace > 0f)
+			{
+				float s = (float)Math.Sqrt(trace + 1f) * 2f;
+				q = new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
+			}
+			else if (m00 > m11 && m00 > m22)
+			{
+				float s = (float)Math.Sqrt(1f + m00 - m11 - m22) * 2f;
+				q = new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
+			}
+			else if (m11 > m22)
+			{
+				float s = (float)Math.Sqrt(1f + m11 - m00 - m22) * 2f;
+				q = new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
+			}
+			else
+			{
+				float s = (float)Math.Sqrt(1f + m22 - m00 - m11) * 2f;
+				q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
+			}
+			return Normalized(q);
+		}
+
+		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
+
+		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+		{
+			Vector3 f = forward.normalized;
+			if (f.sqrMagnitude == 0f) return identity;
+			Vector3 r = Vector3.Cross(upwards, f);
+			if (r.sqrMagnitude < 1e-12f) return FromToRotation(Vector3.forward, f);
+			r = r.normalized;
+			Vector3 u = Vector3.Cross(f, r);
+			return FromBasis(r, u, f);
+		}
+
+		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
+		{
+			Vector3 a = fromDirection.normalized;
+			Vector3 b = toDirection.normalized;
+			if (a.sqrMagnitude == 0f || b.sqrMagnitude == 0f) return identity;
+			float d = Vector3.Dot(a, b);
+			if (d >= 1f - 1e-6f) return identity;
+			if (d <= -1f + 1e-6f)
+			{
+				Vector3 axis = Vector3.Cross(Vector3.right, a);
+				if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, a);
+				return AngleAxis(180f, axis);
+			}
+			Vector3 c = Vector3.Cross(a, b);
+			return Normalized(new Quaternion(c.x, c.y, c.z, 1f + d));
+		}
+
+		public static float Angle(Quaternion a, Quaternion b)
+		{
+			float d = Math.Min(Math.Abs(Dot(Normalized(a), Normalized(b))), 1f);
+			return d > 1f - 1e-6f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
+		}
+
+		public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+			return Normalized(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
+		}
+
+		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			a = Normalized(a);
+			b = Normalized(b);
+			float d = Dot(a, b);
+			if (d < 0f)
+			{
+				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+				d = -d;
+			}
+			if (d > 0.9995f) return Lerp(a, b, t);
+			double theta = Math.Acos(d);
+			double sin = Math.Sin(theta);
+			float wa = (float)(Math.Sin((1.0 - t) * theta) / sin);
+			float wb = (float)(Math.Sin(t * theta) / sin);
+			return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
+		}
+
+		public static Quaternion operator *(Quaternion a, Quaternion b)
+		{
+			return new Quaternion(
+				a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+				a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
+				a.w * b.z + a.x * b.y - a.y * b.x + a.z * b.w,
+				a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+		}
+
+		public static Vector3 operator *(Quaternion q, Vector3 v)
+		{
+			Vector3 u = new Vector3(q.x, q.y, q.z);
+			Vector3 t = 2f * Vector3.Cross(u, v);
+			return v + q.w * t + Vector3.Cross(u, t);
+		}
+
+		public bool Equals(Quaternion other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
+		public override bool Equals(object other) { return other is Quaternion && Equals((Quaternion)other); }
+		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
+		public override string ToString() { return String.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
+	}
+}

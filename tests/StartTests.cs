@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using Host;
+using UnityEngine;
+using Xunit;
+
+public class StartTests : EngineTest
+{
+	private List<string> Start()
+	{
+		List<string> scenes = new List<string>();
+		Scenes.Register();
+		SceneLoader.SceneLoadedHandler record = () => scenes.Add(Application.loadedLevelName);
+		SceneLoader.OnSceneLoaded += record;
+		try
+		{
+			Assert.True(Program.Run(s => { }));
+		}
+		finally
+		{
+			SceneLoader.OnSceneLoaded -= record;
+		}
+		scenes.Add(Application.loadedLevelName);
+		return scenes;
+	}
+
+	[Fact]
+	public void FirstStartRunsThePerformanceTestThenAsksForTheMainMenu()
+	{
+		Assert.Equal(new[] { "PerformanceScene", "MainMenu" }, Start());
+		Assert.Equal(1, PlayerPrefs.GetInt("isQualitySaved"));
+		Assert.True(GameInitializer.Instance.initialized);
+		Assert.Equal("A", GameInitializer.Instance.sampleID);
+	}
+
+	[Fact]
+	public void SecondStartGoesStraightToTheMainMenu()
+	{
+		Start();
+		EngineLoop.Reset();
+		Assert.Equal(new[] { "MainMenu" }, Start());
+	}
+}
