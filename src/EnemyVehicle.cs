@@ -31,7 +31,7 @@ public class EnemyVehicle : VehicleFSM
             enemyOwner.secondaryAimingIa.Toggle(true);
         }
 
-        public override void Exit(FSMState _nextState)
+        public override void Exit(FSM.FSMState _nextState)
         {
             base.Exit(_nextState);
             if (!myOwner.IsInitialized())
@@ -123,7 +123,7 @@ public class EnemyVehicle : VehicleFSM
             }
         }
 
-        public override void Exit(FSMState _nextState)
+        public override void Exit(FSM.FSMState _nextState)
         {
             base.Exit(_nextState);
             if (!myOwner.IsInitialized())
