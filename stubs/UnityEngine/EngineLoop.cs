@@ -42,9 +42,10 @@ namespace UnityEngine
 		private static AsyncOperation pendingOperation;
 		private static float fixedAccumulator;
 
-		// Stand-in hooks filled in by other parts of the stand-in (physics), if they are there.
-		static partial void FixedStep(float deltaTime);
-		static partial void ResetParts();
+		// Hooks that other parts of the stand-in fill in, where they are there.
+		static partial void PhysicsStep(float deltaTime);
+		static partial void ResetPhysics();
+		static partial void ResetDevice();
 
 		public static void RegisterScene(string name, Action build)
 		{
@@ -62,7 +63,7 @@ namespace UnityEngine
 				fixedAccumulator -= Time.fixedDeltaTime;
 				Time.inFixedStep = true;
 				CallAll("FixedUpdate");
-				FixedStep(Time.fixedDeltaTime);
+				PhysicsStep(Time.fixedDeltaTime);
 				ResumeCoroutines(Phase.Fixed);
 				Time.inFixedStep = false;
 			}
@@ -98,7 +99,8 @@ namespace UnityEngine
 			Resources.ClearCache();
 			PlayerPrefs.Reload();
 			Holoville.HOTween.HOTween.EngineReset();
-			ResetParts();
+			ResetPhysics();
+			ResetDevice();
 		}
 
 		private static void MarkDestroyed(GameObject go)
