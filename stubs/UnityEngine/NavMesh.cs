@@ -1,0 +1,58 @@
+// Stand-in for UnityEngine.NavMeshAgent and NavMeshPath (the engine is not here): there is no navmesh; the
+// agent holds the values set on it, and its path is the straight line to the destination.
+namespace UnityEngine
+{
+	public class NavMeshAgent : Behaviour
+	{
+		public bool updatePosition = true;
+		public bool updateRotation = true;
+		public float speed = 3.5f;
+		public Vector3 velocity;
+
+		private Vector3 destination;
+		private NavMeshPath currentPath;
+
+		public bool SetDestination(Vector3 target)
+		{
+			destination = target;
+			currentPath = new NavMeshPath();
+			return true;
+		}
+
+		public void ResetPath()
+		{
+			currentPath = null;
+		}
+
+		public bool hasPath
+		{
+			get { return currentPath != null; }
+		}
+
+		// Paths are found at once.
+		public bool pathPending
+		{
+			get { return false; }
+		}
+
+		// Null while there is no path.
+		public NavMeshPath path
+		{
+			get { return currentPath; }
+		}
+
+		public float remainingDistance
+		{
+			get { return hasPath ? (destination - transform.position).magnitude : 0f; }
+		}
+
+		public Vector3 desiredVelocity
+		{
+			get { return hasPath ? (destination - transform.position).normalized * speed : Vector3.zero; }
+		}
+	}
+
+	public class NavMeshPath
+	{
+	}
+}
