@@ -1,4 +1,5 @@
-// Stand-in for the engine's device and settings classes (the engine is not here): they hold their values.
+// Stand-in for the engine's device and settings classes (the engine is not here): a fixed screen and
+// device, and settings that hold their values.
 namespace UnityEngine
 {
 	public enum FullScreenMovieControlMode
@@ -17,12 +18,30 @@ namespace UnityEngine
 		}
 	}
 
+	// A fixed landscape screen of 1280 x 720 pixels.
+	public static class Screen
+	{
+		public static bool showCursor = true;
+
+		public static int width
+		{
+			get { return 1280; }
+		}
+
+		public static int height
+		{
+			get { return 720; }
+		}
+	}
+
 	public static partial class QualitySettings
 	{
 		private static int level;
 
 		public static int pixelLightCount;
 		public static int masterTextureLimit;
+		public static float shadowDistance;
+		public static int shadowCascades;
 
 		public static void SetQualityLevel(int index)
 		{
@@ -33,6 +52,20 @@ namespace UnityEngine
 		{
 			level = index;
 		}
+
+		internal static void ResetAll()
+		{
+			level = 0;
+			pixelLightCount = 0;
+			masterTextureLimit = 0;
+			shadowDistance = 0f;
+			shadowCascades = 0;
+		}
+	}
+
+	public static class RenderSettings
+	{
+		public static bool fog;
 	}
 
 	public static partial class SystemInfo
