@@ -139,6 +139,7 @@ namespace UnityEngine
 				}
 			}
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Instantiator.FillDefaults(c, 0);
 			c.AttachTo(this);
 			components.Add(c);
 			EngineLoop.ComponentAdded(c);

@@ -187,6 +187,46 @@ namespace UnityEngine
 			return keepOthers;
 		}
 
+		// What the engine's serializer gives a new script: its serialized strings, arrays, lists and
+		// [Serializable] class fields are never null.
+		internal static void FillDefaults(object target, int depth)
+		{
+			if (depth > 7 || IsEngineType(target.GetType()))
+			{
+				return;
+			}
+			foreach (FieldInfo f in AllFields(target.GetType()))
+			{
+				if (!IsSerialized(f) || f.GetValue(target) != null)
+				{
+					continue;
+				}
+				Type t = f.FieldType;
+				object value = null;
+				if (t == typeof(string))
+				{
+					value = string.Empty;
+				}
+				else if (t.IsArray && t.GetArrayRank() == 1)
+				{
+					value = Array.CreateInstance(t.GetElementType(), 0);
+				}
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+				{
+					value = Activator.CreateInstance(t);
+				}
+				else if (t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && !typeof(IDictionary).IsAssignableFrom(t) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+				{
+					value = Activator.CreateInstance(t, true);
+					FillDefaults(value, depth + 1);
+				}
+				if (value != null)
+				{
+					f.SetValue(target, value);
+				}
+			}
+		}
+
 		private static IEnumerable<FieldInfo> AllFields(Type type)
 		{
 			for (Type t = type; t != null && t != typeof(object); t = t.BaseType)

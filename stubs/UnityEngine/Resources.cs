@@ -160,6 +160,7 @@ namespace UnityEngine
 						continue;
 					}
 					Component component = (Component)Activator.CreateInstance(type, true);
+					Instantiator.FillDefaults(component, 0);
 					component.AttachTo(go);
 					go.components.Add(component);
 					foreach (string key in c.Keys)
