@@ -16,4 +16,24 @@ public abstract class UIRect : MonoBehaviour
 	public AnchorPoint topAnchor = new AnchorPoint();
 
 	public abstract float alpha { get; set; }
+
+	public Transform cachedTransform
+	{
+		get { return transform; }
+	}
+
+	// Anchors the edges to the target's edges with the given offsets; the target itself is not kept.
+	public void SetAnchor(GameObject target, int left, int bottom, int right, int top)
+	{
+		Set(leftAnchor, 0f, left);
+		Set(bottomAnchor, 0f, bottom);
+		Set(rightAnchor, 1f, right);
+		Set(topAnchor, 1f, top);
+	}
+
+	private static void Set(AnchorPoint anchor, float relative, int absolute)
+	{
+		anchor.relative = relative;
+		anchor.absolute = absolute;
+	}
 }
