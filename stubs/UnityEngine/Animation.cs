@@ -195,16 +195,27 @@ namespace UnityEngine
 	{
 		public bool enableEmission = true;
 		public Color startColor = Color.white;
+		public float duration = 1f;
+		public bool loop;
 		private bool playing;
+		private float startTime;
 
+		// A system that does not loop stops after its duration of game time.
 		public bool isPlaying
 		{
-			get { return playing; }
+			get { return playing && (loop || Time.time - startTime < duration); }
 		}
 
 		public void Play()
 		{
 			playing = true;
+			startTime = Time.time;
+		}
+
+		// Emitting a burst runs the system like Play.
+		public void Emit(int count)
+		{
+			Play();
 		}
 
 		public void Stop()

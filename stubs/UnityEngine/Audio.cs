@@ -20,6 +20,8 @@ namespace UnityEngine
 		public float pitch = 1f;
 		public bool loop;
 		public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
+		public float minDistance = 1f;
+		public float maxDistance = 500f;
 
 		private bool started;
 		private float startTime;
