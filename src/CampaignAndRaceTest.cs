@@ -203,7 +203,7 @@ public class CampaignAndRaceTest : MonoBehaviour {
 				if (CampaignManager.SelectedRace.raceType == RaceType.SeasonMission){
 					SeasonMissionRace _sRace = (SeasonMissionRace) CampaignManager.SelectedRace;
 					//if it has a race condition ...
-					if (_sRace.missionInfo.raceCondition != CampaignManager.RaceCondition.None){
+					if (_sRace.missionInfo.raceCondition != CampaignManager.RaceConditions.NONE){
 						//check conditions
 						_canPlay = campaignManager.PlayerMeetsRaceSpecialConditions(_sRace.missionInfo);
 					}
@@ -238,7 +238,7 @@ public class CampaignAndRaceTest : MonoBehaviour {
 						// With launching turned off, the race is ended as won and this scene
 						// reloads, so progression can be tested without playing.
 						if (!launchGame){
-							campaignManager.EndRace(CampaignManager.SelectedRace, true);
+							campaignManager.EndRace(CampaignManager.SelectedRace, true, 1f);
 							SceneLoader.LoadScene(Application.loadedLevelName);
 						}else{
 							//take the map of the race or from the season

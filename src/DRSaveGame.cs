@@ -755,9 +755,9 @@ public class DRSaveGame
 	/// Negative amounts spend and positive amounts earn; the balance is clamped at 0, but the spent
 	/// total records the full amount. For example, spending 700 with 500 cash leaves 0 cash and
 	/// adds 700 to cashSpent. Zero changes nothing, raises no event and leaves latestPurchase as it
-	/// was. Returns the new balance.
+	/// was. Returns the new balance. Without _isCash the money is cash.
 	/// </summary>
-	public int ModifyMoney(int _quantity, bool _isCash, float _discount = 0f)
+	public int ModifyMoney(int _quantity, bool _isCash = true, float _discount = 0f)
 	{
 		if (_quantity != 0)
 		{

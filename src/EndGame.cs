@@ -976,13 +976,13 @@ public class EndGame : MonoBehaviour
     /// </summary>
     private void GiveRaceRewards(float _totalScore)
     {
-        earnedExp = Mathf.FloorToInt(_totalScore * GameInitializer.Instance.GetActiveData().xpMultiplier);
+        earnedExp = Mathf.FloorToInt((float)(_totalScore * GameInitializer.Instance.GetActiveData().xpMultiplier));
         // Affinity is only granted when the old save reports a copilot affinity percent other than
         // -1.
         earnedAffinity = oldSaveGame.GetCopilotAffinityPercent() != -1 ? GameInitializer.Instance.GetActiveData().copilotAffinityPerRace : 0;
         // Performance cash is only calculated here. It is added to the save later in
         // DelayedShowRewards, once the video multiplier is known.
-        earnedCashByPerformance = Mathf.FloorToInt(_totalScore * 0.1f * GameInitializer.Instance.GetActiveData().moneyMultiplier);
+        earnedCashByPerformance = Mathf.FloorToInt((float)(_totalScore * 0.1f * GameInitializer.Instance.GetActiveData().moneyMultiplier));
 
         saveGame.AddExp(earnedExp);
         saveGame.ModifyCopilotAffinity(earnedAffinity);

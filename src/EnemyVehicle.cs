@@ -110,7 +110,7 @@ public class EnemyVehicle : VehicleFSM
             }
             // Copilot availability comes from the blackboard entry keyed by the car's transform
             // name, so renaming the transform changes which entry is read.
-            BlackboardCarManager manager = Blackboard.carBuilder.GetCar(myOwner.CarTransform.name);
+            CarBuilder.GarageCar manager = Blackboard.carBuilder.GetCar(myOwner.CarTransform.name);
             if (manager.copilotAvailable)
             {
                 enemyOwner.primaryCopilotAimingIA.Toggle(true);
@@ -130,7 +130,7 @@ public class EnemyVehicle : VehicleFSM
             {
                 return;
             }
-            BlackboardCarManager manager = Blackboard.carBuilder.GetCar(myOwner.CarTransform.name);
+            CarBuilder.GarageCar manager = Blackboard.carBuilder.GetCar(myOwner.CarTransform.name);
             if (manager.copilotAvailable)
             {
                 enemyOwner.primaryAimingIa.Toggle(false);
@@ -151,7 +151,7 @@ public class EnemyVehicle : VehicleFSM
             {
                 return;
             }
-            BlackboardCarManager manager = Blackboard.carBuilder.GetCar(myOwner.CarTransform.name);
+            CarBuilder.GarageCar manager = Blackboard.carBuilder.GetCar(myOwner.CarTransform.name);
             if (manager.copilotAvailable)
             {
                 Vector3 aimingPoint = enemyOwner.primaryCopilotAimingIA.GetCurrentAimingPoint();

@@ -3,10 +3,10 @@ using LitJson;
 using UnityEngine;
 
 /// <summary>
-/// Loads the game variables and picks the active sample while the splash plays. It survives
-/// scene loads.
+/// Loads the game variables and picks the active sample while the splash plays, then sets up the
+/// services that use them (GameInitializer.Services.cs). It survives scene loads.
 /// </summary>
-public class GameInitializer : MonoBehaviour
+public partial class GameInitializer : MonoBehaviour
 {
 	public delegate void DownloadProgressHandler(float _percent);
 
@@ -65,9 +65,12 @@ public class GameInitializer : MonoBehaviour
 			sampleID = sample.id;
 			activeData = sample.data;
 		}
+		InitializeServices();
 		ReportProgress(100f);
 		initialized = true;
 	}
+
+	partial void InitializeServices();
 
 	private void ReportProgress(float _percent)
 	{

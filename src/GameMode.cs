@@ -958,10 +958,10 @@ public class GameMode : MonoBehaviour
 
     private void HandlePlayerLifeChange(GameObject _killer, Transform _hitPart, Vector3 _hitPosition, Vector3 _hitNormal, float _oldLife, float _newLife, LifeModule.DamageTypes _damageTypes)
     {
-        // Assist for early season missions. While the tutorial has not passed FIGHT_SCORE_SCREEN_3
+        // Assist for early season missions. While the tutorial has not passed WAITFORMENU3
         // and life is under 30%, damageModifier is halved again on every life change, so it
         // compounds: 0.5, 0.25, 0.125.
-        if (TutorialManager.Instance.activeStage <= TutorialManager.Stages.FIGHT_SCORE_SCREEN_3
+        if (TutorialManager.Instance.activeStage <= TutorialManager.Stages.WAITFORMENU3
             && CampaignManager.SelectedRace != null
             && CampaignManager.SelectedRace.raceType == RaceType.SeasonMission &&
             PlayerVehicle.LifeModule.GetPercentage() < 0.3f)
@@ -1384,7 +1384,7 @@ public class GameMode : MonoBehaviour
         Debug.LogError("AAA: 1");
         // The menu opens on UPGRADE_CAR unless the tutorial is unfinished and the last race was a
         // season mission.
-        if (TutorialManager.Instance.activeStage >= TutorialManager.Stages.FINISHED
+        if (TutorialManager.Instance.activeStage >= TutorialManager.Stages.ENDED
             || CampaignManager.LatestPlayedRace.raceType != RaceType.SeasonMission)
         {
             Blackboard.Instance.menuInitialState = MenuStates.UPGRADE_CAR;

@@ -234,9 +234,9 @@ public class MainMenu : MonoBehaviour
 	public void CheckDailyReward()
 	{
 		// Stages are compared by their int values, so enum order defines "after the tutorial
-		// step". The daily reward waits until EVALUATE_CI_PARAMS6 is passed.
+		// step". The daily reward waits until CHECKRACE6 is passed.
 		if((dailyRewardPopup as DailyRewardPopup).CheckAvailability() &&
-           (int)TutorialManager.Instance.activeStage > (int)TutorialManager.Stages.EVALUATE_CI_PARAMS6) 
+           (int)TutorialManager.Instance.activeStage > (int)TutorialManager.Stages.CHECKRACE6) 
 			ShowPopup(dailyRewardPopup);
 	}
 
@@ -245,7 +245,7 @@ public class MainMenu : MonoBehaviour
 		double _time = 0.0;
 		// Uses the device's local clock. Changing the device time shortens or lengthens the wait.
 		_time = (System.DateTime.Now - saveGame.timeLastFacebookReminder).TotalSeconds;
-		if ((int)TutorialManager.Instance.activeStage > (int)TutorialManager.Stages.EVALUATE_CI_PARAMS6 &&
+		if ((int)TutorialManager.Instance.activeStage > (int)TutorialManager.Stages.CHECKRACE6 &&
 		   _time >=GameInitializer.Instance.GetGVD().secondsToRemindFacebook)
 		{
 			// The timestamp is updated before the popup opens, so the next reminder waits a full
@@ -308,12 +308,12 @@ public class MainMenu : MonoBehaviour
 	{
 		// Each range includes its first stage and excludes its last. Inside any of them, the
 		// device back key does nothing except close the shop.
-		bool _isStageRangeOk = (TutorialManager.Instance.activeStage >= TutorialManager.Stages.FIRST &&
-								TutorialManager.Instance.activeStage < TutorialManager.Stages.TAP_FOR_CASH);
-		bool _isStageOk2 = (TutorialManager.Instance.activeStage >= TutorialManager.Stages.STORY_DIALOG1 &&
-						    TutorialManager.Instance.activeStage < TutorialManager.Stages.CUSTOMIZE_CAR_STORY_DIALOG);
-		bool _isStageOk3 = (TutorialManager.Instance.activeStage >= TutorialManager.Stages.GOTO_RACE_UI_BLOCK &&
-						    TutorialManager.Instance.activeStage < TutorialManager.Stages.CMC_TAP_CAR);
+		bool _isStageRangeOk = (TutorialManager.Instance.activeStage >= TutorialManager.Stages.START_DIALOG &&
+								TutorialManager.Instance.activeStage < TutorialManager.Stages.LOADMISSION_1);
+		bool _isStageOk2 = (TutorialManager.Instance.activeStage >= TutorialManager.Stages.PREBUY_DIALOG &&
+						    TutorialManager.Instance.activeStage < TutorialManager.Stages.WAITFORMISSION5);
+		bool _isStageOk3 = (TutorialManager.Instance.activeStage >= TutorialManager.Stages.BLOCK_UI_CUSTOMIZE &&
+						    TutorialManager.Instance.activeStage < TutorialManager.Stages.WAITFORRACE8);
 		
 		bool _isTutorial = _isStageRangeOk || _isStageOk2 || _isStageOk3;
 		
@@ -3343,9 +3343,7 @@ public class MainMenu : MonoBehaviour
 		/// Force the hiring of the copilot.
 		/// </summary>
 		private void ForceHireCopilot() {
-			// Stages values are compared against CopilotsStages values as plain ints, so both
-			// enums must keep their numeric order aligned.
-			if((int)TutorialManager.Instance.activeStage <= (int)TutorialManager.CopilotsStages.HIRE_BASIC_COPILOT && copilotIndex != 0) {
+			if((int)TutorialManager.Instance.activeStage <= (int)TutorialManager.Stages.COPILOT_BUY_BLOCK && copilotIndex != 0) {
 				// During the early copilot tutorial, the hired copilot's index is moved into slot
 				// 0 of copilotsArray, and any other slot holding it is set to 0.
 				for(int i = 0; i < Blackboard.saveGame.copilotsArray.Length; i++) {
@@ -3403,7 +3401,7 @@ public class MainMenu : MonoBehaviour
 			int _savedCopilot = GetCopilotIndex(prevBtn);
 			// During the early copilot tutorial, the copilot is respawned even when the same one
 			// is tapped again.
-			if(copilotIndex != _savedCopilot || (int)TutorialManager.Instance.activeStage <= (int)TutorialManager.CopilotsStages.STAGE6) {
+			if(copilotIndex != _savedCopilot || (int)TutorialManager.Instance.activeStage <= (int)TutorialManager.Stages.BLOCK_BUY_COP_IMPROVE) {
 				copilotIndex = _savedCopilot;
 				myOwner.SpawnCopilot(copilotIndex);
 			}

@@ -15,7 +15,7 @@ public class OffersManager : MonoBehaviour
     {
         public string id = "";
         public string target = "";
-        public OfferType type = OfferType.Cash;
+        public OfferType type = OfferType.CAR;
         public int discount = 0;
         public string detail = NONE_SPECIFIED;
 
@@ -29,8 +29,8 @@ public class OffersManager : MonoBehaviour
         }
 
         /// <summary>
-        /// Id is "type_target_detail", e.g. Cash with target "car1" and no detail gives
-        /// "Cash_car1_NONE"; constructor and lookup must build it the same way.
+        /// Id is "type_target_detail", e.g. CAR with target "car1" and no detail gives
+        /// "CAR_car1_NONE"; constructor and lookup must build it the same way.
         /// </summary>
         public static string GetId(OfferType _type, string _target, string _detail)
         {

@@ -18,7 +18,7 @@ public class PowerUpsShop : MonoBehaviour
 
         availablePowerUps.AddRange(FindObjectsOfType<PowerUps>());
 
-	    if ((int) TutorialManager.Instance.activeStage < (int) TutorialManager.StageType.IN_GAME)
+	    if ((int) TutorialManager.Instance.activeStage < (int) TutorialManager.Stages.ENDED)
 	    {
 		    HackShuffle("X Ray", ref availablePowerUps);
             return;

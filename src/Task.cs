@@ -86,7 +86,9 @@ public class Task<T>
 		case Status.COMPLETED:
 		case Status.QUICK_COMPLETED:
 		case Status.CANCELLED:
-			SetRemainingSeconds(0f);
+			// A task completed on time keeps its end, so a handler can tell how late it ran out.
+			if (_status != Status.COMPLETED)
+				SetRemainingSeconds(0f);
 			status = _status;
 			if (onFinished != null)
 				onFinished(this);

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using LitJson;
 
 namespace UnityEngine
@@ -328,7 +329,11 @@ namespace UnityEngine
 				}
 				return items;
 			}
-			object value = Activator.CreateInstance(type, true);
+			// As the engine's serializer: a class without a constructor of no arguments is made without
+			// one, and its serialized fields are never null.
+			object value = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
+			Instantiator.FillDefaults(value, 0);
 			foreach (string key in d.Keys)
 			{
 				MemberInfo m = FindMember(type, key);
