@@ -66,7 +66,7 @@ public class SkidMarksController : MonoBehaviour
 	
 	public void DeleteTires() 
     {
-		Destroy( rootParent ) ;
+		Destroy( rootParent.gameObject ) ;
 	}
 	
 	public VehicleSkidMark Create ( Vector3 _pos, Vector3 _right, int _texture, float _width, float _widthLast, float _dspX = 0, float _dspY = 0 ) 

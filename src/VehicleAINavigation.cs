@@ -64,7 +64,7 @@ public class VehicleAINavigation : MonoBehaviour {
 
 		if( myNavmeshagent.path != null ){
 			// Uses the angle from the last Steer call: 0° gives 1.228, 45° about 0.733.
-			balanceThrottle = -1f * 0.011f * angle + 1.228f;
+			balanceThrottle = -1f * 0.011f * Mathf.Abs(angle) + 1.228f;
 
 
 

@@ -310,6 +310,7 @@ public class VehicleController : IVehicle
             if (hit.transform != null)
             {
                 lastFloorTag = hit.transform.tag;
+                LastFloorHitPoint = hit.point;
             }
         }
         else
