@@ -48,16 +48,16 @@ public class CarSkillsDetailController : MonoBehaviour
         stat2.gameObject.SetActive(false);
 
         yield return new WaitForSeconds( _time*0.7f);
-        if (!gameObject.activeSelf) yield return null;
+        if (!gameObject.activeSelf) yield break;
         float delay = _time*0.2f;
 
         ShowStat(stat0, _str0, _value0, delay);
         yield return new WaitForSeconds(delay);
-        if (!gameObject.activeSelf) yield return null;
+        if (!gameObject.activeSelf) yield break;
 
         ShowStat(stat1, _str1, _value1, delay);
         yield return new WaitForSeconds(delay);
-        if (!gameObject.activeSelf) yield return null;
+        if (!gameObject.activeSelf) yield break;
 
         ShowStat(stat2, _str2, _value2, delay);
 
@@ -79,7 +79,7 @@ public class CarSkillsDetailController : MonoBehaviour
             txt += letter;
             _stat.UpdateStatName(txt);
             yield return new WaitForSeconds(typeEffectTime);
-            if (!gameObject.activeSelf) yield return null;
+            if (!gameObject.activeSelf) yield break;
         }
     }
 }

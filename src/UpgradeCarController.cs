@@ -326,7 +326,7 @@ public class UpgradeCarController : MonoBehaviour
         if (_carName != saveGame.currentCar) return;
 
         bool maxLvlReached = _specLvl == 5;
-        LowerButton.LowerLight newLight = maxLvlReached ? LowerButton.LowerLight.NONE : LowerButton.LowerLight.PARTS;
+        LowerButton.LowerLight newLight = maxLvlReached ? LowerButton.LowerLight.NONE : LowerButton.LowerLight.WHITE;
         // A spec that has just reached the maximum level loses its parts light. Lower levels keep
         // it.
         GetSpecObj(_spec).button.GetComponent<LowerButton>().ChangeOnOffColor(LowerButton.LowerLight.NONE, newLight);
