@@ -6,7 +6,7 @@ public class HitElementInfo : MonoBehaviour
 	/// <summary>
 	/// Which part of a vehicle a collider stands for.
 	/// </summary>
-	public enum HitParts { BODY, ENGINE, PILOT, WHEEL, HEAVY_ARMOR, PRIMARY_WEAPON, SECONDARY_WEAPON, FUEL_TANK, COPILOT  }
+	public enum HitParts { BODY, ENGINE, PILOT, WHEEL, HEAVY_ARMOR, PRIMARY_WEAPON, SECONDARY_WEAPON, FUEL_TANK, COPILOT, NONE  }
 
 	public HitFXContainer.HitSurfaceTypes surface;
 	public HitParts elementName;

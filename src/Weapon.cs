@@ -528,7 +528,7 @@ public class Weapon : MonoBehaviour , IWeapon{
         {
             HitElementInfo tmpInfo = hit.collider.GetComponent<HitElementInfo>();
 
-            if (tmpInfo != null && tmpInfo.elementName != HitElementInfo.HitElementNames.NONE && tmpInfo.damageModifier > highestDamageModifier)
+            if (tmpInfo != null && tmpInfo.elementName != HitElementInfo.HitParts.NONE && tmpInfo.damageModifier > highestDamageModifier)
             {
                 if (this.debugInfo)
                 {
@@ -838,6 +838,7 @@ public class Weapon : MonoBehaviour , IWeapon{
 
         newBullet = PoolManager.Get<Bullet>(bullet.gameObject, this.shootPoint.position, Quaternion.LookRotation(this.shootPoint.forward, Vector3.up));
         newBullet.gameObject.layer = LayerMask.NameToLayer(this.bulletsLayer);
+        newBullet.Reset();
         newBullet.Shoot(this, this.weaponDamage, this.damageType);
         // The bullet is re-aimed along the caster's centre ray with no spread, overriding the
         // shootPoint rotation used when spawning.

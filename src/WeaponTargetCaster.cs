@@ -41,7 +41,7 @@ public class WeaponTargetCaster : MonoBehaviour {
 
         // Spread x feeds the vector's y and spread y its x. The sum is not normalized, so a larger
         // spread tilts the ray further. Zero spread leaves it as forward.
-        _raycastDirection += myTransform.InverseTransformDirection(new Vector3(_spread.y, _spread.x));
+        _raycastDirection += myTransform.TransformDirection(new Vector3(_spread.y, _spread.x));
 
         return _raycastDirection;
     }   
