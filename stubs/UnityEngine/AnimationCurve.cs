@@ -21,6 +21,7 @@ namespace UnityEngine
 	}
 
 	// Cubic Hermite between keys by their tangents; held at the end values outside the keys.
+	[Serializable]
 	public class AnimationCurve
 	{
 		Keyframe[] m_keys;
