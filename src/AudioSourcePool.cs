@@ -46,7 +46,7 @@ public class AudioSourcePool {
 		
 		foreach(AudioSource audioSource in audioSources)
 		{
-			if(!audioSource.isPlaying)
+			if(!audioSource.isPlaying && !audioSource.loop)
 			{
 				newAudio=audioSource;
 				break;
@@ -56,7 +56,7 @@ public class AudioSourcePool {
 		
 		//don't pick loop music
 		
-		foreach(AudioSource audioSource in audioSources)
+		if(newAudio==null) foreach(AudioSource audioSource in audioSources)
 		{
 			if(!audioSource.loop)
 			{

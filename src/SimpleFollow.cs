@@ -35,7 +35,7 @@ void LateUpdate () {
 	if(fixedToTarget){
 		dest = targetTransform.position + targetTransform.up * secialUpOffset + targetTransform.TransformDirection(offset);
 	}else{
-		dest = Vector3.Lerp(dest, targetTransform.position, Time.deltaTime * speed);
+		dest = Vector3.Lerp(myTransform.position, targetTransform.position, Time.deltaTime * speed);
 	}
 
 	myTransform.position = dest;

@@ -15,6 +15,7 @@ public class SlowmotionTimeScaleController : MonoBehaviour {
 		if(!Mathf.Approximately(Time.timeScale, lastTimeScale) && Time.timeScale >= 0.001f) {
 			//fixedDeltatime is set according to its original value
 			Time.fixedDeltaTime = (1.0f / 50.0f) * Time.timeScale;
+			lastTimeScale = Time.timeScale;
 		}
 	}
 }
