@@ -456,6 +456,89 @@ public class InterfaceTests : EngineTest
 		Assert.True(box.enabled);
 	}
 
+	// An instant gun of two rounds whose caster hits nothing.
+	private static Weapon Gun()
+	{
+		GameObject go = Inactive("Gun");
+		Weapon weapon = go.AddComponent<Weapon>();
+		weapon.targetCaster = go.AddComponent<WeaponTargetCaster>();
+		weapon.goToCollisionPoint = true;
+		weapon.instant = true;
+		weapon.shootPoint = go.transform;
+		weapon.shootParticles = Child<ParticleSystem>("Muzzle");
+		weapon.magazineCapacity = 2;
+		weapon.reloadTime = 1f;
+		weapon.fireRate = 0f;
+		go.SetActive(true);
+		return weapon;
+	}
+
+	private static UIFillBar FillBar()
+	{
+		UIFillBar bar = Child<UIFillBar>("Reload");
+		bar.frontBarSp = Child<UISprite>("Fill");
+		return bar;
+	}
+
+	[Fact]
+	public void WeaponWidgetsFillWithTheReloadAndTheToggleSwitchesWeapons()
+	{
+		Weapon primary = Gun();
+		Weapon secondary = Gun();
+		GameObject hud = Inactive("Hud");
+		ReloadingCircle circle = hud.AddComponent<ReloadingCircle>();
+		circle.reloadBar = FillBar();
+		circle.ammo = Child<UILabel>("Ammo");
+		circle.reloadKey = "RELOADING";
+		circle.normalColor = Color.white;
+		circle.reloadingColor = Color.red;
+		ReloadingSecondary second = hud.AddComponent<ReloadingSecondary>();
+		second.reloadBar = FillBar();
+		second.icon = Child<UISprite>("Icon");
+		second.normalColor = Color.white;
+		second.reloadingColor = Color.red;
+		WeaponToggle toggle = hud.AddComponent<WeaponToggle>();
+		toggle.toggleButton = Child<UIEventListener>("Toggle");
+		toggle.toggleIcon = new GameObject("ToggleIcon").transform;
+		toggle.toggleXDisplacement = 40f;
+		toggle.primaryWeaponSprite = Child<UISprite>("Primary");
+		toggle.secondaryWeaponSprite = Child<UISprite>("Secondary");
+		hud.SetActive(true);
+		Step(1f / 60f);
+
+		circle.Initialize(primary);
+		second.Initialize(secondary);
+		toggle.Initialize(primary, secondary, false);
+		Assert.Equal(Vector3.down * 40f, toggle.toggleIcon.localPosition);
+		Assert.Equal(0.2f, toggle.primaryWeaponSprite.alpha);
+		toggle.toggleButton.gameObject.SendMessage("OnClick");
+		Assert.Equal(Vector3.zero, toggle.toggleIcon.localPosition);
+		Assert.Equal(0.2f, toggle.secondaryWeaponSprite.alpha);
+		Assert.Equal(1f, toggle.primaryWeaponSprite.alpha);
+
+		primary.PressTrigger();
+		Step(1f / 60f);
+		Assert.Equal("1", circle.ammo.text);
+		Assert.False(circle.reloadBar.gameObject.activeSelf);
+		primary.PressTrigger();
+		Step(1f / 60f);
+		secondary.ForceReloading();
+		Step(0.5f);
+		Assert.Equal("RELOADING", circle.ammo.text);
+		Assert.True(circle.reloadBar.gameObject.activeSelf);
+		Assert.Equal(Color.red, circle.reloadBar.frontBarSp.color);
+		Assert.Equal(Color.red, second.reloadBar.frontBarSp.color);
+		foreach (UISprite fill in new[] { circle.reloadBar.frontBarSp, second.reloadBar.frontBarSp, toggle.primaryWeaponSprite, toggle.secondaryWeaponSprite })
+		{
+			Assert.Equal(0.5f, fill.fillAmount, 2);
+		}
+		Step(0.6f);
+		Assert.Equal("2", circle.ammo.text);
+		Assert.False(circle.reloadBar.gameObject.activeSelf);
+		Assert.Equal(Color.white, circle.ammo.color);
+		Assert.Equal(Color.white, second.reloadBar.frontBarSp.color);
+	}
+
 	[Fact]
 	public void TheTextAdapterSetsAndReadsItsTextMesh()
 	{
