@@ -6,29 +6,6 @@ using Xunit;
 public class CombatTests : EngineTest
 {
 	private const float Frame = 1f / 60f;
-	private readonly List<string> errors = new List<string>();
-
-	// The loop logs what a script throws, so a failing script fails its test here.
-	public CombatTests()
-	{
-		Application.logMessageReceived += Record;
-	}
-
-	private void Record(string _message, string _stack, LogType _type)
-	{
-		if (_type == LogType.Exception || _type == LogType.Error)
-		{
-			errors.Add(_message + _stack);
-		}
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= Record;
-		base.Dispose();
-		Assert.Empty(errors);
-	}
-
 	// Made inactive, so that Awake sees the fields set before the object is switched on. A template
 	// that stays inactive plays the part of a prefab.
 	private static GameObject Make(string _name, Vector3 _position = default(Vector3), Transform _parent = null)

@@ -7,26 +7,6 @@ using Xunit;
 public class DrivingTests : EngineTest
 {
 	private const int FloorLayer = 8;
-	private readonly List<string> errors = new List<string>();
-
-	public DrivingTests()
-	{
-		Application.logMessageReceived += Record;
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= Record;
-		base.Dispose();
-	}
-
-	private void Record(string condition, string stackTrace, LogType type)
-	{
-		if (type == LogType.Error || type == LogType.Exception)
-		{
-			errors.Add(condition);
-		}
-	}
 
 	private static Transform Child(Transform parent, string name, Vector3 localPosition)
 	{
@@ -154,7 +134,6 @@ public class DrivingTests : EngineTest
 		Assert.True(car.transform.forward.x > 0.5f);
 		Assert.True(car.transform.position.x > 0.5f);
 		Assert.True(car.transform.position.y > 0.7f);
-		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -170,7 +149,6 @@ public class DrivingTests : EngineTest
 		Assert.Equal(10f, car.LastFloorHitPoint.y, 3);
 		Assert.Equal(-(car.transform.position.y - 10f), constant.force.y, 2);
 		Assert.True(constant.force.y > -1.5f);
-		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -213,7 +191,6 @@ public class DrivingTests : EngineTest
 		Assert.Equal(0, counter.GetTargetData(ias[0].transform).GetPosition());
 		Assert.Equal(1, counter.GetTargetData(ias[1].transform).GetPosition());
 		Assert.True(counter.GetTargetData(ias[0].transform).circuitOffset < 5f);
-		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -245,7 +222,6 @@ public class DrivingTests : EngineTest
 		racer.position = Vector3.Lerp(circuit.GetPoint(3), circuit.GetPoint(4), 0.5f);
 		Step(1f / 60f);
 		Assert.Equal(new[] { true, false }, warnings);
-		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -282,7 +258,6 @@ public class DrivingTests : EngineTest
 		Assert.Equal(new[] { "intro" }, finished);
 		Assert.False(follow.enabled);
 		Assert.True(Vector3.Angle(go.transform.forward, target.position - go.transform.position) < 3f);
-		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -306,7 +281,6 @@ public class DrivingTests : EngineTest
 		Assert.True(Vector3.Angle(tank.transform.forward, new Vector3((float)System.Math.Sin(0.5f), 0f, Mathf.Cos(0.5f))) < 2f);
 		Assert.Equal(new Vector3(0f, 0f, 5f), tank.CurrentSpeed);
 		Assert.Equal(3f, follow.LasFloorHitInfo.point.y, 3);
-		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -343,7 +317,6 @@ public class DrivingTests : EngineTest
 		Step(1f / 60f);
 		Assert.True(skids.rootParent == null);
 		Assert.True(skids.alives[0] == null);
-		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -364,7 +337,6 @@ public class DrivingTests : EngineTest
 		Step(2f);
 		Assert.True(right.transform.position.x > 0.5f);
 		Assert.True(left.transform.position.x < 19.5f);
-		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -406,6 +378,5 @@ public class DrivingTests : EngineTest
 		Near(new Vector3(0f, 0f, -1f), open.GetDir(3));
 		Assert.Equal(0f, open.GetLength(3));
 		Near(new Vector3(0f, 0f, 1f), open.GetNormal(0));
-		Assert.Empty(errors);
 	}
 }

@@ -18,28 +18,10 @@ public class InterfaceTests : EngineTest
 	{
 	}
 
-	// The engine logs what a message throws; none may throw here.
-	private readonly List<string> errors = new List<string>();
-
-	public InterfaceTests()
-	{
-		Application.logMessageReceived += Record;
-	}
-
-	private void Record(string message, string stackTrace, LogType type)
-	{
-		if (type == LogType.Exception || type == LogType.Error)
-		{
-			errors.Add(message);
-		}
-	}
-
 	public override void Dispose()
 	{
-		Application.logMessageReceived -= Record;
 		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		base.Dispose();
-		Assert.Empty(errors);
 	}
 
 	// An inactive object, so Awake sees the fields set before it is activated, as in a scene load.

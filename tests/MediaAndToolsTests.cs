@@ -5,29 +5,9 @@ using IxvoZo;
 using UnityEngine;
 using Xunit;
 
-// An engine test that fails when a script threw (the engine logs and swallows it), with a builder for
-// scene objects.
+// An engine test with a builder for scene objects.
 public abstract class CheckedEngineTest : EngineTest
 {
-	private readonly List<string> exceptions = new List<string>();
-
-	protected CheckedEngineTest()
-	{
-		Application.logMessageReceived += Record;
-	}
-
-	private void Record(string condition, string stackTrace, LogType type)
-	{
-		if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace);
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= Record;
-		base.Dispose();
-		Assert.Empty(exceptions);
-	}
-
 	// An inactive object with the components; the caller sets fields, then activates it, as a scene load
 	// would.
 	protected static GameObject Make(string name, params Type[] components)
@@ -119,6 +99,9 @@ public class MediaAndToolsTests : CheckedEngineTest
 		EngineLoop.Step(1f / 60f);
 		Assert.Equal(2, failed);
 		Assert.Equal(0, finished);
+		// Showing a video that never came is logged as an error by the manager.
+		Assert.Single(errors);
+		errors.Clear();
 	}
 
 	[Fact]
