@@ -26,6 +26,9 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; private set; }
 
+		// The device's acceleration in g, gravity included.
+		public static Vector3 acceleration { get; private set; }
+
 		// No touch screen here.
 		public static int touchCount
 		{
@@ -109,6 +112,11 @@ namespace UnityEngine
 			mousePosition = position;
 		}
 
+		public static void SetAcceleration(Vector3 value)
+		{
+			acceleration = value;
+		}
+
 		public static void SetAxis(string axisName, float value)
 		{
 			axes[axisName] = value;
@@ -138,6 +146,7 @@ namespace UnityEngine
 			upFrame.Clear();
 			axes.Clear();
 			mousePosition = Vector3.zero;
+			acceleration = Vector3.zero;
 		}
 	}
 }
