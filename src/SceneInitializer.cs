@@ -1,9 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Sets up a race scene and raises OnInitialize once it is ready.
+/// Sets up a race scene and raises OnInitialize once it is ready. The setup itself is in
+/// SceneInitializer.Race.cs; other scenes have no SceneInitializer.
 /// </summary>
-public class SceneInitializer : MonoBehaviour
+public partial class SceneInitializer : MonoBehaviour
 {
 	public delegate void InitializeHandler();
 
