@@ -2602,7 +2602,7 @@ public class GameMode : MonoBehaviour
             myOwner.distanceController.ToggleRandom(true);
         }
 
-        public void SetCameraForState(float _time)
+        public void SetCameraForState(float _time = 0)
         {
             if (myOwner.EnemyVehicle.IsInitialized())
             {

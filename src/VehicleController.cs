@@ -352,6 +352,10 @@ public class VehicleController : IVehicle
     {
         return maxSpeed;
     }
+    // Hit tweens these two by name. No animator parameter for them is named anywhere, so the
+    // wobble is kept here and nothing reads it yet.
+    private float xHitTargetValue;
+    private float yHitTargetValue;
     public void Hit(Vector3 _hitpoint, float force)
     {
         // Only the x and y parts of the hit direction are used, as world-space components.

@@ -69,6 +69,7 @@ namespace UnityEngine
 				}
 				return new Vector3(Wrap360((float)(ex * Mathf.Rad2Deg)), Wrap360((float)(ey * Mathf.Rad2Deg)), Wrap360((float)(ez * Mathf.Rad2Deg)));
 			}
+			set { this = Euler(value); }
 		}
 
 		static float Wrap360(float a)
