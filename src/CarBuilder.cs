@@ -142,10 +142,10 @@ public class CarBuilder : MonoBehaviour
 	/// <summary>
 	/// Builds the car's model under the parent, named after the car, and hands it to _onCreated;
 	/// null when the car or its model is missing. A null name means the equipped car, and a skin
-	/// or colour of -1 the one the car wears in the save (else its default). With _applySkin false
-	/// the model keeps the look of its prefab.
+	/// or colour of -1 the one the car wears in the save (else its default). A showroom car (the
+	/// menu's) stands still: its rigidbodies are kinematic.
 	/// </summary>
-	public IEnumerator CreateCar(Action<GameObject> _onCreated, Transform _parent, string _carName, bool _applySkin, int _skinIndex, int _colorIndex)
+	public IEnumerator CreateCar(Action<GameObject> _onCreated, Transform _parent, string _carName, bool _showroom, int _skinIndex, int _colorIndex)
 	{
 		if (_carName == null)
 			_carName = Blackboard.saveGame.currentCar;
@@ -161,13 +161,15 @@ public class CarBuilder : MonoBehaviour
 		model.transform.parent = _parent;
 		model.transform.localPosition = Vector3.zero;
 		model.transform.localRotation = Quaternion.identity;
-		if (_applySkin)
+		if (_skinIndex == -1)
+			_skinIndex = Blackboard.saveGame.GetEquippedSkin(_carName) != -1 ? Blackboard.saveGame.GetEquippedSkin(_carName) : car.defaultSkin;
+		if (_colorIndex == -1)
+			_colorIndex = Blackboard.saveGame.GetEquippedColor(_carName) != -1 ? Blackboard.saveGame.GetEquippedColor(_carName) : car.defaultColor;
+		ApplySkin(model, car, _skinIndex, _colorIndex);
+		if (_showroom)
 		{
-			if (_skinIndex == -1)
-				_skinIndex = Blackboard.saveGame.GetEquippedSkin(_carName) != -1 ? Blackboard.saveGame.GetEquippedSkin(_carName) : car.defaultSkin;
-			if (_colorIndex == -1)
-				_colorIndex = Blackboard.saveGame.GetEquippedColor(_carName) != -1 ? Blackboard.saveGame.GetEquippedColor(_carName) : car.defaultColor;
-			ApplySkin(model, car, _skinIndex, _colorIndex);
+			foreach (Rigidbody body in model.GetComponentsInChildren<Rigidbody>(true))
+				body.isKinematic = true;
 		}
 		_onCreated(model);
 	}
@@ -185,7 +187,8 @@ public class CarBuilder : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sets again the skin the model wears, as textures are lost when the application resumes.
+	/// Sets again the skin a model built here wears, as textures are lost when the application
+	/// resumes.
 	/// </summary>
 	public void RefreshSkin(GameObject _car)
 	{

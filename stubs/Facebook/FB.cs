@@ -33,6 +33,11 @@ public static class FB
 		Answer(callback, new FBResult(string.Empty, "No network"));
 	}
 
+	public static void API(string query, HttpMethod method, FacebookDelegate callback, UnityEngine.WWWForm formData)
+	{
+		API(query, method, callback);
+	}
+
 	// Posting needs a login, which never happens here, so nothing is shared.
 	public static void Feed(string toId, string link, string linkName, string linkCaption, string linkDescription, string picture, string mediaSource, string actionName, string actionLink, string reference)
 	{

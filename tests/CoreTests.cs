@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The core's classes that build before the rest of the core: the rewarded video offer.
+public class CoreTests : CheckedEngineTest
+{
+	public override void Dispose()
+	{
+		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		base.Dispose();
+	}
+
+	private static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+	}
+
+	[Fact]
+	public void TheVideoOfferAnswersNotWatchedOnceWhenNoVideoComesOrItIsDeclined()
+	{
+		Make("Fyber", typeof(FyberManager)).SetActive(true);
+		GameObject go = Make("Video Offer", typeof(CounterVideoReward));
+		CounterVideoReward offer = go.GetComponent<CounterVideoReward>();
+		GameObject watch = new GameObject("Watch");
+		GameObject cross = new GameObject("Cross");
+		Set(offer, "watchBtn", watch);
+		Set(offer, "crossBtn", cross);
+		go.SetActive(true);
+		Step(0.05f);
+		List<bool> answers = new List<bool>();
+
+		offer.Open(answers.Add);
+		watch.SendMessage("OnClick");
+		Step(0.1f);
+		Assert.Equal(new[] { false }, answers);
+		Assert.False(go.activeSelf);
+
+		offer.Open(answers.Add);
+		cross.SendMessage("OnClick");
+		Step(0.1f);
+		Assert.Equal(new[] { false, false }, answers);
+	}
+}
