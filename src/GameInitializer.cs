@@ -6,7 +6,7 @@ using UnityEngine;
 /// Loads the game variables and picks the active sample while the splash plays, then sets up the
 /// services that use them (GameInitializer.Services.cs). It survives scene loads.
 /// </summary>
-public partial class GameInitializer : MonoBehaviour
+public class GameInitializer : MonoBehaviour
 {
 	public delegate void DownloadProgressHandler(float _percent);
 
@@ -70,7 +70,17 @@ public partial class GameInitializer : MonoBehaviour
 		initialized = true;
 	}
 
-	partial void InitializeServices();
+	/// <summary>
+	/// What the active sample hands to the other services: the shared state and the tracker start
+	/// with it, and its chest table, when it has one, replaces the rewards manager's.
+	/// </summary>
+	private void InitializeServices()
+	{
+		Blackboard.Instance.Initialize();
+		EventTracker.Instance.Initialize(sampleID, Blackboard.Instance.BUNDLE_VERSION);
+		if (GetActiveData().chestRewards.Count > 0)
+			Blackboard.rewardManager.GameVarsOverride(GetActiveData().chestRewards);
+	}
 
 	private void ReportProgress(float _percent)
 	{
