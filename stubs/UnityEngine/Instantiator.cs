@@ -39,6 +39,8 @@ namespace UnityEngine
 					CopyFields(from, (Component)pair.Value, map);
 				}
 			}
+			// The copy is a root of its own, where the original was.
+			copy.transform.SetParent(null, true);
 			if (position.HasValue)
 			{
 				copy.transform.position = position.Value;

@@ -1,0 +1,383 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The garage and the shops: cars, tiers, part upgrades, skins and colours, copilots, the in-app shop and the
+// power-up shop, through the game's own scripts. The menu scene is not written: a test builds the menu
+// script as the scene wakes it (disabled, so that its Start, which builds every screen, is left out) and
+// the screens (FSM states) the job runs on.
+public class GarageTests : CheckedEngineTest
+{
+	private class Host : MonoBehaviour {}
+
+	// The celebration after a purchase, a camera show, is left out.
+	private class NoCelebration : MainMenu.CarBoughtState
+	{
+		public override void Init() {}
+		public override void Enter(Hashtable _parameters) {}
+		public override void Exit(FSM.FSMState _nextState) {}
+	}
+
+	protected const string PACK = "com.game.coins1";
+	protected const string TANK = "com.game.tank";
+
+	protected MainMenu menu;
+	protected NotificationController notes;
+	protected UpgradeCarController upgrades;
+
+	public override void Dispose()
+	{
+		// The window stack is static; the windows a test left open are gone with the engine.
+		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		base.Dispose();
+	}
+
+	protected static DRSaveGame StartGame()
+	{
+		new GameObject("Splash").AddComponent<Host>().StartCoroutine(GameInitializer.Instance.Initialize());
+		for (int i = 0; i < 10 && !GameInitializer.Instance.initialized; i++) EngineLoop.Step(1f / 60f);
+		Assert.True(GameInitializer.Instance.initialized);
+		return Blackboard.saveGame;
+	}
+
+	protected static DRSaveGame WithCar(string car)
+	{
+		DRSaveGame save = StartGame();
+		save.BuyCar(car);
+		save.EquipCar(car);
+		return save;
+	}
+
+	// What the scene gives a script: each of its empty object, transform and component fields (but
+	// windows and state machines) gets a child of that name holding it, with a widget for the menu's
+	// fades; a component made so gets its own fields filled the same way.
+	protected static void Fill(object target, Transform parent, int depth = 0)
+	{
+		for (Type t = target.GetType(); t != null && t.Assembly == typeof(MainMenu).Assembly; t = t.BaseType)
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				Type type = f.FieldType;
+				bool scene = f.IsPublic ? !f.IsDefined(typeof(NonSerializedAttribute), false) : f.IsDefined(typeof(SerializeField), false);
+				bool component = typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !typeof(DRWindow).IsAssignableFrom(type) && type != typeof(FSM);
+				if (!scene || !(component || type == typeof(GameObject)) || f.GetValue(target) as UnityEngine.Object != null)
+					continue;
+				GameObject go = Make(f.Name);
+				go.transform.parent = parent;
+				if (!typeof(UIRect).IsAssignableFrom(type)) go.AddComponent<UIWidget>();
+				Component c = type == typeof(GameObject) || type == typeof(Transform) ? go.transform : go.AddComponent(type);
+				if (depth < 2) Fill(c, go.transform, depth + 1);
+				f.SetValue(target, type == typeof(GameObject) ? go : (object)c);
+				go.SetActive(true);
+			}
+		}
+	}
+
+	// An object with the components, their scene fields filled; under a parent it is active (and
+	// wakes with its parent), else inactive.
+	protected static GameObject Build(string name, Transform parent, params Type[] components)
+	{
+		GameObject go = Make(name, components);
+		go.transform.parent = parent;
+		foreach (Type type in components) Fill(go.GetComponent(type), go.transform);
+		if (parent != null) go.SetActive(true);
+		return go;
+	}
+
+	protected static void Set(object target, string field, object value)
+	{
+		Field(target, field).SetValue(target, value);
+	}
+
+	protected static T Get<T>(object target, string field)
+	{
+		return (T)Field(target, field).GetValue(target);
+	}
+
+	private static FieldInfo Field(object target, string name)
+	{
+		for (Type t = target.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			if (f != null) return f;
+		}
+		throw new ArgumentException(name);
+	}
+
+	protected static void Click(GameObject button)
+	{
+		button.SendMessage("OnClick");
+	}
+
+	// The menu scene's script with the parts it looks up on waking: the camera rig and the music player.
+	protected static MainMenu Menu()
+	{
+		GameObject rig = Make("Camera Rig", typeof(MenuCameraController), typeof(MenuCameraTraveller), typeof(OrbitalCamera), typeof(CamNoise), typeof(CameraFade));
+		MenuCameraController cameras = rig.GetComponent<MenuCameraController>();
+		cameras.traveller = rig.GetComponent<MenuCameraTraveller>();
+		cameras.orbital = rig.GetComponent<OrbitalCamera>();
+		cameras.noise = rig.GetComponent<CamNoise>();
+		cameras.fade = rig.GetComponent<CameraFade>();
+		GameObject cam = new GameObject("Main Camera", typeof(Camera));
+		cam.tag = "MainCamera";
+		cam.transform.parent = rig.transform;
+		cameras.cam = cam.GetComponent<Camera>();
+		rig.SetActive(true);
+		Make("Music", typeof(AudioSource), typeof(MusicManager)).SetActive(true);
+		GameObject tutorial = Make("Tutorial", typeof(TutorialManager));
+		tutorial.SetActive(true);
+		tutorial.GetComponent<TutorialManager>().activeStage = TutorialManager.Stages.ENDED;
+		GameObject go = Build("Menu", null, typeof(MainMenu));
+		MainMenu menu = go.GetComponent<MainMenu>();
+		menu.enabled = false;
+		menu.lowerBar.gameObject.AddComponent<HOTweenPosition>().Setup(Vector3.zero, Vector3.down * 400f, Holoville.HOTween.EaseType.Linear, 0.5f);
+		go.SetActive(true);
+		menu.Fsm = FSM.CreateFSM(menu);
+		return menu;
+	}
+
+	protected T Popup<T>(params Type[] more) where T : DRWindow
+	{
+		List<Type> types = new List<Type> { typeof(T) };
+		types.AddRange(more);
+		return Build(typeof(T).Name, menu.transform, types.ToArray()).GetComponent<T>();
+	}
+
+	// A scroll view with its grid, as the screens' button lists are laid out.
+	private static GameObject Grid(Transform screen, out UIScrollView view)
+	{
+		view = Build("Scroll", screen, typeof(UIScrollView), typeof(UIWidget)).GetComponent<UIScrollView>();
+		return Build("Grid", view.transform, typeof(UIWrapContent), typeof(UICenterOnChild));
+	}
+
+	// The garage: the menu with its car, upgrade and customize screens, their popups, the notifications
+	// bar and one car model for every car.
+	protected void Garage()
+	{
+		menu = Menu();
+		GameObject prefabs = Make("Prefabs");
+		GameObject model = Build("Car", prefabs.transform, typeof(MeshRenderer), typeof(MenuCarConfiguration));
+		model.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		MenuCarConfiguration config = model.GetComponent<MenuCarConfiguration>();
+		foreach (string part in new[] { "carInfo", "weapon1Info", "weapon2Info" })
+		{
+			Set(config, part, new MenuCarConfiguration.Detail { transform = model.transform, normalCar = new MenuCarConfiguration.Detail.Offsets(), specialCar = new MenuCarConfiguration.Detail.Offsets() });
+		}
+		foreach (CarBuilder.GarageCar car in Blackboard.carBuilder.cars) car.carPrefab = model;
+		notes = Build("Notifications", menu.transform, typeof(NotificationController)).GetComponent<NotificationController>();
+		menu.infoPopup = Popup<InfoPopup>();
+		menu.buyUsingOtherMoneyPopup = Popup<BuyUsingOtherMoneyPopup>();
+		menu.upgradeTierPopup = Popup<UpgradeTierPopup>();
+
+		GameObject screen = Build("Select Car", menu.transform);
+		MainMenu.SelectCarState cars = new MainMenu.SelectCarState();
+		GameObject grid = Grid(screen.transform, out cars.scrollView);
+		cars.carBtnPrefab = Build("Car Btn", grid.transform, typeof(LowerButton), typeof(OfferButton));
+		Build("Car Name Lbl", cars.carBtnPrefab.transform, typeof(UILabel));
+		Fill(cars, screen.transform);
+		foreach (GameObject tab in new[] { cars.carTabBtn, cars.weapon1TabBtn, cars.weapon2TabBtn }) tab.AddComponent<UITransformFollower>();
+		menu.selectCarState = cars;
+
+		screen = Build("Upgrade", menu.transform, typeof(UpgradeCarController), typeof(UIGrid));
+		MainMenu.UpgradeCarState upgrade = new MainMenu.UpgradeCarState();
+		upgrades = screen.GetComponent<UpgradeCarController>();
+		List<UpgradeCarController.SpecObj> specs = new List<UpgradeCarController.SpecObj>();
+		foreach (CarSpecs.SpecType type in new[] { CarSpecs.SpecType.PRIMARY_WEAPON, CarSpecs.SpecType.ENGINE })
+		{
+			GameObject button = Build(type + " Btn", screen.transform, typeof(SpecButton), typeof(LowerButton), typeof(OfferButton), typeof(UpgradeAvailability));
+			button.GetComponent<SpecButton>().specType = type;
+			specs.Add(new UpgradeCarController.SpecObj { type = type, button = button, spriteName = type.ToString() });
+		}
+		upgrades.specObjs = specs.ToArray();
+		Set(upgrade, "upgradeCarController", upgrades);
+		Set(upgrade, "upgradeNowPopup", Popup<UpgradeNowPopup>());
+		upgrade.upgradeCopilotBtn = Build("Copilot Btn", screen.transform, typeof(LowerButton));
+		Fill(upgrade, screen.transform);
+		menu.upgradeCarState = upgrade;
+
+		screen = Build("Customize", menu.transform);
+		MainMenu.CustomizeCarState customize = new MainMenu.CustomizeCarState();
+		UIScrollView view;
+		grid = Grid(screen.transform, out view);
+		Set(customize, "scrollView", view);
+		customize.skinBtns = new List<LowerButton>();
+		List<SkinColorButton> colors = new List<SkinColorButton>();
+		for (int i = 0; i < 4; i++)
+		{
+			customize.skinBtns.Add(Build("Skin " + i + " Btn", grid.transform, typeof(LowerButton), typeof(OfferButton)).GetComponent<LowerButton>());
+			colors.Add(Build("Color " + i + " Btn", screen.transform, typeof(SkinColorButton)).GetComponent<SkinColorButton>());
+		}
+		customize.colorBtns = colors.ToArray();
+		Fill(customize, screen.transform);
+		menu.customizeCarState = customize;
+		menu.carBoughtState = new NoCelebration();
+		EngineLoop.Step(1f / 60f);
+		menu.Fsm.AddFSMState(cars, upgrade, customize, menu.carBoughtState);
+	}
+
+	protected GameObject CarButton(string car)
+	{
+		return menu.selectCarState.carBtns.Find(b => b.name == car);
+	}
+
+	// The in-app shop of the menu, with a coin pack and the fuel tank, its window, restore button and
+	// message.
+	protected static DRBravoShop Shop()
+	{
+		GameObject go = Make("Shop", typeof(DRBravoShop));
+		DRBravoShop shop = go.GetComponent<DRBravoShop>();
+		shop.items = new[] { Product("_shopItem_0", PACK), Product("FuelUpgrade", TANK) };
+		GameObject window = Make("Window", typeof(BravoShopPopUp));
+		window.transform.parent = go.transform;
+		shop.popUp = window.GetComponent<BravoShopPopUp>();
+		shop.popUp.closeButton = Build("Close", window.transform, typeof(UIEventListener)).GetComponent<UIEventListener>();
+		GameObject restore = Build("Restore", window.transform, typeof(UIEventListener), typeof(BravoShopRestoreButton));
+		shop.restoreButton = restore.GetComponent<BravoShopRestoreButton>();
+		shop.restoreButton.restoreButton = restore.GetComponent<UIEventListener>();
+		shop.messagePopUp = Build("Message", go.transform, typeof(BravoShopMessagePopUp)).GetComponent<BravoShopMessagePopUp>();
+		go.SetActive(true);
+		return shop;
+	}
+
+	private static BravoShopItem Product(string name, string id)
+	{
+		BravoShopItem item = Make(name, typeof(BravoShopItem)).GetComponent<BravoShopItem>();
+		item.inGameItemName = name;
+		item.googleProductId = id;
+		item.consumable = name != "FuelUpgrade";
+		return item;
+	}
+
+	private static Task<TaskTypes> Delivery(CarSpecs.SpecType type)
+	{
+		return Blackboard.taskManager.GetFirstActiveTask(Blackboard.carBuilder.FindCar(Blackboard.saveGame.currentCar), (TaskTypes)(int)type);
+	}
+
+	// ---- cars ----
+
+	[Fact]
+	public void BuyingACarWithCashAddsItToTheOwnedCarsAndEquipsIt()
+	{
+		DRSaveGame save = StartGame();
+		Garage();
+		menu.Fsm.ChangeState(menu.selectCarState);
+		Click(CarButton("roadster"));
+		Step(0.6f);
+		Assert.Equal("roadster", menu.GetCar().name);
+		Assert.Equal("5,000", Get<UILabel>(menu.selectCarState, "cashLbl").text);
+		Assert.Equal("50", Get<UILabel>(menu.selectCarState, "goldLbl").text);
+
+		Click(menu.selectCarState.leftBtn);
+		Assert.Equal(95000, save.cash);
+		Assert.Equal(new[] { "roadster" }, save.cars);
+		Assert.Equal("roadster", save.currentCar);
+		Assert.Same(menu.carBoughtState, menu.Fsm.GetCurrentState());
+	}
+
+	// ---- part upgrades ----
+
+	[Fact]
+	public void APaidUpgradeIsDeliveredWhenItsTimeHasPassedAndAnnounced()
+	{
+		DRSaveGame save = WithCar("roadster");
+		Garage();
+		menu.Fsm.ChangeState(menu.upgradeCarState);
+		Step(0.6f);
+		Assert.Equal("1,000", Get<UILabel>(upgrades, "cashBtnLbl").text);
+		Assert.Equal("10:00", Get<UILabel>(upgrades, "cashDeliveryLbl").text);
+
+		Click(upgrades.cashBtn);
+		Assert.Equal(99000, save.cash);
+		Task<TaskTypes> task = Delivery(CarSpecs.SpecType.PRIMARY_WEAPON);
+		Assert.InRange(task.GetRemainingSeconds(), 599f, 600f);
+		Step(1f);
+		Assert.True(Get<GameObject>(upgrades, "bottomDeliveryInfoGrp").activeSelf);
+		Assert.False(Get<GameObject>(upgrades, "bottomBtnsGrp").activeSelf);
+		Assert.Equal(0, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
+
+		task.endTime = DateTime.UtcNow.Ticks - 1;
+		Step(0.1f);
+		Assert.Equal(1, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
+		Assert.Null(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON));
+		Assert.True(notes.gameObject.activeSelf);
+		Assert.Equal("Roadster", Get<UILabel>(notes, "upperLbl").text);
+		Assert.Equal("_PRIMARY_WEAPON_UPGRADED", Get<UILabel>(notes, "detailsLbl").text);
+		Step(1f);
+		Assert.Equal("2,500", Get<UILabel>(upgrades, "cashBtnLbl").text);
+	}
+
+	[Fact]
+	public void UpgradeNowPaysGoldAndTheVideoWithNoAdLeavesTheTimer()
+	{
+		DRSaveGame save = WithCar("roadster");
+		save.ModifyMoney(10, false);
+		GameObject fyber = Make("Fyber", typeof(FyberManager));
+		fyber.SetActive(true);
+		Garage();
+		menu.Fsm.ChangeState(menu.upgradeCarState);
+		Click(upgrades.cashBtn);
+		Assert.Equal("3", upgrades.upgradeNowPriceLbl.text);
+
+		Click(upgrades.reduceTimeBtn);
+		Assert.Equal("Loading", Get<UILabel>(menu.infoPopup, "descLbl").text);
+		Assert.True(menu.infoPopup.gameObject.activeSelf);
+		Step(0.1f);
+		Assert.False(menu.infoPopup.gameObject.activeSelf);
+		Assert.InRange(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON).GetRemainingSeconds(), 599f, 600f);
+
+		Click(upgrades.upgradeNowBtn);
+		Assert.Equal(7, save.gold);
+		Assert.Equal(1, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
+		Assert.Null(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON));
+		fyber.SetActive(false);
+	}
+
+	[Fact]
+	public void ADeliveryRunsOnAcrossARestartAndEndsOnlyWhenItsTimeHasPassed()
+	{
+		WithCar("roadster");
+		Garage();
+		menu.Fsm.ChangeState(menu.upgradeCarState);
+		Click(upgrades.cashBtn);
+		EngineLoop.Reset();
+		DRSaveGame save = StartGame();
+		Task<TaskTypes> task = Delivery(CarSpecs.SpecType.PRIMARY_WEAPON);
+		Assert.InRange(task.GetRemainingSeconds(), 598f, 600f);
+		Step(1f);
+		Assert.Equal(0, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
+		task.endTime = DateTime.UtcNow.Ticks - 1;
+		Step(0.1f);
+		Assert.Equal(1, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
+		EngineLoop.Reset();
+		Assert.Equal(1, StartGame().GetSpecsLevels()["PRIMARY_WEAPON"]);
+		Assert.Null(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON));
+	}
+
+	[Fact]
+	public void ShortOfMoneyTheUpgradeIsPaidWithTheOtherMoneyOrOpensTheShop()
+	{
+		DRSaveGame save = WithCar("roadster");
+		Blackboard.Instance.ModifyMoney(-save.cash, true);
+		save.ModifyMoney(12, false);
+		DRBravoShop shop = Shop();
+		Garage();
+		menu.Fsm.ChangeState(menu.upgradeCarState);
+		Click(upgrades.cashBtn);
+		Assert.True(menu.buyUsingOtherMoneyPopup.gameObject.activeSelf);
+		Assert.Null(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON));
+		Click(Get<GameObject>(menu.buyUsingOtherMoneyPopup, "buyBtn"));
+		Assert.Equal(2, save.gold);
+		// Gold pays for the gold delivery time, none at level 1.
+		Step(0.1f);
+		Assert.Equal(1, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
+
+		Click(upgrades.goldBtn);
+		Assert.True(shop.IsOpen);
+		Assert.Equal("Buy Upgrade", shop.ContextWhereOpened);
+		Assert.Null(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON));
+		Assert.Equal(2, save.gold);
+	}
+}
