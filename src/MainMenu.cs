@@ -1281,6 +1281,7 @@ public class MainMenu : MonoBehaviour
 			UIEventListener.Get(leftBtn).onClick += OnLeftBtnTouch;
 			UIEventListener.Get(rightBtn).onClick += OnRightBtnTouch;
 			UIEventListener.Get(upgradeTierButton).onClick += OnUpgradeTierButton;
+			UIEventListener.Get(rightLbl.gameObject).onClick += OnFloatingButtonTouch;
 			for(int i = 0; i < carBtns.Count; i++) {
 				UIEventListener.Get(carBtns[i]).onClick += OnSelectCarTouch;
 				carBtns[i].GetComponent<LowerButton>().SelectBtn(IsCarSelected(carBtns[i].name), true);
@@ -1321,6 +1322,7 @@ public class MainMenu : MonoBehaviour
 			UIEventListener.Get(leftBtn).onClick -= OnLeftBtnTouch;
 			UIEventListener.Get(rightBtn).onClick -= OnRightBtnTouch;
 			UIEventListener.Get(upgradeTierButton).onClick -= OnUpgradeTierButton;
+			UIEventListener.Get(rightLbl.gameObject).onClick -= OnFloatingButtonTouch;
 			
 			for(int i = 0; i < carBtns.Count; i++) {
 				UIEventListener.Get(carBtns[i]).onClick -= OnSelectCarTouch;
@@ -2494,7 +2496,7 @@ public class MainMenu : MonoBehaviour
 				int _currentCount = _car.skinsCount;
 				int _skinBtnsCount = skinBtns.Count;
 				for (int i = _currentCount; i < _skinBtnsCount; i++) {
-					DestroyImmediate(skinBtns[_currentCount].gameObject);
+					DestroyImmediate(skinBtns[i].gameObject);
 				}
 				skinBtns.RemoveRange(_currentCount, _skinBtnsCount - _currentCount);
 			}

@@ -157,7 +157,6 @@ public class GarageTests : CheckedEngineTest
 	// bar and one car model for every car.
 	protected void Garage()
 	{
-		menu = Menu();
 		GameObject prefabs = Make("Prefabs");
 		GameObject model = Build("Car", prefabs.transform, typeof(MeshRenderer), typeof(MenuCarConfiguration));
 		model.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
@@ -167,6 +166,7 @@ public class GarageTests : CheckedEngineTest
 			Set(config, part, new MenuCarConfiguration.Detail { transform = model.transform, normalCar = new MenuCarConfiguration.Detail.Offsets(), specialCar = new MenuCarConfiguration.Detail.Offsets() });
 		}
 		foreach (CarBuilder.GarageCar car in Blackboard.carBuilder.cars) car.carPrefab = model;
+		menu = Menu();
 		notes = Build("Notifications", menu.transform, typeof(NotificationController)).GetComponent<NotificationController>();
 		menu.infoPopup = Popup<InfoPopup>();
 		menu.buyUsingOtherMoneyPopup = Popup<BuyUsingOtherMoneyPopup>();
@@ -277,6 +277,108 @@ public class GarageTests : CheckedEngineTest
 		Assert.Same(menu.carBoughtState, menu.Fsm.GetCurrentState());
 	}
 
+	[Fact]
+	public void ACarIsBoughtWithGoldAtItsOfferOrWithTheOtherMoneyAndRefusedWithoutEnough()
+	{
+		DRSaveGame save = StartGame();
+		save.ModifyMoney(150, false);
+		save.StartNewCampaign("Campaign");
+		save.UnlockNextSeason("Campaign");
+		DRBravoShop shop = Shop();
+		Garage();
+		menu.Fsm.ChangeState(menu.selectCarState);
+		Click(CarButton("brawler"));
+		Step(0.6f);
+		Assert.Equal("112", Get<UILabel>(menu.selectCarState, "goldLbl").text);
+		Assert.Equal("150", Get<UILabel>(menu.selectCarState, "prevGoldLbl").text);
+		Click(menu.selectCarState.rightBtn);
+		Assert.Equal(38, save.gold);
+		Assert.Equal("brawler", save.currentCar);
+		Assert.False(save.isOfferAvailable("CAR_brawler_NONE"));
+
+		Blackboard.Instance.ModifyMoney(5000 - save.cash, true);
+		menu.Fsm.ChangeState(menu.selectCarState);
+		Click(CarButton("roadster"));
+		Step(0.6f);
+		Click(menu.selectCarState.rightBtn);
+		Assert.False(save.IsCarOwned("roadster"));
+		Click(Get<GameObject>(menu.buyUsingOtherMoneyPopup, "buyBtn"));
+		Assert.Equal(0, save.cash);
+		Assert.Equal("roadster", save.currentCar);
+
+		menu.Fsm.ChangeState(menu.selectCarState);
+		Click(CarButton("warden"));
+		Step(0.6f);
+		Click(menu.selectCarState.leftBtn);
+		Assert.Equal("Buy Car", shop.ContextWhereOpened);
+		Assert.False(save.IsCarOwned("warden"));
+		Assert.Equal(38, save.gold);
+	}
+
+	[Fact]
+	public void AFreeCarTicketBuysTheCarWithoutMoneyAndAnOwnedCarIsOnlySelected()
+	{
+		DRSaveGame save = WithCar("roadster");
+		save.freeCars = 1;
+		Garage();
+		menu.Fsm.ChangeState(menu.selectCarState);
+		Step(0.6f);
+		Click(CarButton("brawler"));
+		Step(0.6f);
+		UILabel floating = Get<UILabel>(menu.selectCarState, "rightLbl");
+		Assert.Equal("_FREE_CAR", floating.text);
+		Assert.False(menu.selectCarState.leftBtn.activeSelf);
+		Click(floating.gameObject);
+		Assert.Equal(0, save.freeCars);
+		Assert.Equal(100000, save.cash);
+		Assert.Equal("brawler", save.currentCar);
+
+		menu.Fsm.ChangeState(menu.selectCarState);
+		Click(CarButton("roadster"));
+		Step(0.6f);
+		Assert.Equal("_SELECT", floating.text);
+		Click(floating.gameObject);
+		Assert.Equal("roadster", save.currentCar);
+		Assert.Equal(new[] { "roadster", "brawler" }, save.cars);
+		Assert.Same(menu.selectCarState, menu.Fsm.GetCurrentState());
+	}
+
+	[Fact]
+	public void TheTierUpgradeIsBoughtFromTheUpgradeScreenAndResetsTheParts()
+	{
+		DRSaveGame save = WithCar("roadster");
+		save.carsUpgrades["roadster"]["ENGINE"] = 2;
+		save.StartNewCampaign("Campaign");
+		save.UnlockNextSeason("Campaign");
+		Blackboard.Instance.ModifyMoney(10000 - save.cash, true);
+		save.ModifyMoney(200, false);
+		DRBravoShop shop = Shop();
+		Garage();
+		menu.Fsm.ChangeState(menu.upgradeCarState);
+		Step(0.6f);
+		Assert.True(upgrades.upgradeTierBtn.activeSelf);
+		UpgradeTierPopup tier = (UpgradeTierPopup)menu.upgradeTierPopup;
+		Click(upgrades.upgradeTierBtn);
+		Assert.Equal("20,000", Get<UILabel>(tier, "cashLbl").text);
+		Click(Get<GameObject>(tier, "cashBtn"));
+		Assert.False(tier.gameObject.activeSelf);
+		Assert.Equal("Buy Upgrade", shop.ContextWhereOpened);
+		Assert.Equal(0, save.GetCarTier());
+
+		shop.Close(null);
+		Click(upgrades.upgradeTierBtn);
+		Click(Get<GameObject>(tier, "goldBtn"));
+		Assert.Equal(0, save.gold);
+		Assert.Equal(1, save.GetCarTier());
+		Assert.Equal(0, save.GetSpecsLevels()["ENGINE"]);
+		Assert.Equal(200, save.GetCarValue());
+		Step(0.6f);
+		Assert.Equal("1,000", Get<UILabel>(upgrades, "cashBtnLbl").text);
+		// The last tier has no next one to buy.
+		save.carTiers["roadster"] = 4;
+		Assert.False(tier.Setup("roadster", menu));
+	}
+
 	// ---- part upgrades ----
 
 	[Fact]
@@ -379,5 +481,76 @@ public class GarageTests : CheckedEngineTest
 		Assert.Equal("Buy Upgrade", shop.ContextWhereOpened);
 		Assert.Null(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON));
 		Assert.Equal(2, save.gold);
+	}
+
+	// ---- skins and colours ----
+
+	private Color CarColor()
+	{
+		return menu.GetCar().GetComponent<MeshRenderer>().sharedMaterial.color;
+	}
+
+	[Fact]
+	public void BuyingASkinAndThenAColourForItEquipsThem()
+	{
+		DRSaveGame save = WithCar("roadster");
+		Garage();
+		MainMenu.CustomizeCarState customize = menu.customizeCarState;
+		// One button for each of the car's two skins is left.
+		Assert.Equal(2, Get<UIScrollView>(customize, "scrollView").transform.GetChild(0).childCount);
+		menu.Fsm.ChangeState(customize);
+		Step(0.6f);
+		Click(customize.skinBtns[1].gameObject);
+		Step(0.6f);
+		Assert.Equal(Blackboard.carBuilder.GetSkinColors("roadster", 1)[0], CarColor());
+		Assert.Equal("1,600", Get<UILabel>(customize, "cashLbl").text);
+		Assert.Equal("2,000", Get<UILabel>(customize, "prevCashLbl").text);
+
+		Click(customize.cashBtn);
+		Assert.Equal(98400, save.cash);
+		Assert.True(save.IsSkinOwned("roadster", 1));
+		Assert.Equal(1, save.GetEquippedSkin());
+		Assert.False(save.isOfferAvailable("CAR_SKIN_roadster_SKIN_1"));
+		Assert.Same(menu.carBoughtState, menu.Fsm.GetCurrentState());
+
+		menu.Fsm.ChangeState(customize);
+		Click(customize.colorBtns[2].gameObject);
+		Step(0.6f);
+		Assert.Equal(Blackboard.carBuilder.GetSkinColors("roadster", 1)[2], CarColor());
+		Assert.True(Get<GameObject>(customize, "buyButtonsGrp").activeSelf);
+		Assert.Equal("500", Get<UILabel>(customize, "cashLbl").text);
+		Click(customize.cashBtn);
+		Assert.Equal(97900, save.cash);
+		Assert.True(save.IsColorOwned("roadster", 1, 2));
+		Assert.Equal(2, save.GetEquippedColor());
+	}
+
+	[Fact]
+	public void AFreeColourTicketBuysAColourAndAnOwnedOneIsOnlyEquipped()
+	{
+		DRSaveGame save = WithCar("roadster");
+		save.freeColors = 1;
+		save.ForceOwnColor("roadster", 0, 1);
+		Garage();
+		MainMenu.CustomizeCarState customize = menu.customizeCarState;
+		menu.Fsm.ChangeState(customize);
+		Click(customize.colorBtns[3].gameObject);
+		Step(0.6f);
+		Assert.Equal("_FREE_COLOR", Get<UILabel>(customize, "floatingButtonLbl").text);
+		Click(customize.floatingBtn);
+		Assert.Equal(0, save.freeColors);
+		Assert.Equal(100000, save.cash);
+		Assert.True(save.IsColorOwned("roadster", 0, 3));
+		Assert.Equal(3, save.GetEquippedColor());
+
+		menu.Fsm.ChangeState(customize);
+		Click(customize.colorBtns[1].gameObject);
+		Step(0.6f);
+		Assert.Equal("_SELECT", Get<UILabel>(customize, "floatingButtonLbl").text);
+		Assert.False(Get<GameObject>(customize, "buyButtonsGrp").activeSelf);
+		Click(customize.floatingBtn);
+		Assert.Equal(1, save.GetEquippedColor());
+		Assert.Equal(100000, save.cash);
+		Assert.Same(customize, menu.Fsm.GetCurrentState());
 	}
 }
