@@ -52,9 +52,9 @@ public class GarageTests : CheckedEngineTest
 	}
 
 	// What the scene gives a script: each of its empty object, transform and component fields (but
-	// windows and state machines) gets a child of that name holding it, with a widget for the menu's
-	// fades; a component made so gets its own fields filled the same way.
-	protected static void Fill(object target, Transform parent, int depth = 0)
+	// windows and state machines), or only the named ones, gets a child of that name holding it, with a
+	// widget for the menu's fades; a component made so gets its own fields filled the same way.
+	protected static void Fill(object target, Transform parent, int depth = 0, params string[] only)
 	{
 		for (Type t = target.GetType(); t != null && t.Assembly == typeof(MainMenu).Assembly; t = t.BaseType)
 		{
@@ -63,7 +63,7 @@ public class GarageTests : CheckedEngineTest
 				Type type = f.FieldType;
 				bool scene = f.IsPublic ? !f.IsDefined(typeof(NonSerializedAttribute), false) : f.IsDefined(typeof(SerializeField), false);
 				bool component = typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !typeof(DRWindow).IsAssignableFrom(type) && type != typeof(FSM);
-				if (!scene || !(component || type == typeof(GameObject)) || f.GetValue(target) as UnityEngine.Object != null)
+				if (!scene || !(component || type == typeof(GameObject)) || f.GetValue(target) as UnityEngine.Object != null || only.Length > 0 && Array.IndexOf(only, f.Name) < 0)
 					continue;
 				GameObject go = Make(f.Name);
 				go.transform.parent = parent;
@@ -127,9 +127,7 @@ public class GarageTests : CheckedEngineTest
 		cameras.cam = cam.GetComponent<Camera>();
 		rig.SetActive(true);
 		Make("Music", typeof(AudioSource), typeof(MusicManager)).SetActive(true);
-		GameObject tutorial = Make("Tutorial", typeof(TutorialManager));
-		tutorial.SetActive(true);
-		tutorial.GetComponent<TutorialManager>().activeStage = TutorialManager.Stages.ENDED;
+		Tutorial();
 		GameObject go = Build("Menu", null, typeof(MainMenu));
 		MainMenu menu = go.GetComponent<MainMenu>();
 		menu.enabled = false;
@@ -137,6 +135,14 @@ public class GarageTests : CheckedEngineTest
 		go.SetActive(true);
 		menu.Fsm = FSM.CreateFSM(menu);
 		return menu;
+	}
+
+	// The tutorial, passed.
+	protected static void Tutorial()
+	{
+		GameObject tutorial = Make("Tutorial", typeof(TutorialManager));
+		tutorial.SetActive(true);
+		tutorial.GetComponent<TutorialManager>().activeStage = TutorialManager.Stages.ENDED;
 	}
 
 	protected T Popup<T>(params Type[] more) where T : DRWindow
@@ -216,6 +222,30 @@ public class GarageTests : CheckedEngineTest
 		menu.carBoughtState = new NoCelebration();
 		EngineLoop.Step(1f / 60f);
 		menu.Fsm.AddFSMState(cars, upgrade, customize, menu.carBoughtState);
+	}
+
+	// The copilot screen: a button per copilot, the hire and weapon tabs and the bars.
+	protected MainMenu.SelectCopilotState Copilots()
+	{
+		GameObject screen = Make("Copilots");
+		screen.transform.parent = menu.transform;
+		MainMenu.SelectCopilotState copilots = new MainMenu.SelectCopilotState();
+		UIScrollView view;
+		GameObject grid = Grid(screen.transform, out view);
+		Set(copilots, "scrollView", view);
+		GameObject button = Build("Copilot Btn", grid.transform, typeof(LowerButton));
+		Build("Copilot Name Lbl", button.transform, typeof(UILabel));
+		Set(copilots, "copilotBtnPrefab", button);
+		copilots.copilotTab = Build("Copilot Tab", screen.transform, typeof(DoubleSpriteButton));
+		copilots.weapon1Tab = Build("Weapon 1 Tab", screen.transform, typeof(DoubleSpriteButton));
+		copilots.weapon2Tab = Build("Weapon 2 Tab", screen.transform, typeof(DoubleSpriteButton));
+		copilots.weapon1Glow = Build("Weapon 1 Glow", screen.transform, typeof(TweenAlpha));
+		copilots.weapon2Glow = Build("Weapon 2 Glow", screen.transform, typeof(TweenAlpha));
+		Fill(copilots, screen.transform);
+		screen.SetActive(true);
+		menu.selectCopilotState = copilots;
+		menu.Fsm.AddFSMState(copilots);
+		return copilots;
 	}
 
 	protected GameObject CarButton(string car)
@@ -552,5 +582,183 @@ public class GarageTests : CheckedEngineTest
 		Assert.Equal(1, save.GetEquippedColor());
 		Assert.Equal(100000, save.cash);
 		Assert.Same(customize, menu.Fsm.GetCurrentState());
+	}
+
+	// ---- copilots ----
+
+	[Fact]
+	public void AHiredCopilotsContractEndsAfterItsTimeWithItsNotification()
+	{
+		DRSaveGame save = WithCar("roadster");
+		save.freeCopilots = 0;
+		Garage();
+		MainMenu.SelectCopilotState copilots = Copilots();
+		menu.Fsm.ChangeState(copilots);
+		Click(copilots.copilotBtns[1]);
+		Step(0.6f);
+		Assert.Equal("Gunner", menu.GetCopilotController().name);
+		Assert.Equal("6,000", Get<UILabel>(copilots, "cashPriceLbl").text);
+		Click(copilots.cashBtn);
+		Assert.Equal(94000, save.cash);
+		Assert.Equal(1, save.copilotIndex);
+		Task<TaskTypes> contract = Blackboard.taskManager.GetFirstActiveTask(Blackboard.copilotManager.GetCopilot(1), TaskTypes.COPILOT_CONTRACT);
+		Assert.InRange(contract.GetRemainingSeconds(), Blackboard.SECONDS_IN_A_DAY - 1, Blackboard.SECONDS_IN_A_DAY);
+		Step(0.6f);
+		Assert.Equal("1d 00:00:00", Get<UILabel>(copilots, "hiredTimeLbl").text);
+
+		contract.endTime = DateTime.UtcNow.Ticks - 1;
+		Step(0.1f);
+		Assert.Equal(save.copilotsArray[save.defaultCopilotArrayIndex], save.copilotIndex);
+		Assert.Equal("Gunner", Get<UILabel>(notes, "upperLbl").text);
+		Assert.Equal("_CONTRACT_ENDED", Get<UILabel>(notes, "detailsLbl").text);
+	}
+
+	[Fact]
+	public void AHiredCopilotsWeaponIsUpgradedLevelByLevelAtItsLevelsPrices()
+	{
+		DRSaveGame save = WithCar("roadster");
+		Blackboard.Instance.SelectCopilot(1);
+		save.copilotsWeaponLevels["1"][0] = 3;
+		Blackboard.Instance.ModifyMoney(6000 - save.cash, true);
+		DRBravoShop shop = Shop();
+		Garage();
+		MainMenu.SelectCopilotState copilots = Copilots();
+		menu.Fsm.ChangeState(copilots);
+		Step(0.6f);
+		Assert.Equal("4,000", Get<UILabel>(copilots, "cashPriceLbl").text);
+		Click(copilots.cashBtn);
+		Assert.Equal(4, save.GetCopilotWeaponLevels(1)[0]);
+		Assert.Equal(2000, save.cash);
+		Assert.Equal("8,000", Get<UILabel>(copilots, "cashPriceLbl").text);
+		Assert.Equal(Mathf.FloorToInt(45 * 1.5f), Blackboard.copilotManager.GetCopilot(1).weapon1.GetWeaponSpecValue(CopilotWeaponSpecs.SpecType.DAMAGE_PER_SECOND, 4));
+
+		Click(copilots.cashBtn);
+		Assert.Equal("Upgrade Copilot Weapon", shop.ContextWhereOpened);
+		Assert.Equal(4, save.GetCopilotWeaponLevels(1)[0]);
+		save.ModifyMoney(80, false);
+		Click(copilots.goldBtn);
+		Assert.Equal(5, save.GetCopilotWeaponLevels(1)[0]);
+		Step(0.6f);
+		Assert.Equal(0, save.gold);
+		Assert.False(copilots.cashBtn.activeSelf);
+		Assert.False(copilots.goldBtn.activeSelf);
+	}
+
+	// ---- the in-app shop ----
+
+	[Fact]
+	public void AnUnpaidPurchaseGrantsNothingAndAnApprovedOneGrantsThePackOrTheTank()
+	{
+		DRSaveGame save = StartGame();
+		DRBravoShop shop = Shop();
+		Billing.Store.ListProduct(PACK, "0,99", "EUR");
+		Billing.Store.ListProduct(TANK, "1,99", "EUR");
+		EngineLoop.Step(1f / 60f);
+		BravoShopItem pack = shop.GetItem("_shopItem_0");
+		BravoShopItem tank = shop.GetItem("FuelUpgrade");
+		Assert.Equal(100, pack.RewardQuantity);
+		shop.Buy(pack);
+		shop.Buy(tank);
+		Step(0.1f);
+		Assert.Equal("_PURCHASE_FAILED", shop.messagePopUp.messageText.text);
+		Assert.Equal(0, save.gold);
+		Assert.Equal(Blackboard.DEFAULT_FUEL_AMOUNT, save.maxFuel);
+
+		Billing.Store.ApproveNextPurchase(PACK);
+		shop.Buy(pack);
+		Billing.Store.ApproveNextPurchase(TANK);
+		shop.Buy(tank);
+		Step(0.1f);
+		Assert.Equal("_PURCHASE_DONE", shop.messagePopUp.messageText.text);
+		Assert.Equal(100, save.gold);
+		Assert.Equal(Blackboard.MAX_FUEL_AMOUNT, save.maxFuel);
+		Assert.Equal(Blackboard.MAX_FUEL_AMOUNT, save.fuel);
+		EngineLoop.Reset();
+		Assert.Equal(100, StartGame().gold);
+	}
+
+	// ---- the power-up shop ----
+
+	// The race's part the shop before a race needs: the race camera, the game mode, three power-ups
+	// (the X-ray one with its screen effect) and the HUD with the shop of three rows.
+	private PowerUpsShop PowerUpShop()
+	{
+		Tutorial();
+		GameObject cam = Make("Race Camera", typeof(Camera), typeof(CameraController));
+		cam.GetComponent<CameraController>().enabled = false;
+		cam.SetActive(true);
+		GameObject race = Make("Race", typeof(GameMode), typeof(DRScoreSystem));
+		race.GetComponent<GameMode>().enabled = false;
+		race.SetActive(true);
+		GameObject screen = Make("Screen", typeof(IxvoZo.ScreenResolutionChanger));
+		screen.GetComponent<IxvoZo.ScreenResolutionChanger>().renderMaterial = new Material((Shader)null);
+		screen.SetActive(true);
+		GameObject powerUps = Make("PowerUps", typeof(PowerUpXRay), typeof(PowerUpArmorPlates), typeof(PowerUpExtraAmmo));
+		powerUps.GetComponent<PowerUpXRay>().nameKey = "X Ray";
+		powerUps.GetComponent<PowerUpXRay>().xrayMaterial = new Material((Shader)null);
+		powerUps.SetActive(true);
+		GameObject go = Make("HUD", typeof(DRHud));
+		DRHud hud = go.GetComponent<DRHud>();
+		hud.enabled = false;
+		GameObject shopGo = Make("PowerUps Shop", typeof(PowerUpsShop));
+		shopGo.transform.parent = go.transform;
+		PowerUpsShop shop = shopGo.GetComponent<PowerUpsShop>();
+		List<PowerUpItemShop> rows = new List<PowerUpItemShop>();
+		for (int i = 0; i < 3; i++) rows.Add(Build("Row " + i, shopGo.transform, typeof(PowerUpItemShop)).GetComponent<PowerUpItemShop>());
+		shop.powerUpItems = rows.ToArray();
+		Fill(shop, shopGo.transform);
+		shopGo.SetActive(true);
+		hud.powerUpShop = shop;
+		hud.powerUpButton = Build("PowerUp Btn", go.transform, typeof(UIButton), typeof(UISprite)).GetComponent<UIButton>();
+		hud.powerUpReload = Build("Reload", hud.powerUpButton.transform, typeof(PowerUpReload)).GetComponent<PowerUpReload>();
+		Fill(hud, go.transform, 0, "pauseWindow", "endGameWindow", "tutorialTapHere", "weakPartRight", "weakPartLeft", "skipBulletTime");
+		go.SetActive(true);
+		DRHud.Instance.TogglePowerUpsShop(true);
+		Step(0.7f);
+		return shop;
+	}
+
+	private static PowerUpItemShop Row(PowerUpsShop shop, string name)
+	{
+		return Array.Find(shop.powerUpItems, r => r.namePowerUp.text == name);
+	}
+
+	[Fact]
+	public void APowerUpIsBoughtBeforeARaceWithCashGoldOrAFreeToken()
+	{
+		DRSaveGame save = StartGame();
+		PowerUpsShop shop = PowerUpShop();
+		PowerUpItemShop xray = Row(shop, "X Ray");
+		Assert.Equal("1000", xray.costSoft.text);
+		Assert.Equal("100000", shop.mySoftCoins.text);
+		Click(xray.btnCoin.gameObject);
+		Assert.Equal(99000, save.cash);
+		Assert.Equal("X Ray", GameMode.Instance.AvailablePowerUp.nameKey);
+		Step(1.5f);
+		Assert.False(shop.gameObject.activeSelf);
+
+		// The next race: no gold buys nothing, two gold buy it.
+		EngineLoop.Reset();
+		save = StartGame();
+		shop = PowerUpShop();
+		Click(Row(shop, "X Ray").btnHard.gameObject);
+		Assert.Null(GameMode.Instance.AvailablePowerUp);
+		Assert.True(shop.gameObject.activeSelf);
+		save.ModifyMoney(2, false);
+		Click(Row(shop, "X Ray").btnHard.gameObject);
+		Assert.Equal(0, save.gold);
+		Assert.Equal(99000, save.cash);
+		Assert.Equal("X Ray", GameMode.Instance.AvailablePowerUp.nameKey);
+
+		save.freePowerUps = 1;
+		Blackboard.Instance.Save();
+		EngineLoop.Reset();
+		save = StartGame();
+		shop = PowerUpShop();
+		Assert.False(Row(shop, "X Ray").btnCoin.gameObject.activeSelf);
+		Click(Row(shop, "X Ray").btnFree.gameObject);
+		Assert.Equal(0, save.freePowerUps);
+		Assert.Equal(99000, save.cash);
+		Assert.Equal("X Ray", GameMode.Instance.AvailablePowerUp.nameKey);
 	}
 }
