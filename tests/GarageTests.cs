@@ -427,6 +427,7 @@ public class GarageTests : CheckedEngineTest
 		Assert.InRange(task.GetRemainingSeconds(), 599f, 600f);
 		Step(1f);
 		Assert.True(Get<GameObject>(upgrades, "bottomDeliveryInfoGrp").activeSelf);
+		Assert.Equal("_deliveryTime : [b]10:00[-]", Get<UILabel>(upgrades, "realDeliveryLbl").text);
 		Assert.False(Get<GameObject>(upgrades, "bottomBtnsGrp").activeSelf);
 		Assert.Equal(0, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
 
@@ -442,16 +443,75 @@ public class GarageTests : CheckedEngineTest
 	}
 
 	[Fact]
+	public void TwoDeliveriesEndingTogetherAreAnnouncedOneAfterTheOther()
+	{
+		WithCar("roadster");
+		Garage();
+		menu.Fsm.ChangeState(menu.upgradeCarState);
+		Click(upgrades.cashBtn);
+		Click(upgrades.specObjs[1].button);
+		Click(upgrades.cashBtn);
+		Delivery(CarSpecs.SpecType.PRIMARY_WEAPON).endTime = DateTime.UtcNow.Ticks - 2;
+		Delivery(CarSpecs.SpecType.ENGINE).endTime = DateTime.UtcNow.Ticks - 1;
+		Step(0.1f);
+		UILabel details = Get<UILabel>(notes, "detailsLbl");
+		Assert.Equal("_PRIMARY_WEAPON_UPGRADED", details.text);
+		Step(4.1f);
+		Assert.Equal("_ENGINE_UPGRADED", details.text);
+		Step(4.1f);
+		Assert.False(notes.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ThePartsPricesAndWaitingTimesGoByLevelUpToTheFifth()
+	{
+		DRSaveGame save = WithCar("roadster");
+		CarSpecs specs = Blackboard.carBuilder.FindCar("roadster").specs;
+		CarSpecs.UpgradingSpec rifle = specs.GetSpec(CarSpecs.SpecType.PRIMARY_WEAPON);
+		int[] cash = new int[5], gold = new int[5], cashWait = new int[5], goldWait = new int[5];
+		for (int level = 1; level <= 5; level++)
+		{
+			cash[level - 1] = rifle.GetSpecPrice(true, level);
+			gold[level - 1] = rifle.GetSpecPrice(false, level);
+			cashWait[level - 1] = rifle.GetWaitingTime(true, level);
+			goldWait[level - 1] = rifle.GetWaitingTime(false, level);
+		}
+		Assert.Equal(new[] { 1000, 2500, 5000, 10000, 20000 }, cash);
+		Assert.Equal(new[] { 10, 25, 50, 100, 200 }, gold);
+		Assert.Equal(new[] { 600, 1800, 3600, 7200, 14400 }, cashWait);
+		Assert.Equal(new[] { 0, 60, 120, 300, 600 }, goldWait);
+		Assert.Equal(0, rifle.GetSpecPrice(true, 6));
+		Assert.Contains("Requested Spec type level 6!", errors[0]);
+		errors.Clear();
+		// Every level adds 5 to the car's value, 100 at tier 1.
+		Assert.Equal(100, save.GetCarValue());
+		Assert.Equal(105, save.GetUpgradedSpecCarValue(CarSpecs.SpecType.PRIMARY_WEAPON));
+
+		save.carsUpgrades["roadster"]["PRIMARY_WEAPON"] = 5;
+		Garage();
+		menu.Fsm.ChangeState(menu.upgradeCarState);
+		Step(0.6f);
+		Assert.True(Get<GameObject>(upgrades, "leftMaxLvlReachedGrp").activeSelf);
+		Assert.False(Get<GameObject>(upgrades, "rightNotMaxLvlReachedGrp").activeSelf);
+		Assert.Equal("125", Get<UILabel>(upgrades, "currentCarLvlLbl").text);
+	}
+
+	[Fact]
 	public void UpgradeNowPaysGoldAndTheVideoWithNoAdLeavesTheTimer()
 	{
 		DRSaveGame save = WithCar("roadster");
-		save.ModifyMoney(10, false);
 		GameObject fyber = Make("Fyber", typeof(FyberManager));
 		fyber.SetActive(true);
+		DRBravoShop shop = Shop();
 		Garage();
 		menu.Fsm.ChangeState(menu.upgradeCarState);
 		Click(upgrades.cashBtn);
 		Assert.Equal("3", upgrades.upgradeNowPriceLbl.text);
+		Click(upgrades.upgradeNowBtn);
+		Assert.Equal("Upgrade QuickComplete", shop.ContextWhereOpened);
+		Assert.NotNull(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON));
+		shop.Close(null);
+		save.ModifyMoney(10, false);
 
 		Click(upgrades.reduceTimeBtn);
 		Assert.Equal("Loading", Get<UILabel>(menu.infoPopup, "descLbl").text);
@@ -481,6 +541,11 @@ public class GarageTests : CheckedEngineTest
 		Step(1f);
 		Assert.Equal(0, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
 		task.endTime = DateTime.UtcNow.Ticks - 1;
+		// A race holds the tasks until it ends.
+		Blackboard.Instance.TasksFreezeToggle(true);
+		Step(0.1f);
+		Assert.Equal(0, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
+		Blackboard.Instance.TasksFreezeToggle(false);
 		Step(0.1f);
 		Assert.Equal(1, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
 		EngineLoop.Reset();
@@ -591,12 +656,14 @@ public class GarageTests : CheckedEngineTest
 	{
 		DRSaveGame save = WithCar("roadster");
 		save.freeCopilots = 0;
+		save.ModifyCopilotAffinity(2500, 1);
 		Garage();
 		MainMenu.SelectCopilotState copilots = Copilots();
 		menu.Fsm.ChangeState(copilots);
 		Click(copilots.copilotBtns[1]);
 		Step(0.6f);
 		Assert.Equal("Gunner", menu.GetCopilotController().name);
+		Assert.Equal("25%", Get<UILabel>(copilots, "affinityLbl").text);
 		Assert.Equal("6,000", Get<UILabel>(copilots, "cashPriceLbl").text);
 		Click(copilots.cashBtn);
 		Assert.Equal(94000, save.cash);
@@ -611,6 +678,15 @@ public class GarageTests : CheckedEngineTest
 		Assert.Equal(save.copilotsArray[save.defaultCopilotArrayIndex], save.copilotIndex);
 		Assert.Equal("Gunner", Get<UILabel>(notes, "upperLbl").text);
 		Assert.Equal("_CONTRACT_ENDED", Get<UILabel>(notes, "detailsLbl").text);
+
+		save.freeCopilots = 1;
+		Click(copilots.copilotBtns[2]);
+		Step(0.6f);
+		Assert.False(copilots.cashBtn.activeSelf);
+		Click(copilots.freeCopilotBtn);
+		Assert.Equal(0, save.freeCopilots);
+		Assert.Equal(94000, save.cash);
+		Assert.Equal(2, save.copilotIndex);
 	}
 
 	[Fact]
