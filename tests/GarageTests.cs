@@ -11,7 +11,7 @@ using Xunit;
 // the screens (FSM states) the job runs on.
 public class GarageTests : CheckedEngineTest
 {
-	private class Host : MonoBehaviour {}
+	private class Splash : MonoBehaviour {}
 
 	// The celebration after a purchase, a camera show, is left out.
 	private class NoCelebration : MainMenu.CarBoughtState
@@ -21,12 +21,12 @@ public class GarageTests : CheckedEngineTest
 		public override void Exit(FSM.FSMState _nextState) {}
 	}
 
-	protected const string PACK = "com.game.coins1";
-	protected const string TANK = "com.game.tank";
+	private const string PACK = "com.game.coins1";
+	private const string TANK = "com.game.tank";
 
-	protected MainMenu menu;
-	protected NotificationController notes;
-	protected UpgradeCarController upgrades;
+	private MainMenu menu;
+	private NotificationController notes;
+	private UpgradeCarController upgrades;
 
 	public override void Dispose()
 	{
@@ -35,15 +35,15 @@ public class GarageTests : CheckedEngineTest
 		base.Dispose();
 	}
 
-	protected static DRSaveGame StartGame()
+	private static DRSaveGame StartGame()
 	{
-		new GameObject("Splash").AddComponent<Host>().StartCoroutine(GameInitializer.Instance.Initialize());
+		new GameObject("Splash").AddComponent<Splash>().StartCoroutine(GameInitializer.Instance.Initialize());
 		for (int i = 0; i < 10 && !GameInitializer.Instance.initialized; i++) EngineLoop.Step(1f / 60f);
 		Assert.True(GameInitializer.Instance.initialized);
 		return Blackboard.saveGame;
 	}
 
-	protected static DRSaveGame WithCar(string car)
+	private static DRSaveGame WithCar(string car)
 	{
 		DRSaveGame save = StartGame();
 		save.BuyCar(car);
@@ -54,7 +54,7 @@ public class GarageTests : CheckedEngineTest
 	// What the scene gives a script: each of its empty object, transform and component fields (but
 	// windows and state machines), or only the named ones, gets a child of that name holding it, with a
 	// widget for the menu's fades; a component made so gets its own fields filled the same way.
-	protected static void Fill(object target, Transform parent, int depth = 0, params string[] only)
+	private static void Fill(object target, Transform parent, int depth = 0, params string[] only)
 	{
 		for (Type t = target.GetType(); t != null && t.Assembly == typeof(MainMenu).Assembly; t = t.BaseType)
 		{
@@ -78,7 +78,7 @@ public class GarageTests : CheckedEngineTest
 
 	// An object with the components, their scene fields filled; under a parent it is active (and
 	// wakes with its parent), else inactive.
-	protected static GameObject Build(string name, Transform parent, params Type[] components)
+	private static GameObject Build(string name, Transform parent, params Type[] components)
 	{
 		GameObject go = Make(name, components);
 		go.transform.parent = parent;
@@ -87,12 +87,12 @@ public class GarageTests : CheckedEngineTest
 		return go;
 	}
 
-	protected static void Set(object target, string field, object value)
+	private static void Set(object target, string field, object value)
 	{
 		Field(target, field).SetValue(target, value);
 	}
 
-	protected static T Get<T>(object target, string field)
+	private static T Get<T>(object target, string field)
 	{
 		return (T)Field(target, field).GetValue(target);
 	}
@@ -107,13 +107,14 @@ public class GarageTests : CheckedEngineTest
 		throw new ArgumentException(name);
 	}
 
-	protected static void Click(GameObject button)
+	private static void Click(GameObject button)
 	{
 		button.SendMessage("OnClick");
 	}
 
-	// The menu scene's script with the parts it looks up on waking: the camera rig and the music player.
-	protected static MainMenu Menu()
+	// The menu scene's script with the parts it looks up on waking: the camera rig, the music player and
+	// the tutorial.
+	private static MainMenu Menu()
 	{
 		GameObject rig = Make("Camera Rig", typeof(MenuCameraController), typeof(MenuCameraTraveller), typeof(OrbitalCamera), typeof(CamNoise), typeof(CameraFade));
 		MenuCameraController cameras = rig.GetComponent<MenuCameraController>();
@@ -131,6 +132,7 @@ public class GarageTests : CheckedEngineTest
 		GameObject go = Build("Menu", null, typeof(MainMenu));
 		MainMenu menu = go.GetComponent<MainMenu>();
 		menu.enabled = false;
+		// The lower bar's slide, which Start sets up.
 		menu.lowerBar.gameObject.AddComponent<HOTweenPosition>().Setup(Vector3.zero, Vector3.down * 400f, Holoville.HOTween.EaseType.Linear, 0.5f);
 		go.SetActive(true);
 		menu.Fsm = FSM.CreateFSM(menu);
@@ -138,18 +140,16 @@ public class GarageTests : CheckedEngineTest
 	}
 
 	// The tutorial, passed.
-	protected static void Tutorial()
+	private static void Tutorial()
 	{
 		GameObject tutorial = Make("Tutorial", typeof(TutorialManager));
 		tutorial.SetActive(true);
 		tutorial.GetComponent<TutorialManager>().activeStage = TutorialManager.Stages.ENDED;
 	}
 
-	protected T Popup<T>(params Type[] more) where T : DRWindow
+	private T Popup<T>() where T : DRWindow
 	{
-		List<Type> types = new List<Type> { typeof(T) };
-		types.AddRange(more);
-		return Build(typeof(T).Name, menu.transform, types.ToArray()).GetComponent<T>();
+		return Build(typeof(T).Name, menu.transform, typeof(T)).GetComponent<T>();
 	}
 
 	// A scroll view with its grid, as the screens' button lists are laid out.
@@ -161,7 +161,7 @@ public class GarageTests : CheckedEngineTest
 
 	// The garage: the menu with its car, upgrade and customize screens, their popups, the notifications
 	// bar and one car model for every car.
-	protected void Garage()
+	private void Garage()
 	{
 		GameObject prefabs = Make("Prefabs");
 		GameObject model = Build("Car", prefabs.transform, typeof(MeshRenderer), typeof(MenuCarConfiguration));
@@ -225,7 +225,7 @@ public class GarageTests : CheckedEngineTest
 	}
 
 	// The copilot screen: a button per copilot, the hire and weapon tabs and the bars.
-	protected MainMenu.SelectCopilotState Copilots()
+	private MainMenu.SelectCopilotState Copilots()
 	{
 		GameObject screen = Make("Copilots");
 		screen.transform.parent = menu.transform;
@@ -248,14 +248,14 @@ public class GarageTests : CheckedEngineTest
 		return copilots;
 	}
 
-	protected GameObject CarButton(string car)
+	private GameObject CarButton(string car)
 	{
 		return menu.selectCarState.carBtns.Find(b => b.name == car);
 	}
 
 	// The in-app shop of the menu, with a coin pack and the fuel tank, its window, restore button and
 	// message.
-	protected static DRBravoShop Shop()
+	private static DRBravoShop Shop()
 	{
 		GameObject go = Make("Shop", typeof(DRBravoShop));
 		DRBravoShop shop = go.GetComponent<DRBravoShop>();
