@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK's FB (the SDK and the network are not here): never logged in; a login
 // reports that it was cancelled and every Graph call fails, each answer coming on the next frame.
 using Facebook;
+using UnityEngine;
 
 public static class FB
 {
@@ -33,7 +34,7 @@ public static class FB
 		Answer(callback, new FBResult(string.Empty, "No network"));
 	}
 
-	public static void API(string query, HttpMethod method, FacebookDelegate callback, UnityEngine.WWWForm formData)
+	public static void API(string query, HttpMethod method, FacebookDelegate callback, WWWForm formData)
 	{
 		API(query, method, callback);
 	}
@@ -47,7 +48,7 @@ public static class FB
 	{
 		if (callback != null)
 		{
-			FacebookCallbacks.Post(delegate { callback(result); });
+			EngineLoop.NextFrame(delegate { callback(result); });
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace FyberPlugin
 
 		internal static void NoAd(AdFormat format)
 		{
-			FyberCallbacks.Post(delegate
+			EngineLoop.NextFrame(delegate
 			{
 				if (AdNotAvailable != null)
 				{
@@ -31,43 +31,13 @@ namespace FyberPlugin
 
 		internal static void NoCurrency(VirtualCurrencyErrorResponse error)
 		{
-			FyberCallbacks.Post(delegate
+			EngineLoop.NextFrame(delegate
 			{
 				if (VirtualCurrencyError != null)
 				{
 					VirtualCurrencyError(error);
 				}
 			});
-		}
-	}
-
-	// The object the SDK's answers come through: runs them on the next frame.
-	internal class FyberCallbacks : MonoBehaviour
-	{
-		private static FyberCallbacks instance;
-
-		private readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
-
-		internal static void Post(Action answer)
-		{
-			if (instance == null)
-			{
-				GameObject go = new GameObject("FyberCallbacks");
-				DontDestroyOnLoad(go);
-				instance = go.AddComponent<FyberCallbacks>();
-			}
-			instance.pending.Add(new KeyValuePair<int, Action>(Time.frameCount, answer));
-		}
-
-		private void Update()
-		{
-			int frame = Time.frameCount;
-			List<KeyValuePair<int, Action>> due = pending.FindAll(p => p.Key < frame);
-			pending.RemoveAll(p => p.Key < frame);
-			foreach (KeyValuePair<int, Action> p in due)
-			{
-				p.Value();
-			}
 		}
 	}
 }

@@ -24,7 +24,6 @@ namespace Billing
 
 		private readonly Dictionary<string, StoreProduct> products = new Dictionary<string, StoreProduct>();
 		private string approvedProductId;
-		private readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
 
 		// The products of these ids that the store lists, with their price text and currency.
 		public static void QueryProducts(string[] _productIds, ProductsAnswer _answer)
@@ -38,7 +37,7 @@ namespace Billing
 					found.Add(product);
 				}
 			}
-			Post(() => _answer(found.ToArray()));
+			EngineLoop.NextFrame(() => _answer(found.ToArray()));
 		}
 
 		public static void Purchase(string _productId, PurchaseAnswer _answer)
@@ -48,12 +47,12 @@ namespace Billing
 			{
 				instance.approvedProductId = null;
 			}
-			Post(() => _answer(paid, paid ? "receipt:" + _productId : null, paid ? "signature:" + _productId : null));
+			EngineLoop.NextFrame(() => _answer(paid, paid ? "receipt:" + _productId : null, paid ? "signature:" + _productId : null));
 		}
 
 		public static void Restore(RestoreAnswer _answer)
 		{
-			Post(() => _answer(new string[0]));
+			EngineLoop.NextFrame(() => _answer(new string[0]));
 		}
 
 		// ---- the stand-in's own setters, for tests (not the service's API); gone with EngineLoop.Reset ----
@@ -78,22 +77,6 @@ namespace Billing
 				instance = go.AddComponent<Store>();
 			}
 			return instance;
-		}
-
-		private static void Post(Action _answer)
-		{
-			Get().pending.Add(new KeyValuePair<int, Action>(Time.frameCount, _answer));
-		}
-
-		private void Update()
-		{
-			int frame = Time.frameCount;
-			List<KeyValuePair<int, Action>> due = pending.FindAll(p => p.Key < frame);
-			pending.RemoveAll(p => p.Key < frame);
-			foreach (KeyValuePair<int, Action> p in due)
-			{
-				p.Value();
-			}
 		}
 	}
 }

@@ -38,6 +38,7 @@ namespace UnityEngine
 		private static readonly List<Object> destroyQueue = new List<Object>();
 		private static readonly List<TimedDestroy> timedDestroys = new List<TimedDestroy>();
 		private static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+		private static readonly List<KeyValuePair<int, Action>> nextFrame = new List<KeyValuePair<int, Action>>();
 		private static string pendingScene;
 		private static AsyncOperation pendingOperation;
 		private static float fixedAccumulator;
@@ -68,6 +69,7 @@ namespace UnityEngine
 				Time.inFixedStep = false;
 			}
 			CallAll("Update");
+			RunNextFrame();
 			RunInvokes();
 			ResumeCoroutines(Phase.Update);
 			Holoville.HOTween.HOTween.EngineStep(Time.deltaTime, Time.unscaledDeltaTime);
@@ -91,6 +93,7 @@ namespace UnityEngine
 			destroyQueue.Clear();
 			timedDestroys.Clear();
 			scenes.Clear();
+			nextFrame.Clear();
 			pendingScene = null;
 			pendingOperation = null;
 			fixedAccumulator = 0f;
@@ -531,6 +534,26 @@ namespace UnityEngine
 				{
 					Advance(c);
 				}
+			}
+		}
+
+		// ---- answers of outside services ----
+
+		// Runs the action in the next frame, after the scripts' Update: how the stand-ins of outside
+		// services (stores, SDKs) answer, as the real ones answer later, not within the call.
+		internal static void NextFrame(Action action)
+		{
+			nextFrame.Add(new KeyValuePair<int, Action>(Time.frameCount, action));
+		}
+
+		private static void RunNextFrame()
+		{
+			int frame = Time.frameCount;
+			List<KeyValuePair<int, Action>> due = nextFrame.FindAll(p => p.Key < frame);
+			nextFrame.RemoveAll(p => p.Key < frame);
+			foreach (KeyValuePair<int, Action> p in due)
+			{
+				p.Value();
 			}
 		}
 
