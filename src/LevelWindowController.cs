@@ -20,6 +20,7 @@ public class LevelWindowController : MonoBehaviour {
 	// ----------------------------------------
     private List<GameObject> particlesArray;    
     private int prevLevel;
+    private int newLevel;
     private float prevExpPercent;
 
 	// ----------------------------------------
@@ -74,6 +75,7 @@ public class LevelWindowController : MonoBehaviour {
         // Level up!
         if(this.prevLevel != _newLevel) {
             this.prevExpPercent = _expPercent;
+            this.newLevel = _newLevel;
             _expPercent = 1;
         }
 
@@ -116,7 +118,7 @@ public class LevelWindowController : MonoBehaviour {
             expBarSp.fillAmount = 0;
             // Reuses the animated path; if the level still differs another full bar runs, one per
             // level gained.
-            OnExpEarned(this.prevExpPercent, this.prevLevel);
+            OnExpEarned(this.prevExpPercent, this.newLevel);
         }        
     }
 

@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The profile and the economy — the save, money, fuel, experience, the daily reward, chests and offers —
+// through the program's start-up (GameInitializer, as the splash runs it) and the windows the menu scene
+// gives them.
+public class ProfileTests : CheckedEngineTest
+{
+	private class Host : MonoBehaviour
+	{
+	}
+
+	public override void Dispose()
+	{
+		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		base.Dispose();
+	}
+
+	private static DRSaveGame Boot()
+	{
+		new GameObject("Host").AddComponent<Host>().StartCoroutine(GameInitializer.Instance.Initialize());
+		for (int i = 0; i < 10 && !GameInitializer.Instance.initialized; i++) EngineLoop.Step(1f / 60f);
+		Assert.True(GameInitializer.Instance.initialized);
+		return Blackboard.saveGame;
+	}
+
+	// The player closes the game and starts it again with the same data folder.
+	private static DRSaveGame Restart()
+	{
+		Blackboard.Instance.gameObject.SendMessage("OnApplicationQuit");
+		EngineLoop.Reset();
+		DRSaveGame save = Boot();
+		Step(1f / 60f);
+		return save;
+	}
+
+	// A field as the scene would have serialized it, private ones too.
+	private static void Set(object target, string field, object value)
+	{
+		for (Type t = target.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			if (f != null)
+			{
+				f.SetValue(target, value);
+				return;
+			}
+		}
+		throw new MissingFieldException(field);
+	}
+
+	private static T Widget<T>(string name, Component parent = null) where T : Component
+	{
+		T widget = new GameObject(name).AddComponent<T>();
+		if (parent != null) widget.transform.parent = parent.transform;
+		return widget;
+	}
+
+	// A window of the menu scene: built inactive with its fields, then shown once, so that its Start
+	// hides it until it is opened.
+	private static T Window<T>(params object[] fields) where T : DRWindow
+	{
+		GameObject go = Make(typeof(T).Name, typeof(T));
+		T window = go.GetComponent<T>();
+		for (int i = 0; i < fields.Length; i += 2) Set(window, (string)fields[i], fields[i + 1]);
+		go.SetActive(true);
+		Step(1f / 60f);
+		return window;
+	}
+
+	private static Task<TaskTypes> FuelTask()
+	{
+		List<Task<TaskTypes>> tasks = Blackboard.taskManager.GetActiveTasks(TaskTypes.FUEL);
+		return tasks.Count == 0 ? null : tasks[0];
+	}
+
+	// As if _seconds had passed since the task started.
+	private static void Age(Task<TaskTypes> _task, int _seconds)
+	{
+		_task.endTime -= TimeSpan.TicksPerSecond * _seconds;
+	}
+
+	[Fact]
+	public void TheProfileIsWrittenToTheDataFolderAndReadBackAtTheNextStart()
+	{
+		DRSaveGame save = Boot();
+		Assert.Equal(new[] { 1, 100000, 0, 5, 5 }, new[] { save.level, save.cash, save.gold, save.fuel, save.maxFuel });
+		Assert.Empty(save.cars);
+
+		save.ForceOwnCar("brawler");
+		save.EquipCar("brawler");
+		Blackboard.taskManager.CreateTask(Blackboard.carBuilder.GetCar("brawler"), 0, TaskTypes.ARMOR, null, false);
+		Blackboard.Instance.ModifyMoney(-4000, true);
+		Blackboard.Instance.ModifyMoney(30);
+		save.AddExp(25000);
+		save.StartNewCampaign("Campaign");
+		save.IncreaseSeasonMissionLevel("Campaign");
+		save.tutorialStage = 7;
+		Step(0.05f);
+		Assert.True(File.Exists(Path.Combine(dataDir, "DRSaveGame.json")));
+
+		DRSaveGame loaded = Restart();
+		Assert.NotSame(save, loaded);
+		Assert.Equal(new[] { 2, 96000, 30, 5000, 7 }, new[] { loaded.level, loaded.cash, loaded.gold, loaded.experience, loaded.tutorialStage });
+		Assert.Equal(new[] { "brawler" }, loaded.cars);
+		Assert.Equal("brawler", loaded.currentCar);
+		Assert.Equal(1, loaded.GetSpecsLevels()["ARMOR"]);
+		Assert.Equal(1, loaded.GetNextSeasonMissionLevel("Campaign"));
+		Assert.Equal(save.copilotsArray, loaded.copilotsArray);
+	}
+
+	[Fact]
+	public void AnUnreadableProfileIsReportedAndANewOneStarts()
+	{
+		File.WriteAllText(Path.Combine(dataDir, "DRSaveGame.json"), "{\"cash\": ");
+		DRSaveGame save = Boot();
+		Assert.Contains(errors, e => e.StartsWith("Save file"));
+		errors.Clear();
+		Assert.Equal(100000, save.cash);
+	}
+
+	[Fact]
+	public void MoneyGoesUpAndDownAndTheMoneyWindowShowsIt()
+	{
+		DRSaveGame save = Boot();
+		GameObject go = Make("Money", typeof(MoneyWindowController));
+		MoneyWindowController window = go.GetComponent<MoneyWindowController>();
+		UILabel cash = Widget<UILabel>("Cash", window);
+		UILabel gold = Widget<UILabel>("Gold", window);
+		Set(window, "cashLbl", cash);
+		Set(window, "goldLbl", gold);
+		Set(window, "spendCashParticles", new GameObject("Cash Fx"));
+		Set(window, "spendGoldParticles", new GameObject("Gold Fx"));
+		go.SetActive(true);
+		List<string> changes = new List<string>();
+		save.onMoneyChange += (old, now, isCash, discount) => changes.Add((isCash ? "cash " : "gold ") + old + ">" + now);
+		Step(1f / 60f);
+		Assert.Equal("100,000", cash.text);
+		Assert.Equal("0", gold.text);
+
+		Blackboard.Instance.ModifyMoney(50);
+		Assert.True(Blackboard.Instance.BuyIfMoneyIsEnough(30, false));
+		Assert.False(Blackboard.Instance.BuyIfMoneyIsEnough(-30, false));
+		Assert.True(Blackboard.Instance.BuyIfMoneyIsEnough(-2500, true, 25f));
+		Assert.Equal(new[] { "gold 0>50", "gold 50>20", "cash 100000>97500" }, changes);
+		Assert.Equal("20", gold.text);
+		Assert.Equal("97,500", cash.text);
+		Assert.Equal(new[] { 20, 2530, 50 }, new[] { save.gold, save.cashSpent + save.goldSpent, save.goldEarned });
+		Assert.Equal(1, gold.transform.childCount);
+		Assert.Equal(1, cash.transform.childCount);
+		Step(2.1f);
+		Assert.Equal(0, gold.transform.childCount + cash.transform.childCount);
+	}
+
+	[Fact]
+	public void TheOtherMoneyPopupChargesTheOtherCurrencyOnBuyAndNothingOnTheCross()
+	{
+		DRSaveGame save = Boot();
+		Blackboard.Instance.ModifyMoney(40);
+		GameObject buy = new GameObject("Buy");
+		GameObject cross = new GameObject("Cross");
+		BuyUsingOtherMoneyPopup popup = Window<BuyUsingOtherMoneyPopup>("titleLbl", Widget<UILabel>("Title"), "descLbl", Widget<UILabel>("Desc"),
+			"priceLbl", Widget<UILabel>("Price"), "cashSp", Widget<UISprite>("Cash"), "goldSp", Widget<UISprite>("Gold"), "buyBtn", buy, "crossBtn", cross);
+		int bought = 0;
+
+		popup.Setup(false, 25, 2500, 0f, "UPGRADE", () => bought++);
+		popup.Open();
+		cross.SendMessage("OnClick");
+		Assert.False(popup.gameObject.activeSelf);
+		popup.Open();
+		buy.SendMessage("OnClick");
+		Assert.Equal(1, bought);
+		Assert.Equal(new[] { 15, 100000 }, new[] { save.gold, save.cash });
+		Assert.False(popup.gameObject.activeSelf);
+	}
+
+	private static FuelWindowController FuelWindow(out UISprite[] bars, out UILabel time)
+	{
+		GameObject go = Make("Fuel", typeof(FuelWindowController));
+		FuelWindowController window = go.GetComponent<FuelWindowController>();
+		bars = new UISprite[Blackboard.MAX_FUEL_AMOUNT];
+		for (int i = 0; i < bars.Length; i++) bars[i] = Widget<UISprite>("Bar" + i, window);
+		time = Widget<UILabel>("Time", window);
+		Set(window, "fuelBars", bars);
+		Set(window, "timeLabel", time);
+		Set(window, "fuelWindow", go.AddComponent<UISprite>());
+		Set(window, "fuelDecreaseParticles", new GameObject("Fx"));
+		go.SetActive(true);
+		Step(1f / 60f);
+		return window;
+	}
+
+	private static int Lit(UISprite[] bars)
+	{
+		return Array.FindAll(bars, b => b.gameObject.activeSelf && b.color == Color.white).Length;
+	}
+
+	[Fact]
+	public void ARaceAndARetrySpendFuelWhichComesBackOneUnitPerRefillTimeAlsoAcrossARestart()
+	{
+		DRSaveGame save = Boot();
+		FuelWindowController window = FuelWindow(out UISprite[] bars, out UILabel time);
+		Assert.False(time.gameObject.activeSelf);
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Retry);
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Retry);
+		Step(1f / 60f);
+		Assert.Equal(2, save.fuel);
+		Assert.Equal(2, Lit(bars));
+		Assert.Equal(3, bars[2].transform.childCount + bars[3].transform.childCount + bars[4].transform.childCount);
+		Assert.Single(Blackboard.taskManager.GetActiveTasks(TaskTypes.FUEL));
+		Assert.True(time.gameObject.activeSelf);
+		Assert.Matches("^0[45]:[0-5][0-9]$", time.text);
+
+		Age(FuelTask(), 290);
+		Step(0.1f);
+		Assert.Equal(2, save.fuel);
+		Age(FuelTask(), 20);
+		Step(0.1f);
+		Assert.Equal(3, save.fuel);
+		Assert.Equal(3, Lit(bars));
+		Assert.InRange(FuelTask().GetRemainingSeconds(), 285f, 290f);
+
+		// Closed for 410 s: the unit due in 290 s came, and the next one is 120 s on its way.
+		Age(FuelTask(), 410);
+		save = Restart();
+		Assert.Equal(4, save.fuel);
+		Assert.InRange(FuelTask().GetRemainingSeconds(), 175f, 180f);
+		// Closed for hours: the tank is full, and no more comes.
+		Age(FuelTask(), 3000);
+		save = Restart();
+		Assert.Equal(5, save.fuel);
+		Assert.Null(FuelTask());
+	}
+
+	[Fact]
+	public void TheFuelPopupFillsTheTankForGoldOrSendsToTheShopWithoutIt()
+	{
+		DRSaveGame save = Boot();
+		FuelWindow(out UISprite[] bars, out UILabel time);
+		GameObject fill = new GameObject("Fill");
+		FuelPopup popup = Window<FuelPopup>("priceLbl", Widget<UILabel>("Price"), "fillBtn", fill);
+		int shop = 0;
+		popup.showShopSinceMoneyIsntEnough += () => shop++;
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
+		Blackboard.Instance.ModifyMoney(9);
+
+		popup.Open();
+		fill.SendMessage("OnClick");
+		Assert.Equal(new[] { 1, 4, 9 }, new[] { shop, save.fuel, save.gold });
+		Assert.False(popup.gameObject.activeSelf);
+
+		Blackboard.Instance.ModifyMoney(1);
+		popup.Open();
+		fill.SendMessage("OnClick");
+		Step(0.05f);
+		Assert.Equal(new[] { 1, 5, 0 }, new[] { shop, save.fuel, save.gold });
+		Assert.Equal(5, Lit(bars));
+		Assert.Null(FuelTask());
+		Assert.False(time.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheTankUpgradeGivesAFullBiggerTankAndPremiumModeSpendsNoFuel()
+	{
+		DRSaveGame save = Boot();
+		FuelWindow(out UISprite[] bars, out UILabel time);
+		Assert.Equal(5, Array.FindAll(bars, b => b.gameObject.activeSelf).Length);
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
+		Blackboard.Instance.UpgradeFuelTank();
+		Step(0.05f);
+		Assert.Equal(new[] { 10, 10 }, new[] { save.fuel, save.maxFuel });
+		Assert.Equal(10, Lit(bars));
+		Assert.Null(FuelTask());
+
+		Blackboard.Instance.premiumMode = true;
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
+		Step(0.05f);
+		Assert.Equal(10, save.fuel);
+		Assert.Null(FuelTask());
+	}
+
+	[Fact]
+	public void ExperienceRaisesTheLevelAtItsThresholdsAndTheWindowsShowIt()
+	{
+		DRSaveGame save = Boot();
+		GameObject go = Make("Level", typeof(LevelWindowController));
+		LevelWindowController window = go.GetComponent<LevelWindowController>();
+		UISprite bar = Widget<UISprite>("Bar", window);
+		bar.width = 110;
+		UILabel level = Widget<UILabel>("Level", window);
+		Set(window, "expBarSp", bar);
+		Set(window, "levelLbl", level);
+		Set(window, "addExpParticles", new GameObject("Fx"));
+		go.SetActive(true);
+		List<string> ups = new List<string>();
+		save.onLevelUp += (from, to) => ups.Add(from + ">" + to);
+		Step(1f / 60f);
+		Assert.Equal("_LEVEL 1", level.text);
+
+		save.AddExp(19999);
+		Assert.Empty(ups);
+		Step(3f);
+		Assert.Equal(0.99995f, bar.fillAmount, 4);
+		save.AddExp(25001);
+		Assert.Equal(new[] { "1>2", "2>3" }, ups);
+		Assert.Equal(new[] { 3, 5000, 45000 }, new[] { save.level, save.experience, save.totalExperience });
+		Step(1f);
+		Assert.Equal("_LEVEL 2", level.text);
+		Step(4f);
+		Assert.Equal("_LEVEL 3", level.text);
+		Assert.Equal(0.125f, bar.fillAmount, 4);
+
+		// The level-up popup counts the levels up, then fills the tank.
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
+		UILabel popupLevel = Widget<UILabel>("Level", new GameObject("Group").transform);
+		GameObject cross = new GameObject("Cross");
+		LevelUpPopup popup = Window<LevelUpPopup>("levelLbl", popupLevel, "crossBtn", cross, "fuelText", new GameObject("Text"), "fuelGameObject", new GameObject("Fuel"));
+		popup.Setup(1, 3);
+		popup.Open();
+		Step(0.3f);
+		Assert.Equal(new object[] { "_LEVEL 2", 3 }, new object[] { popupLevel.text, save.fuel });
+		Step(0.3f);
+		Assert.Equal(new object[] { "_LEVEL 3", 5 }, new object[] { popupLevel.text, save.fuel });
+		cross.SendMessage("OnClick");
+		Assert.False(popup.gameObject.activeSelf);
+	}
+}
