@@ -99,6 +99,8 @@ public class ProfileTests : CheckedEngineTest
 		save.AddExp(25000);
 		save.StartNewCampaign("Campaign");
 		save.IncreaseSeasonMissionLevel("Campaign");
+		save.SaveRaceResult("Campaign", 0, RaceType.SeasonMission, true);
+		save.SaveDailyRace("Campaign", new DailyRace { raceType = RaceType.Daily, enemyCar = "warden" }, 0);
 		save.tutorialStage = 7;
 		Step(0.05f);
 		Assert.True(File.Exists(Path.Combine(dataDir, "DRSaveGame.json")));
@@ -110,6 +112,8 @@ public class ProfileTests : CheckedEngineTest
 		Assert.Equal("brawler", loaded.currentCar);
 		Assert.Equal(1, loaded.GetSpecsLevels()["ARMOR"]);
 		Assert.Equal(1, loaded.GetNextSeasonMissionLevel("Campaign"));
+		Assert.Equal(1, loaded.campaigns["Campaign"].racesWonCounter[0]["SeasonMission"]);
+		Assert.Equal("warden", loaded.GetDailyRace("Campaign", 0, 24).enemyCar);
 		Assert.Equal(save.copilotsArray, loaded.copilotsArray);
 	}
 
@@ -154,6 +158,16 @@ public class ProfileTests : CheckedEngineTest
 		Assert.Equal(1, cash.transform.childCount);
 		Step(2.1f);
 		Assert.Equal(0, gold.transform.childCount + cash.transform.childCount);
+
+		// A window without a gold label shows the cash only.
+		GameObject cashOnly = Make("Cash only", typeof(MoneyWindowController));
+		UILabel cash2 = Widget<UILabel>("Cash", cashOnly.transform);
+		Set(cashOnly.GetComponent<MoneyWindowController>(), "cashLbl", cash2);
+		cashOnly.SetActive(true);
+		Step(1f / 60f);
+		Blackboard.Instance.ModifyMoney(-20);
+		Blackboard.Instance.ModifyMoney(500, true);
+		Assert.Equal(new[] { "98,000", "98,000", "0" }, new[] { cash.text, cash2.text, gold.text });
 	}
 
 	[Fact]
@@ -329,5 +343,176 @@ public class ProfileTests : CheckedEngineTest
 		Assert.Equal(new object[] { "_LEVEL 3", 5 }, new object[] { popupLevel.text, save.fuel });
 		cross.SendMessage("OnClick");
 		Assert.False(popup.gameObject.activeSelf);
+	}
+
+	private static RewardObject Card(string name)
+	{
+		RewardObject card = Widget<RewardObject>(name);
+		foreach (string label in new[] { "rewardName", "rewardAmountName", "rewardAmount" }) Set(card, label, Widget<UILabel>(label, card));
+		Set(card, "rewardTex", Widget<UITexture>("Icon", card));
+		Set(card, "rewardAmountGrp", new GameObject("Amount"));
+		return card;
+	}
+
+	private static UILabel Amount(RewardObject card)
+	{
+		return card.transform.Find("rewardAmount").GetComponent<UILabel>();
+	}
+
+	// The popup as the menu checks it at its start; null when there is nothing to offer.
+	private static DailyRewardPopup DailyReward(out GameObject thanks, out RewardObject[] cards)
+	{
+		thanks = new GameObject("Thanks");
+		cards = new[] { Card("Yesterday"), Card("Today"), Card("Tomorrow") };
+		DailyRewardPopup popup = Window<DailyRewardPopup>("yesterday", cards[0], "today", cards[1], "tomorrow", cards[2], "thanksBtn", thanks);
+		if (!popup.CheckAvailability()) return null;
+		popup.Open();
+		return popup;
+	}
+
+	[Fact]
+	public void TheFirstStartOfADayOffersTheDaysRewardAndGrantsItOnClose()
+	{
+		DRSaveGame save = Boot();
+		DailyRewardPopup popup = DailyReward(out GameObject thanks, out RewardObject[] cards);
+		Assert.False(cards[0].gameObject.activeSelf);
+		Assert.Equal(new[] { "1,000", "5" }, new[] { Amount(cards[1]).text, Amount(cards[2]).text });
+		thanks.SendMessage("OnClick");
+		Assert.False(popup.gameObject.activeSelf);
+		Assert.Equal(new[] { 101000, 1 }, new[] { save.cash, save.nextDailyRewardIndex });
+		Assert.False(popup.CheckAvailability());
+
+		save = Restart();
+		Assert.Null(DailyReward(out thanks, out cards));
+		Assert.Equal(101000, save.cash);
+	}
+
+	[Fact]
+	public void AMissedDayGoesOnWithTheStreakAndTheLastRewardEndsIt()
+	{
+		DRSaveGame save = Boot();
+		save.nextDailyRewardIndex = 1;
+		save.nextDailyRewardDate = DateTime.UtcNow.AddDays(-3).ToString();
+		DailyReward(out GameObject thanks, out RewardObject[] cards);
+		Assert.Equal(new[] { "1,000", "5", "2,000" }, Array.ConvertAll(cards, c => Amount(c).text));
+		thanks.SendMessage("OnClick");
+		Assert.Equal(new[] { 5, 2 }, new[] { save.gold, save.nextDailyRewardIndex });
+
+		save.nextDailyRewardIndex = 3;
+		save.nextDailyRewardDate = DateTime.UtcNow.AddDays(-1).ToString();
+		DailyReward(out thanks, out cards);
+		Assert.Equal("_rewardPowerUp", cards[1].transform.Find("rewardAmountName").GetComponent<UILabel>().text);
+		thanks.SendMessage("OnClick");
+		Assert.Equal(1, save.freePowerUps);
+
+		save.nextDailyRewardDate = DateTime.UtcNow.AddDays(-1).ToString();
+		DailyReward(out thanks, out cards);
+		Assert.False(cards[2].gameObject.activeSelf);
+		thanks.SendMessage("OnClick");
+		Assert.Equal(15, save.gold);
+		save.nextDailyRewardDate = DateTime.UtcNow.AddDays(-1).ToString();
+		Assert.Null(DailyReward(out thanks, out cards));
+		save.nextDailyRewardDate = "";
+		Assert.Null(DailyReward(out thanks, out cards));
+		Assert.Single(errors, e => e.StartsWith("Bad date format"));
+		errors.Clear();
+	}
+
+	[Fact]
+	public void TheChestChanceGrowsAfterEachMissAndFallsBackOnADrop()
+	{
+		DRSaveGame save = Boot();
+		UnityEngine.Random.seed = 8;
+		int drops = 0;
+		int misses = 0;
+		for (int i = 0; i < 40; i++)
+		{
+			int before = save.chestChance;
+			ChestReward chest = Blackboard.rewardManager.RandomChest();
+			if (chest == null)
+			{
+				misses++;
+				Assert.Equal(Mathf.Min(before + 10, 100), save.chestChance);
+			}
+			else
+			{
+				drops++;
+				Assert.Contains(chest, Blackboard.rewardManager.chestRewards);
+				Assert.Equal(10, save.chestChance);
+			}
+		}
+		Assert.True(drops > 1 && misses > 1);
+	}
+
+	[Fact]
+	public void ADropGrantsOneItemByItsWeightAndThePopupGrantsItOnClose()
+	{
+		DRSaveGame save = Boot();
+		UnityEngine.Random.seed = 3;
+		save.rewardChances.Clear();
+		save.rewardChances.AddRange(new[] { 0, 100, 0, 0 });
+		TutorialManager.Instance.activeStage = TutorialManager.Stages.ENDED;
+		Assert.Equal("Gold", Blackboard.rewardManager.RandomItem().name);
+		Assert.Equal(new[] { 5, 20, 5, 5 }, save.rewardChances);
+		// In the tutorial's first missions every weight stays at its base.
+		TutorialManager.Instance.activeStage = TutorialManager.Stages.START_DIALOG;
+		Blackboard.rewardManager.RandomItem();
+		Assert.Equal(new[] { 40, 20, 20, 20 }, save.rewardChances);
+
+		GameObject thanks = new GameObject("Thanks");
+		RewardObject card = Card("Reward");
+		ChestRewardPopup popup = Window<ChestRewardPopup>("reward", card, "thanksBtn", thanks);
+		popup.ShowPopup(1);
+		Assert.Equal("10", Amount(card).text);
+		Assert.Equal(0, save.gold);
+		thanks.SendMessage("OnClick");
+		Assert.Equal(10, save.gold);
+		popup.ShowPopup(3);
+		thanks.SendMessage("OnClick");
+		Assert.Equal(new[] { 10, 1 }, new[] { save.gold, save.freeColors });
+		Assert.False(popup.gameObject.activeSelf);
+	}
+
+	private static OfferButton Offer(out UISprite badge, out UILabel label)
+	{
+		GameObject go = Make("Offer", typeof(OfferButton));
+		OfferButton button = go.GetComponent<OfferButton>();
+		badge = Widget<UISprite>("Badge", button);
+		label = Widget<UILabel>("Discount", badge);
+		Set(button, "offerSp", badge);
+		Set(button, "offerLbl", label);
+		go.SetActive(true);
+		return button;
+	}
+
+	[Fact]
+	public void AnOfferIsFoundByItsIdShowsItsDiscountAndIsConsumedUntilTheNextRefresh()
+	{
+		DRSaveGame save = Boot();
+		OfferButton car = Offer(out UISprite carBadge, out UILabel carLabel);
+		OfferButton part = Offer(out UISprite partBadge, out UILabel partLabel);
+		Assert.False(carBadge.gameObject.activeSelf);
+		car.SetOffer(OfferType.CAR, "brawler");
+		part.SetOffer(OfferType.CAR_UPGRADE, "roadster", "ENGINE");
+		Assert.Equal(new object[] { 25, "-25%", true }, new object[] { car.discount, carLabel.text, carBadge.gameObject.activeSelf });
+		Assert.Equal(new object[] { 50, "-50%" }, new object[] { part.discount, partLabel.text });
+		Assert.Null(Blackboard.offersManager.GetAvailableOffer(OfferType.CAR, "warden"));
+
+		car.RemoveDiscount();
+		Assert.False(save.isOfferAvailable("CAR_brawler_NONE"));
+		Assert.Equal(new object[] { 0, false }, new object[] { car.discount, carBadge.gameObject.activeSelf });
+		car.SetOffer(OfferType.CAR, "brawler");
+		Assert.Equal(0, car.discount);
+
+		// The offers come back when their days have passed.
+		Task<TaskTypes> refresh = Blackboard.taskManager.GetActiveTasks(TaskTypes.OFFERS)[0];
+		Age(refresh, 3 * Blackboard.SECONDS_IN_A_DAY - 60);
+		Step(0.05f);
+		Assert.False(save.isOfferAvailable("CAR_brawler_NONE"));
+		Age(refresh, 61);
+		Step(0.05f);
+		car.SetOffer(OfferType.CAR, "brawler");
+		Assert.Equal(25, car.discount);
+		Assert.Single(Blackboard.taskManager.GetActiveTasks(TaskTypes.OFFERS));
 	}
 }
