@@ -14,10 +14,22 @@ public class ProfileTests : CheckedEngineTest
 	{
 	}
 
+	// What a new process starts without: the window stack and frozen tasks.
+	public ProfileTests()
+	{
+		ResetStatics();
+	}
+
 	public override void Dispose()
 	{
-		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		ResetStatics();
 		base.Dispose();
+	}
+
+	private static void ResetStatics()
+	{
+		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		TaskManager<TaskTypes>.Instance.Freeze(false);
 	}
 
 	private static DRSaveGame Boot()
