@@ -106,6 +106,8 @@ public class TaskManager<T>
 	/// </summary>
 	public void Restore(List<Task<T>> _tasks)
 	{
+		// A restored list is a new start of the game, which runs unfrozen.
+		frozen = false;
 		tasks = _tasks ?? new List<Task<T>>();
 		tasks.RemoveAll(t => !t.IsActive());
 		foreach (Task<T> task in tasks)
