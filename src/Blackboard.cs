@@ -248,12 +248,13 @@ public class Blackboard : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Writes the save and the task list.
+	/// Writes the save, the task list and the record of the dialogs shown (DialogManager's).
 	/// </summary>
 	public void Save()
 	{
 		SaveGame<DRSaveGame>.Save();
 		SaveGame<List<Task<TaskTypes>>>.Save();
+		SaveGame<DialogsData>.Save();
 	}
 
 	#region Settings

@@ -374,7 +374,7 @@ public class EventTracker : MonoBehaviour
 			GameAnalyticsSDK.GA_Design.NewEvent(id + ":HARD COINS IN BANK", currentSaveGame.gold);
 
 			//GAS
-			string hasGasToPlay = currentSaveGame.fuel == 0 ? "YES" : "NO";
+			string hasGasToPlay = currentSaveGame.fuel > 0 ? "YES" : "NO";
 			GameAnalyticsSDK.GA_Design.NewEvent(id + ":FUEL:" + hasGasToPlay);
 
 			//FACEBOOK
@@ -670,7 +670,7 @@ public class EventTracker : MonoBehaviour
 		
 		public BuyTrackingInfo(DRSaveGame.LatestPurchaseData _latestPurchaseData)
 		{
-			isCash = !_latestPurchaseData.isCash;
+			isCash = _latestPurchaseData.isCash;
 			discount = _latestPurchaseData.discount;
 			// quantity is what the last purchase took from the balance: old 500 and current 350
 			// give 150. currencyId follows the purchase's own isCash flag, "SoftCoin" for cash and
@@ -1276,7 +1276,7 @@ public class EventTracker : MonoBehaviour
 			coinsBySpecial = _specialReward != null && _specialReward.key == "_rewardCoins" ? _specialReward.amount : 0;
 			hardCoinsBySpecial = _specialReward != null && _specialReward.key == "_rewardGold" ? _specialReward.amount : 0;
 			coinsReward = _totalCoins;
-			hardCoins = _totalHardCoins;
+			hardCoinsReward = _totalHardCoins;
 			raceTime = _raceTime;
 			playerHealth = _playerHealth;
 			enemyHealth = _enemyHealth;
@@ -1489,8 +1489,8 @@ public class EventTracker : MonoBehaviour
 				
 				DRSaveGame saveGame = EventTracker.Instance.SaveGame();
 				GameAnalyticsSDK.GA_Design.NewEvent("End Race Fuel", (float) EventTracker.Instance.SaveGame().fuel / (float) EventTracker.Instance.SaveGame().maxFuel );
-				GameAnalyticsSDK.GA_Resource.NewEvent(GameAnalyticsSDK.GA_Resource.GAResourceFlowType.GAResourceFlowTypeSource, "SoftCoin", softCoins, "Reward", "EndGame" );
-				GameAnalyticsSDK.GA_Resource.NewEvent(GameAnalyticsSDK.GA_Resource.GAResourceFlowType.GAResourceFlowTypeSource, "HardCoin", hardCoins, "Reward", "EndGame" );
+				GameAnalyticsSDK.GA_Resource.NewEvent(GameAnalyticsSDK.GA_Resource.GAResourceFlowType.GAResourceFlowTypeSource, "SoftCoin", coinsReward, "Reward", "EndGame" );
+				GameAnalyticsSDK.GA_Resource.NewEvent(GameAnalyticsSDK.GA_Resource.GAResourceFlowType.GAResourceFlowTypeSource, "HardCoin", hardCoinsReward, "Reward", "EndGame" );
 			}	
 
 			if (win)

@@ -86,7 +86,7 @@ public class ManagerDialogWindow : MonoBehaviour
                 SoundManager.Instance.PlaySound(_sentence.sound, false, null);
             }
         }
-        else if (latestSentence1 != null && _sentence.character != latestSentence1.character && !_sentence.nextDialogSamePersonOtherName)
+        else if (latestSentence1 != null && _sentence.character != latestSentence1.character && !latestSentence1.nextDialogSamePersonOtherName)
         {
             finishAnimation = false;
             latestSentence1 = _sentence;
