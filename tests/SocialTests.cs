@@ -20,6 +20,8 @@ public class SocialTests : CheckedEngineTest
 	public override void Dispose()
 	{
 		typeof(SaveGame<DialogsData>).GetProperty("LoadedSaveGame").SetValue(null, null);
+		typeof(Localization).GetField("table", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		base.Dispose();
 	}
 
@@ -52,7 +54,8 @@ public class SocialTests : CheckedEngineTest
 		return new DialogManager.Sentence { character = character, localizationKey = key, nextDialogSamePersonOtherName = sameOtherName };
 	}
 
-	// The dialog manager with one dialog, and the window with its two tables and the bubble prefabs.
+	// The dialog manager with one dialog, and the window with its two tables and the bubble prefabs (under
+	// an inactive holder, so that they wake only as copies, as prefabs do).
 	private static ManagerDialogWindow DialogScene(params DialogManager.Sentence[] sentences)
 	{
 		GameObject manager = Make("Dialogs", typeof(DialogManager));
@@ -141,5 +144,337 @@ public class SocialTests : CheckedEngineTest
 		Assert.Same(stranger, window.currentDialog);
 		Assert.Equal("Masked", stranger.namePerson.text);
 		Assert.Equal("_c", stranger.dialog.text);
+	}
+
+	private static List<string> SentSince(int start)
+	{
+		return GameAnalytics.Sent.Skip(start).ToList();
+	}
+
+	// A profile with its first car, bought with cash.
+	private static DRSaveGame Player()
+	{
+		Blackboard.Instance.ModifyMoney(50000, true);
+		Assert.True(Blackboard.Instance.BuyIfMoneyIsEnough(20000, true));
+		Blackboard.saveGame.BuyCar("brawler");
+		Blackboard.saveGame.EquipCar("brawler");
+		return Blackboard.saveGame;
+	}
+
+	// EndGame's report of a race, with the cash and gold it added.
+	private static void EndRace(Race race, bool win, int cash, int gold)
+	{
+		new EventTracker.EndRaceTrackingInfo(race, null, 4000, cash, gold, cash - 100, 100, gold, 60f, 0.5f, 0f,
+			10f, 0.5f, 0.6f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 1f, 2f, 3f, 4f, 2, "None", "AttackingState", win, 10f, 20f, 5f, 5f, "GOOD");
+	}
+
+	[Fact]
+	public void TheGamesEventsReachTheAnalyticsServiceTheFirstStartOnce()
+	{
+		int start = GameAnalytics.Sent.Count;
+		Boot();
+		Player();
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
+		Blackboard.Instance.FillFuel(EventTracker.FillFuel.Modes.VideoAd);
+		new EventTracker.LevelUpEvent(2);
+		new EventTracker.TutorialWindowOpenedTrckingInfo("_charge");
+		EndRace(new Race { raceType = RaceType.Challenge, levelOrIndex = 2, playerCar = "brawler", playerLevel = 3, enemyLevel = 5 }, true, 400, 0);
+		List<string> sent = SentSince(start);
+		Assert.Equal("Design: FIRST EXECUTION", sent[0]);
+		Assert.Contains("Resource: Sink SoftCoin 20000, Car, brawler", sent);
+		Assert.Contains("Resource: Sink Gas 1, Continuity, Start", sent);
+		Assert.Contains("Resource: Source Gas 1, Continuity, VideoAd", sent);
+		Assert.Contains("Design: Level Up:2 = 1", sent);
+		Assert.Contains("Design: Tutorial Window Opened:_charge", sent);
+		Assert.Contains("Design: Challenge Race Results Counter:HARD:WIN", sent);
+		Assert.Contains("Design: Challenge Race Results:HARD:WIN:LEVEL DIFFERENCE = -2", sent);
+		Assert.Contains("Design: Economy:SOFT COINS:TOTAL = 400", sent);
+
+		EngineLoop.Reset();
+		start = GameAnalytics.Sent.Count;
+		Boot();
+		Assert.DoesNotContain("Design: FIRST EXECUTION", SentSince(start));
+	}
+
+	[Fact]
+	public void AStoryRaceBooksWhatItPaidAndReportsTheBanksBalance()
+	{
+		Boot();
+		DRSaveGame save = Player();
+		Blackboard.campaignManager.SelectCampaign(Blackboard.campaignManager.campaigns[0]);
+		save.ModifyMoney(70, false);
+		int start = GameAnalytics.Sent.Count;
+		SeasonMissionRace race = new SeasonMissionRace { raceType = RaceType.SeasonMission, playerCar = "brawler", missionInfo = new CampaignManager.SeasonMission { pathsDefinitionId = "M1" } };
+		EndRace(race, false, 300, 20);
+		List<string> sent = SentSince(start);
+		Assert.Contains("Design: Story Mission:M1:HARD COINS IN BANK = " + save.gold, sent);
+		Assert.Contains("Design: Story Mission:M1:SOFT COINS IN BANK = " + save.cash, sent);
+		Assert.Contains("Resource: Source SoftCoin 300, Reward, EndGame", sent);
+		Assert.Contains("Resource: Source HardCoin 20, Reward, EndGame", sent);
+		Assert.Contains("Progression: Fail " + Blackboard.campaignManager.campaigns[0].id + ":0:0", sent);
+	}
+
+	[Fact]
+	public void TheSnapshotsTellWhetherTheTankHasFuelAndThePurchaseDumpItsCurrency()
+	{
+		List<string> log = new List<string>();
+		Application.LogCallback record = (text, trace, type) => log.Add(text);
+		Application.logMessageReceived += record;
+		Boot();
+		EventTracker.Instance.showDebugInfo = true;
+		Player();
+		Application.logMessageReceived -= record;
+		Assert.Contains(log, l => l.Contains("Buy Car: {") && l.Contains("[isCash,True]") && l.Contains("[currencyId,SoftCoin]"));
+
+		Blackboard.campaignManager.SelectCampaign(Blackboard.campaignManager.campaigns[0]);
+		int start = GameAnalytics.Sent.Count;
+		Blackboard.saveGame.playTime = 30 * 60 + 1;
+		EngineLoop.Step(1f / 60f);
+		Assert.Contains("Design: First 30 min:FUEL:YES", SentSince(start));
+		// The tracker logs each snapshot it sends as an error.
+		Assert.Equal("TRACKING TIME INFO", Assert.Single(errors).Split('\n')[0]);
+		errors.Clear();
+	}
+
+	private static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+	}
+
+	// A window as a scene holds it: its fields set, woken, and hidden by its Start.
+	private static T Window<T>(GameObject go, params string[] objects) where T : DRWindow
+	{
+		T window = go.GetComponent<T>();
+		foreach (string name in objects) Set(window, name, Child<Transform>(go, name).gameObject);
+		go.SetActive(true);
+		EngineLoop.Step(1f / 60f);
+		Assert.False(go.activeSelf);
+		return window;
+	}
+
+	[Fact]
+	public void TheFacebookReminderAsksForALoginThatIsCancelledAndPaysNothing()
+	{
+		Boot();
+		Make("Facebook", typeof(FacebookManager)).SetActive(true);
+		Assert.True(FacebookManager.instance.enabled);
+		GameObject go = Make("Reminder", typeof(FacebookReminderPopUp));
+		FacebookReminderPopUp reminder = go.GetComponent<FacebookReminderPopUp>();
+		reminder.fbLabel = Child<UILabel>(go, "Fb");
+		reminder.cashLabel = Child<UILabel>(go, "Cash");
+		reminder.fbReward = Child<Transform>(go, "Reward").gameObject;
+		reminder.fbRewardPremium = Child<Transform>(go, "Premium").gameObject;
+		Set(reminder, "facebookLogin", Child<UIEventListener>(go, "Login"));
+		Window<FacebookReminderPopUp>(go, "crossBtn");
+		DRSaveGame save = Blackboard.saveGame;
+		int cash = save.cash, gold = save.gold, start = GameAnalytics.Sent.Count;
+		List<bool> answers = new List<bool>();
+		Blackboard.Instance.onFbRequest += answers.Add;
+
+		reminder.Open();
+		Assert.Equal("+10", reminder.fbLabel.text);
+		Assert.True(reminder.fbReward.activeSelf);
+		Assert.False(reminder.fbRewardPremium.activeSelf);
+		go.transform.Find("Login").gameObject.SendMessage("OnClick");
+		Assert.False(go.activeSelf);
+		Step(0.1f);
+		Assert.Equal(new[] { false }, answers);
+		Assert.False(save.hasLoggedInFb);
+		Assert.Equal(cash, save.cash);
+		Assert.Equal(gold, save.gold);
+		Assert.Empty(SentSince(start));
+	}
+
+	[Fact]
+	public void SharingTheResultsWithoutALoginAsksForOneAndStopsWhenItIsCancelled()
+	{
+		Boot();
+		Make("Facebook", typeof(FacebookManager)).SetActive(true);
+		EndGame endGame = Make("EndGame", typeof(EndGame)).GetComponent<EndGame>();
+		List<bool> answers = new List<bool>();
+		Blackboard.Instance.onFbRequest += answers.Add;
+		int start = GameAnalytics.Sent.Count;
+
+		typeof(EndGame).GetMethod("OnShareTouch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(endGame, new object[] { null });
+		Step(0.5f);
+		Assert.Equal(new[] { false }, answers);
+		Assert.False(Blackboard.saveGame.hasLoggedInFb);
+		// Nothing is asked of the Graph API: its failures would be logged as errors.
+		Assert.Empty(SentSince(start));
+	}
+
+	[Fact]
+	public void TheLeaderboardButtonsSignInFailsAndScoresAreNotPostedSignedOut()
+	{
+		Boot();
+		GameObject go = Make("Ranking", typeof(UIButton), typeof(UIEventListener), typeof(PlayServicesLeaderboard));
+		PlayServicesLeaderboard board = go.GetComponent<PlayServicesLeaderboard>();
+		board.leaderboardId = "global";
+		board.loadingSprite = Child<Transform>(go, "Loading");
+		board.rankingSprite = Child<Transform>(go, "Icon");
+		go.SetActive(true);
+		EngineLoop.Step(1f / 60f);
+		List<string> log = new List<string>();
+		Application.LogCallback record = (text, trace, type) => log.Add(text);
+		Application.logMessageReceived += record;
+
+		go.SendMessage("OnClick");
+		Step(0.1f);
+		Assert.Contains("ERROR LOGGING IN PLAY SERVICES", log);
+		Assert.False(board.loadingSprite.gameObject.activeSelf);
+		Assert.True(board.rankingSprite.gameObject.activeSelf);
+		Assert.False(Blackboard.saveGame.googlePlayAuthenticated);
+
+		Make("Race", typeof(GameMode)).GetComponent<GameMode>().PostScores(1200, "global");
+		Application.logMessageReceived -= record;
+		Assert.Equal("Skipping post scores because user isn't authenticated: 1200", log.Last());
+	}
+
+	private static UISwitch Switch(GameObject parent, string name)
+	{
+		UISwitch toggle = Child<UISwitch>(parent, name);
+		Set(toggle, "backgroundSp", Child<UISprite>(toggle.gameObject, "Bg"));
+		Set(toggle, "thumbSp", Child<UISprite>(toggle.gameObject, "Thumb"));
+		return toggle;
+	}
+
+	private static OptionsPopup Options()
+	{
+		GameObject go = Make("Options", typeof(OptionsPopup));
+		OptionsPopup options = go.GetComponent<OptionsPopup>();
+		foreach (string name in new[] { "musicSwitch", "soundSwitch", "invertX", "invertY" }) Set(options, name, Switch(go, name));
+		foreach (string name in new[] { "fbBtnLbl", "appVersionLbl", "fbRewardLbl", "fbRewardPremiumLbl" }) Set(options, name, Child<UILabel>(go, name));
+		Set(options, "languageSp", Child<UITexture>(go, "Flag"));
+		return Window<OptionsPopup>(go, "closeCross", "leftArrow", "rightArrow", "fbBtn", "restoreBtn", "fbLoginRewardGrp", "fbRewardPremium");
+	}
+
+	private static void Touch(OptionsPopup options, string path, string message = "OnClick")
+	{
+		GameObject go = options.transform.Find(path).gameObject;
+		if (message == "OnClick") go.SendMessage("OnClick");
+		else
+		{
+			go.SendMessage("OnPress", true);
+			go.SendMessage("OnPress", false);
+		}
+	}
+
+	[Fact]
+	public void OptionsSaveTheSwitchesAndTheLanguageAndHideTheRestoreButton()
+	{
+		Boot();
+		OptionsPopup options = Options();
+		int start = GameAnalytics.Sent.Count;
+		options.Open();
+		Assert.False(options.transform.Find("restoreBtn").gameObject.activeSelf);
+		UILabel fbLabel = options.transform.Find("fbBtnLbl").GetComponent<UILabel>();
+		Assert.Equal("Log in", fbLabel.text);
+		Touch(options, "musicSwitch/Bg");
+		Touch(options, "soundSwitch/Bg");
+		Touch(options, "invertY/Bg");
+		// The arrows cycle through the languages both ways; the labels follow.
+		Touch(options, "leftArrow", "OnPress");
+		Assert.Equal("Spanish", Localization.language);
+		Assert.Equal("Conectar", fbLabel.text);
+		Touch(options, "rightArrow", "OnPress");
+		Touch(options, "rightArrow", "OnPress");
+		Assert.Equal("Spanish", Localization.language);
+		Touch(options, "closeCross");
+		Assert.False(options.gameObject.activeSelf);
+		Assert.Equal(new[] { "Design: Language Change" }, SentSince(start));
+
+		DRSaveGame saved = SaveGame<DRSaveGame>.Load();
+		Assert.False(saved.music);
+		Assert.False(saved.sound);
+		Assert.False(saved.invertX);
+		Assert.True(saved.invertY);
+		Assert.Equal("Spanish", saved.language);
+	}
+
+	private static void SetAll(object target, params object[] pairs)
+	{
+		for (int i = 0; i < pairs.Length; i += 2) Set(target, (string)pairs[i], pairs[i + 1]);
+	}
+
+	[Fact]
+	public void WithNoVideoTheEndGameOfferLeavesThePerformanceCashSingle()
+	{
+		Boot();
+		Make("Fyber", typeof(FyberManager)).SetActive(true);
+		GameObject hud = Make("Hud", typeof(Camera));
+		hud.tag = "HudCamera";
+		hud.SetActive(true);
+		GameObject go = Make("EndGame", typeof(UIPanel), typeof(EndGame));
+		go.transform.parent = hud.transform;
+		EndGame endGame = go.GetComponent<EndGame>();
+		GameObject offer = Make("Offer", typeof(CounterVideoReward));
+		SetAll(offer.GetComponent<CounterVideoReward>(), "watchBtn", Child<Transform>(offer, "Watch").gameObject, "crossBtn", Child<Transform>(offer, "Cross").gameObject);
+		offer.SetActive(true);
+		// The reward window's prefab: its cash counter and the video bonus mark.
+		GameObject prefabs = Make("Prefabs");
+		GameObject reward = Child<UIWidget>(prefabs, "Reward").gameObject;
+		EndGameRewardWindow window = reward.AddComponent<EndGameRewardWindow>();
+		window.totalMoneyLbl = Child<UILabel>(reward, "Total");
+		window.earnedMoneyLbl = Child<UILabel>(reward, "Earned");
+		SetAll(window, "titleLbl", Child<UILabel>(reward, "Title"), "specificNameLbl", Child<UILabel>(reward, "Name"), "cashGrp", Child<Transform>(reward, "Cash").gameObject, "goldGrp", Child<Transform>(reward, "Gold").gameObject);
+		Child<UILabel>(reward, "x2Icon");
+		DRSaveGame save = Blackboard.saveGame;
+		SetAll(endGame, "fbRewardLbl", Child<UILabel>(go, "Fb"), "fbRewardPremiumLbl", Child<UILabel>(go, "FbPremium"),
+			"counterPopup", offer.GetComponent<CounterVideoReward>(), "resultsGrp", Child<Transform>(go, "Results").gameObject,
+			"fuelPopup", Child<FuelPopup>(prefabs, "Fuel"), "rewardsParentGrid", Child<UIGrid>(Child<Transform>(go, "Rewards").gameObject, "Grid"), "rewardGrp", reward,
+			"saveGame", save, "oldSaveGame", LitJson.JsonMapper.ToObject<DRSaveGame>(LitJson.JsonMapper.ToJson(save)), "earnedCashByPerformance", 450, "audioSourceArray", new List<AudioSource>());
+		go.SetActive(true);
+		Step(0.1f);
+		int cash = save.cash;
+
+		// The score sequence ends by offering the video.
+		offer.GetComponent<CounterVideoReward>().Open((System.Action<bool>)System.Delegate.CreateDelegate(typeof(System.Action<bool>), endGame, "videoPopUpClose"));
+		offer.transform.Find("Watch").gameObject.SendMessage("OnClick");
+		Step(0.8f);
+		Assert.False(offer.activeSelf);
+		Assert.Equal(cash + 450, save.cash);
+		UILabel mark = go.GetComponentsInChildren<UILabel>(true).First(l => l.name == "x2Icon");
+		Assert.Equal("Video Bonus NOT Applied (x2)", mark.text);
+		Assert.Equal((cash + 450).ToString("n0"), mark.transform.parent.Find("Total").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
+	public void AnInterstitialIsAskedForAndNoneIsShownWhenNoneCame()
+	{
+		Boot();
+		int start = GameAnalytics.Sent.Count;
+		AdManager.Instance.CacheIntersitial();
+		Step(200f, 1f);
+		AdManager.Instance.TryToShowCacheIntersitial();
+		Step(0.1f);
+		Assert.NotNull(Object.FindObjectOfType<FyberManager>());
+		Assert.False(Blackboard.saveGame.hasShowedIntersitial);
+		Assert.Empty(SentSince(start));
+	}
+
+	[Fact]
+	public void TheSpecialOffersVideoThatNeverCameMovesTheTutorialOnAndPaysNothing()
+	{
+		Boot();
+		Make("Fyber", typeof(FyberManager)).SetActive(true);
+		GameObject tutorial = Make("TutorialManager", typeof(TutorialManager));
+		tutorial.GetComponent<TutorialManager>().activeStage = TutorialManager.Stages.UNIQUEREWARD;
+		Set(tutorial.GetComponent<TutorialManager>(), "saveGame", Blackboard.saveGame);
+		tutorial.SetActive(true);
+		GameObject go = Make("Offer", typeof(InfoPopupExt));
+		SetAll(go.GetComponent<InfoPopupExt>(), "titleLbl", Child<UILabel>(go, "Title"), "descLbl", Child<UILabel>(go, "Desc"));
+		InfoPopupExt popup = Window<InfoPopupExt>(go, "crossBtn", "videoButton");
+		int cash = Blackboard.saveGame.cash, start = GameAnalytics.Sent.Count;
+
+		popup.SetupWithoutLocalization("SPECIAL OFFER", "Get enough money to start with an SP!");
+		popup.Open();
+		go.transform.Find("videoButton").gameObject.SendMessage("OnClick");
+		Assert.False(go.transform.Find("videoButton").gameObject.activeSelf);
+		Assert.Equal("Loading...", go.transform.Find("Desc").GetComponent<UILabel>().text);
+		Step(0.1f);
+		Assert.False(go.activeSelf);
+		Assert.Equal(cash, Blackboard.saveGame.cash);
+		Assert.Equal((int)TutorialManager.Stages.CARSCROLLSELECT, SaveGame<DRSaveGame>.Load().tutorialStage);
+		Assert.Equal(new[] { "Design: VideoClicked:UniqueOfferSPCar" }, SentSince(start));
 	}
 }
