@@ -142,9 +142,7 @@ public class GarageTests : CheckedEngineTest
 	// The tutorial, passed.
 	private static void Tutorial()
 	{
-		GameObject tutorial = Make("Tutorial", typeof(TutorialManager));
-		tutorial.SetActive(true);
-		tutorial.GetComponent<TutorialManager>().activeStage = TutorialManager.Stages.ENDED;
+		TutorialManager.Instance.activeStage = TutorialManager.Stages.ENDED;
 	}
 
 	private T Popup<T>() where T : DRWindow
