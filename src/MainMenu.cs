@@ -57,7 +57,7 @@ public class MainMenu : MonoBehaviour
 	{
 		get { return optsBtn.gameObject.activeSelf; }
 		set {
-			if(ShowBackBtn != value) {
+			if(ShowProfileOptsBtns != value) {
 				profileBtn.gameObject.SetActive(value);
 				optsBtn.gameObject.SetActive(value);
 				achievementBtn.gameObject.SetActive(value);
@@ -414,10 +414,10 @@ public class MainMenu : MonoBehaviour
 		fadePanel.gameObject.SetActive(true);
 		
 		// Let the screen grey with alpha.
-		HOTween.Kill(fadePanel);
+		HOTween.Kill(fadePanel.GetComponent<UIRect>());
 		// The fade panel is brought to full alpha over ANIMATION_TIME while the level-up popup is
 		// open.
-		HOTween.To(fadePanel, ANIMATION_TIME, new TweenParms().Prop("alpha", 1.0f));
+		HOTween.To(fadePanel.GetComponent<UIRect>(), ANIMATION_TIME, new TweenParms().Prop("alpha", 1.0f));
 
 		// Events to close the window.
 		UIEventListener.Get(fadePanel.gameObject).onClick += levelUpPopup.Close;
@@ -759,7 +759,7 @@ public class MainMenu : MonoBehaviour
 		public override void Init()
 		{
 			myOwner = owner as MainMenu;
-			if (Blackboard.Instance.premiumMode)
+			if (!Blackboard.Instance.premiumMode)
 				fbRewardLbl.text = "+" + GameInitializer.Instance.GetActiveData().facebookReward.ToString("n0");
 			else
 				fbRewardPremiumLbl.text = "+" + (GameInitializer.Instance.GetActiveData().facebookReward /1000).ToString("n0") + "k";
@@ -2494,7 +2494,7 @@ public class MainMenu : MonoBehaviour
 				int _currentCount = _car.skinsCount;
 				int _skinBtnsCount = skinBtns.Count;
 				for (int i = _currentCount; i < _skinBtnsCount; i++) {
-					DestroyImmediate(skinBtns[_currentCount].gameObject);
+					DestroyImmediate(skinBtns[i].gameObject);
 				}
 				skinBtns.RemoveRange(_currentCount, _skinBtnsCount - _currentCount);
 			}
