@@ -169,6 +169,8 @@ public static class MenuFixture
 		bought.cameraRotations = new Vector3[5];
 		bought.lookAtOffsets = new Vector3[5];
 		bought.cameraDistances = new[] { -4f, -4f, -4f, -4f, -4f };
+		bought.walls.material = new Material((Shader)null);
+		bought.carNameText.gameObject.AddComponent<MeshRenderer>();
 
 		Add<ManagerDialogWindow>(Child(menu.panelDialogWindow.transform, "DialogWindow"));
 		Child(menu.tutorialTapHere.transform, "Arrow");
