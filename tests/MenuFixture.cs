@@ -67,7 +67,7 @@ public static class MenuFixture
 		Add<BravoShop>(shop);
 		shop.SetActive(true);
 		DialogManager dialogs = new GameObject("Dialogs").AddComponent<DialogManager>();
-		dialogs.dialogs = Array.ConvertAll(new[] { "TutorialStart", "TutorialPrebuy", "TutorialUpgrade", "Mission3Intro" }, id => new DialogManager.Dialog
+		dialogs.dialogs = Array.ConvertAll(new[] { "TutorialStart", "TutorialPrebuy", "TutorialCarBought", "TutorialMission2", "TutorialUpgrade", "TutorialMap" }, id => new DialogManager.Dialog
 		{
 			dialogId = id,
 			sentences = new[] { new DialogManager.Sentence { localizationKey = id + "_1", character = "Boss" } }
@@ -101,6 +101,14 @@ public static class MenuFixture
 			popups[i].SetValue(menu, made[i]);
 		}
 		Set(menu, "hudCamera", Child(root.transform, "UI Camera").AddComponent<Camera>());
+		// The speech boxes are prefabs, copied for each speaker, not scene objects.
+		menu.panelDialogWindow = Child(root.transform, "Dialog Panel");
+		ManagerDialogWindow dialogWindow = Add<ManagerDialogWindow>(Child(menu.panelDialogWindow.transform, "DialogWindow"));
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		dialogWindow.leftBoxDialogResource.transform.parent = prefabs.transform;
+		dialogWindow.rightBoxDialogResource.transform.parent = prefabs.transform;
+		menu.mapState.dialogWindowManager = dialogWindow;
 		Wire(menu, root.transform);
 
 		Transform select = root.transform.Find("selectCarState");
@@ -172,7 +180,6 @@ public static class MenuFixture
 		bought.walls.material = new Material((Shader)null);
 		bought.carNameText.gameObject.AddComponent<MeshRenderer>();
 
-		Add<ManagerDialogWindow>(Child(menu.panelDialogWindow.transform, "DialogWindow"));
 		Child(menu.tutorialTapHere.transform, "Arrow");
 		Child(menu.tutorialTapHere.transform, "Fade").AddComponent<UIWidget>();
 
@@ -187,6 +194,35 @@ public static class MenuFixture
 		root.SetActive(true);
 		EngineLoop.Step(1f / 60f);
 		return menu;
+	}
+
+	// A race scene as far as the tutorial reaches into it: its game mode, not started, and its HUD.
+	public static GameMode Race()
+	{
+		GameObject mode = new GameObject("GameMode");
+		mode.SetActive(false);
+		GameMode game = mode.AddComponent<GameMode>();
+		mode.AddComponent<SceneInitializer>();
+		typeof(GameMode).GetProperty("Instance").SetValue(null, game);
+		typeof(GameMode).GetProperty("Fsm").SetValue(game, FSM.CreateFSM(game));
+		new GameObject("HUD Camera", typeof(Camera)).tag = "HudCamera";
+		GameObject hud = new GameObject("HUD");
+		hud.SetActive(false);
+		DRHud drHud = hud.AddComponent<DRHud>();
+		foreach (string name in new[] { "tutorialTapHere", "skipBulletTime", "pauseWindow", "endGameWindow" })
+		{
+			Set(drHud, name, Child(hud.transform, name));
+		}
+		Child(drHud.tutorialTapHere.transform, "Label");
+		foreach (string name in new[] { "chargeButtonSp", "mainAttackButtonSp", "secondaryButtonAttack", "powerUpButton", "pauseButtonSp" })
+		{
+			Set(drHud, name, Child(hud.transform, name).AddComponent<UIButton>());
+		}
+		Set(drHud, "secondaryAttackButtonSp", Child(hud.transform, "secondaryAttackButtonSp").AddComponent<UIEventListener>());
+		drHud.weakPartRight = drHud.weakPartLeft = Child(hud.transform, "weakPart").AddComponent<WeakPartUI>();
+		drHud.weakPartRight.gameObject.SetActive(false);
+		hud.SetActive(true);
+		return game;
 	}
 
 	public static T Get<T>(object target, string field)

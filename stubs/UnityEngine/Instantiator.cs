@@ -39,6 +39,8 @@ namespace UnityEngine
 					CopyFields(from, (Component)pair.Value, map);
 				}
 			}
+			// The copy stands at the root, whatever the original hangs under.
+			copy.transform.SetParentQuiet(null);
 			if (position.HasValue)
 			{
 				copy.transform.position = position.Value;
