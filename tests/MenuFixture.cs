@@ -183,6 +183,13 @@ public static class MenuFixture
 		Child(menu.tutorialTapHere.transform, "Arrow");
 		Child(menu.tutorialTapHere.transform, "Fade").AddComponent<UIWidget>();
 
+		// The buttons the tutorial blocks take touches through their colliders on the UI layer.
+		foreach (GameObject button in new[] { menu.backBtn.gameObject, carBtn, menu.selectCarState.leftBtn, menu.selectCarState.rightBtn, menu.homeState.customizeBtn, menu.homeState.raceBtn, menu.customizeCarState.floatingBtn })
+		{
+			button.AddComponent<BoxCollider>();
+			button.layer = LayerMask.NameToLayer("UI");
+		}
+
 		// The windows wake and start first, hidden until opened.
 		foreach (DRWindow window in root.GetComponentsInChildren<DRWindow>(true))
 		{
