@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Reflection;
 using UnityEngine;
-using Xunit;
 
 // The main menu scene, which is not written: the objects MainMenu and its screens are given there,
 // the camera rig, the music, the shop and the dialogs, after the shared state has started as the
@@ -61,13 +60,13 @@ public static class MenuFixture
 	public static MainMenu BuildMenu()
 	{
 		ShowroomCars();
-		GameObject music = new GameObject("Music", typeof(AudioSource), typeof(MusicManager));
+		new GameObject("Music", typeof(AudioSource), typeof(MusicManager));
 		GameObject shop = new GameObject("Shop");
 		shop.SetActive(false);
 		Add<BravoShop>(shop);
 		shop.SetActive(true);
 		DialogManager dialogs = new GameObject("Dialogs").AddComponent<DialogManager>();
-		dialogs.dialogs = Array.ConvertAll(new[] { "TutorialStart", "TutorialPrebuy", "TutorialCarBought", "TutorialMission2", "TutorialUpgrade", "TutorialMap" }, id => new DialogManager.Dialog
+		dialogs.dialogs = Array.ConvertAll(new[] { "TutorialStart", "TutorialPrebuy", "TutorialCarBought" }, id => new DialogManager.Dialog
 		{
 			dialogId = id,
 			sentences = new[] { new DialogManager.Sentence { localizationKey = id + "_1", character = "Boss" } }
@@ -184,7 +183,7 @@ public static class MenuFixture
 		Child(menu.tutorialTapHere.transform, "Fade").AddComponent<UIWidget>();
 
 		// The buttons the tutorial blocks take touches through their colliders on the UI layer.
-		foreach (GameObject button in new[] { menu.backBtn.gameObject, carBtn, menu.selectCarState.leftBtn, menu.selectCarState.rightBtn, menu.homeState.customizeBtn, menu.homeState.raceBtn, menu.customizeCarState.floatingBtn })
+		foreach (GameObject button in new[] { menu.backBtn.gameObject, carBtn, menu.selectCarState.leftBtn, menu.homeState.customizeBtn, menu.homeState.raceBtn, menu.customizeCarState.floatingBtn })
 		{
 			button.AddComponent<BoxCollider>();
 			button.layer = LayerMask.NameToLayer("UI");
@@ -220,7 +219,6 @@ public static class MenuFixture
 		{
 			Set(drHud, name, Child(hud.transform, name));
 		}
-		Child(drHud.tutorialTapHere.transform, "Label");
 		foreach (string name in new[] { "chargeButtonSp", "mainAttackButtonSp", "secondaryButtonAttack", "powerUpButton", "pauseButtonSp" })
 		{
 			Set(drHud, name, Child(hud.transform, name).AddComponent<UIButton>());

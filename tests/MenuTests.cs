@@ -65,6 +65,25 @@ public class MenuTests : MenuTest
 	}
 
 	[Fact]
+	public void TheBackKeyClosesTheShopFirstAndIsIgnoredInTheTutorialsMenuLessons()
+	{
+		Menu();
+		Click(Get<GameObject>(menu.homeState, "selectBtn"));
+		Click(Get<UIWidget>(menu, "shopBtn").gameObject);
+		Assert.True(BravoShop.Instance.IsOpen);
+		Back();
+		Assert.False(BravoShop.Instance.IsOpen);
+		Assert.Same(menu.selectCarState, State);
+
+		TutorialManager.Instance.activeStage = TutorialManager.Stages.CARSCROLLSELECT;
+		Back();
+		Assert.Same(menu.selectCarState, State);
+		TutorialManager.Instance.activeStage = TutorialManager.Stages.ENDED;
+		Back();
+		Assert.Same(menu.homeState, State);
+	}
+
+	[Fact]
 	public void BuyingACarAtItsOfferPriceCelebratesItAndReturnsToTheCars()
 	{
 		Menu();
