@@ -39,8 +39,9 @@ namespace UnityEngine
 					CopyFields(from, (Component)pair.Value, map);
 				}
 			}
-			// The copy is a root of its own, where the original was.
-			copy.transform.SetParent(null, true);
+			// The copy is a root, standing where the original stands in the world.
+			copy.transform.localPosition = sourceObject.transform.position;
+			copy.transform.localRotation = sourceObject.transform.rotation;
 			if (position.HasValue)
 			{
 				copy.transform.position = position.Value;
