@@ -272,7 +272,7 @@ public class GameMode : MonoBehaviour
 
         if (chargingState.played)
         {
-            finalRaceScore += curveState.GetNormalizedScore();
+            finalRaceScore += chargingState.GetNormalizedScore();
             numberOfElements++;
         }
 

@@ -168,10 +168,7 @@ public class PathSelector : MonoBehaviour
 			if(paths[i].nonElegible)
 			{
 				paths.RemoveAt (i);
-				if(i > 0)
-				{
-					i--;
-				}
+				i--;
 			}
 		}
 

@@ -62,7 +62,7 @@ public class PathsCollection : MonoBehaviour
 		/// </summary>
 		public void RemovePlayerPath(int _index)
 		{
-			for(int i = _index; i < playerPaths.Count; ++i)
+			for(int i = playerPaths.Count - 1; i >= _index; --i)
 			{
 				playerPaths.RemoveAt (i);
 			}
@@ -92,7 +92,7 @@ public class PathsCollection : MonoBehaviour
 
 		public void RemoveEnemyPath(int _index)
 		{
-			for(int i = _index; i < enemyPaths.Count; ++i)
+			for(int i = enemyPaths.Count - 1; i >= _index; --i)
 			{
 				enemyPaths.RemoveAt (i);
 			}

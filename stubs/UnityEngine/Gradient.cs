@@ -20,6 +20,7 @@ namespace UnityEngine
 	}
 
 	// Colour and alpha blend linearly between their keys and hold the end values outside them.
+	[Serializable]
 	public class Gradient
 	{
 		public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
