@@ -8,7 +8,7 @@ using UnityEngine;
 // music), select a race (CampaignManager.GetRace, or
 // DebugSelectRace), then RaceScene.Build(); step until Ready. The track: a floor, a straight
 // acceleration track of 40 m from the start point along +z, and from its end a right-hand loop
-// ("Loop", radius 30, CircuitWidth) that leads to itself; the start track's PathSelector offers the
+// ("Loop", radius 40, CircuitWidth) that leads to itself; the start track's PathSelector offers the
 // loop for every mode. Tweak scene values (intro time, mode scores, ...) between Build and the
 // first Step: nothing has woken yet.
 // Tests of the campaign and the race derive from this: the selected and latest races are static and
@@ -106,7 +106,7 @@ public class RaceScene
 		}
 
 		s.startTrack = s.Track("StartTrack", Vector3.zero, Vector3.zero, new Vector3(0f, 0f, 13f), new Vector3(0f, 0f, 27f), new Vector3(0f, 0f, 40f));
-		s.loop = s.Track("Loop", new Vector3(0f, 0f, 40f), Loop(30f, 0f, 90f, 180f, 270f, 330f));
+		s.loop = s.Track("Loop", new Vector3(0f, 0f, 40f), Loop(40f, 0f, 90f, 180f, 270f, 330f));
 		s.loop.isSegment = false;
 		foreach (Circuit c in new[] { s.startTrack, s.loop })
 		{
@@ -137,7 +137,7 @@ public class RaceScene
 
 		GameObject distance = s.Add("DistanceController");
 		s.distance = distance.AddComponent<DistanceController>();
-		s.distance.accelerationCurve = new AnimationCurve(new Keyframe(-1f, -1f), new Keyframe(1f, 1f));
+		s.distance.accelerationCurve = new AnimationCurve(new Keyframe(-0.3f, -1f), new Keyframe(0.3f, 1f));
 		s.distance.distanceOffsetMinMax = new MinMax { min = 0f, max = 2f };
 		s.distance.timeForRandomOffset = new MinMax { min = 2f, max = 4f };
 		s.Add("CarSpecsInitializer").AddComponent<CarSpecsInitializer>();
@@ -200,6 +200,27 @@ public class RaceScene
 		_trigger.SendMessage("OnTriggerEnter", (_car != null ? _car : player).CarTransform.GetComponent<Collider>());
 	}
 
+	// The player's car passes the transition trigger announcing the mode, then, half a second on,
+	// both cars pass the mode trigger.
+	public void Mode(GameModeTypes _mode, bool _isRight = false)
+	{
+		modeTrigger.newMode = _mode;
+		modeTrigger.isRight = _isRight;
+		Cross(transition);
+		Step(0.5f);
+		Cross(modeTrigger);
+		Cross(modeTrigger, enemy);
+	}
+
+	// A tap on the HUD: the button is down during the next frame and up during the one after.
+	public static void Tap(DRButtonKey _key = DRButtonKey.SECONDARY_ATTACK)
+	{
+		DRInput.Instance.SetTouch(_key, true);
+		EngineLoop.Step(1f / 60f);
+		DRInput.Instance.SetTouch(_key, false);
+		EngineLoop.Step(1f / 60f);
+	}
+
 	public static void Step(float _seconds)
 	{
 		for (float t = 0f; t < _seconds - 1e-4f; t += 1f / 60f)
@@ -208,7 +229,8 @@ public class RaceScene
 		}
 	}
 
-	private GameObject Add(string _name, Vector3 _position = default(Vector3), Transform _parent = null)
+	// A scene object, before Wake, under the scene root.
+	public GameObject Add(string _name, Vector3 _position = default(Vector3), Transform _parent = null)
 	{
 		GameObject go = new GameObject(_name);
 		go.transform.parent = _parent != null ? _parent : root.transform;
@@ -216,7 +238,8 @@ public class RaceScene
 		return go;
 	}
 
-	private Circuit Track(string _name, Vector3 _position, params Vector3[] _points)
+	// A circuit through the spline's points, the position its origin.
+	public Circuit Track(string _name, Vector3 _position, params Vector3[] _points)
 	{
 		GameObject go = Add(_name, _position);
 		BezierSplineComponent spline = go.AddComponent<BezierSplineComponent>();

@@ -181,3 +181,204 @@ public class CampaignTests : RaceTest
 		Assert.True(campaign.PlayerMeetsRaceSpecialConditions(mission));
 	}
 }
+
+// The race: its set-up, its phases and the driving.
+public class RaceTests : RaceTest
+{
+	private readonly CampaignManager campaign;
+
+	public RaceTests()
+	{
+		RaceScene.StartGame();
+		campaign = Blackboard.campaignManager;
+		campaign.SelectCampaign(campaign.campaigns[0]);
+	}
+
+	private RaceScene Race(int _mission = 0, float _introTime = 1f)
+	{
+		campaign.GetRace(RaceType.SeasonMission, _mission).playerCopilot = 1;
+		RaceScene race = RaceScene.Build();
+		race.camera.introState.introTime = _introTime;
+		race.camera.introState.enemyTime = _introTime / 2f;
+		return race.Wake();
+	}
+
+	private static T Field<T>(object _target, string _name)
+	{
+		return (T)_target.GetType().GetField(_name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(_target);
+	}
+
+	[Fact]
+	public void TheSceneInitializerBuildsAndPlacesBothCarsStartsTheRaceAndWakesItsListeners()
+	{
+		RaceScene race = Race(9, 6f);
+		Transform player = race.player.CarTransform;
+		Transform enemy = race.enemy.CarTransform;
+		Assert.Equal(new object[] { "roadster", "Player", LayerMask.NameToLayer("Player") }, new object[] { player.name, player.tag, player.gameObject.layer });
+		Assert.Equal(new object[] { "warden", "Enemy", LayerMask.NameToLayer("Enemy") }, new object[] { enemy.name, enemy.tag, enemy.gameObject.layer });
+		Assert.Equal(new Vector2(-2f, 4f), new Vector2(player.position.x, player.position.z));
+		Assert.Equal(new Vector2(2f, 4f), new Vector2(enemy.position.x, enemy.position.z));
+		Assert.Equal("Untagged", enemy.Find("WeaponsCamera").tag);
+		Assert.Same(race.startTrack, race.enemy.Ia.GetCircuit());
+		Assert.Same(race.player, race.mode.PlayerVehicle);
+		Assert.Same(race.mode.introState, race.mode.Fsm.GetCurrentState());
+		Assert.Same(race.camera.introState, race.camera.Fsm.GetCurrentState());
+		Assert.Equal(new[] { "Gunner", "Rookie" }, new[] { race.player.Copilot.name, race.enemy.Copilot.name });
+		Assert.Same(player.Find("Root/Body/Copilot_Anchor"), race.player.Copilot.transform.parent);
+		// The enemy's level of 375 against the roadster's 100 scales its life and guns.
+		Assert.Equal(new[] { 100f, 375f }, new[] { race.player.LifeModule.maxLife, race.enemy.LifeModule.maxLife });
+		Assert.Equal(7.5f, race.enemy.Weapons.MainWeapons[0].weaponDamage);
+
+		// What waited for OnInitialize: the HUD shows the boss's name, the labels follow the
+		// enemy's life, the ragdolls wait and the start lights follow the race.
+		Assert.Equal("Warden", DRHud.Instance.transform.Find("RightPanel/Name").GetComponent<UILabel>().text);
+		Assert.NotNull(Field<GameObject>(race.mode.GetComponent<RagdollController>(), "instanitatedEnemyRagdoll"));
+		race.enemy.LifeModule.ApplyDamage(15f, player.gameObject, enemy, enemy.position, Vector3.up, false, LifeModule.DamageTypes.NORMAL);
+		Assert.Equal(192, DRHud.Instance.transform.Find("RightPanel/LifeBar").GetComponent<UISprite>().width);
+		Assert.NotNull(FloatingLabelManager.Instance.transform.Find("Floating Parent/150"));
+		RaceScene.Step(6f);
+		Assert.Same(race.mode.countdownState, race.mode.Fsm.GetCurrentState());
+		RaceScene.Step(1f);
+		Assert.True(race.lights.redLight.gameObject.activeSelf);
+		RaceScene.Step(2.5f);
+		Assert.Same(race.mode.accelerationState, race.mode.Fsm.GetCurrentState());
+		Assert.Equal(new[] { true, false, false }, new[] { race.lights.greenLight.gameObject.activeSelf, race.lights.yellowLight.gameObject.activeSelf, race.lights.redLight.gameObject.activeSelf });
+	}
+
+	// Steps until the condition holds, for at most _seconds.
+	private static void Until(Func<bool> _condition, float _seconds = 10f)
+	{
+		for (float t = 0f; t < _seconds && !_condition(); t += 1f / 60f)
+		{
+			EngineLoop.Step(1f / 60f);
+		}
+		Assert.True(_condition());
+	}
+
+	private static void Collide(Transform _car)
+	{
+		_car.SendMessage("OnCollisionEnter", new Collision { contacts = new[] { new ContactPoint { point = _car.position, normal = Vector3.right } } });
+	}
+
+	private static float Score(RaceScene _race, ScoreTypes _type)
+	{
+		return _race.mode.ScoreSystem.GetScore(_type).Value;
+	}
+
+	// Keeps the curve slider's arrow on the green zone by tilting the device after it.
+	private static void TiltAfterTheZone(float _seconds)
+	{
+		Transform green = DRHud.Instance.curveSlider.goodZoneSp.transform;
+		for (float t = 0f; t < _seconds; t += 1f / 60f)
+		{
+			Input.SetAcceleration(new Vector3(green.localPosition.x / 350f, 0f, 0f));
+			EngineLoop.Step(1f / 60f);
+		}
+	}
+
+	[Fact]
+	public void TheRacePlaysItsPhasesIntoTheEndAndItsScoresAddUp()
+	{
+		RaceScene race = Race();
+		System.Collections.Generic.List<string> states = new System.Collections.Generic.List<string>();
+		race.mode.Fsm.OnStateChange += (_old, _new) => states.Add(_new.ToString());
+		Until(() => race.mode.Fsm.GetCurrentState() == race.mode.countdownState);
+		RaceScene.Step(1.5f);
+		RaceScene.Tap();
+		Assert.Same(race.mode.accelerationState, race.mode.Fsm.GetCurrentState());
+		Assert.Equal(100f, Score(race, ScoreTypes.EXIT));
+
+		race.mode.chargingState.timeToLaunchQTE = 0.2f;
+		race.Mode(GameModeTypes.CHARGE);
+		Until(() => DRHud.Instance.chargeQTE.gameObject.activeSelf);
+		Assert.Same(race.enemy.chargingState, race.enemy.Fsm.GetCurrentState());
+		Assert.True(Time.timeScale < 0.5f);
+		Until(() => race.mode.chargingState.timeSinceQteLaunched >= 0.92f);
+		RaceScene.Tap();
+		Assert.Equal(PlayerActionQuality.EXCELLENT, race.mode.chargingState.lastEvaluation);
+		Assert.Same(race.player.chargingState, race.player.Fsm.GetCurrentState());
+		Collide(race.enemy.CarTransform);
+		Assert.Equal(135f, race.enemy.LifeModule.GetCurrentLife());
+
+		race.Mode(GameModeTypes.CURVE, true);
+		Assert.Same(race.mode.curveState, race.mode.Fsm.GetCurrentState());
+		TiltAfterTheZone(3f);
+		race.Mode(GameModeTypes.ATTACK);
+		Assert.True(Score(race, ScoreTypes.CURVE) > 0.6f * Score(race, ScoreTypes.CURVE_MAX), Score(race, ScoreTypes.CURVE) + " " + Score(race, ScoreTypes.CURVE_MAX));
+		RaceScene.Step(2f);
+		race.Mode(GameModeTypes.DEFENSE);
+		RaceScene.Step(2f);
+		race.mode.EndGame(true);
+		Assert.Equal(new[] { "CountdownState", "AccelerationState", "TransitionIntroState", "ChargingState", "TransitionIntroState", "CurveState",
+			"TransitionIntroState", "AttackingState", "TransitionIntroState", "DefenseState", "RaceEndState" }, states);
+		Assert.Equal(1, Blackboard.saveGame.racesWon);
+		Assert.Equal(1, campaign.GetNextSeasonMissionIndex());
+		// The charge's collision counts as critical damage; the HUD shows the total.
+		Assert.Equal(15f, Score(race, ScoreTypes.CRITICAL_DAMAGE));
+		Assert.Equal(Mathf.RoundToInt(215f + Score(race, ScoreTypes.CURVE)), race.mode.ScoreSystem.GetTotal());
+		Assert.Equal(race.mode.ScoreSystem.GetTotal().ToString(), DRHud.Instance.transform.Find("Score").GetComponent<UILabel>().text);
+		// A start and a charge, both excellent, full health, no accuracy, and the curve.
+		Assert.Equal("GOOD", race.mode.GetCurveQuality());
+		int score = Mathf.FloorToInt((1f + 1f + 0f + 1f + race.mode.curveState.GetNormalizedScore()) * 100f);
+		Assert.Equal(score, race.mode.GetRaceScore());
+		Assert.Equal(score, Blackboard.saveGame.accumulatedScore);
+	}
+
+	private static void Launch(RaceScene _race)
+	{
+		Until(() => _race.mode.Fsm.GetCurrentState() == _race.mode.countdownState);
+		RaceScene.Step(1.5f);
+		RaceScene.Tap();
+	}
+
+	// Seconds into the countdown when the start is pressed, or never.
+	[Theory]
+	[InlineData(0.2f, PlayerActionQuality.TOO_EARLY, -20f)]
+	[InlineData(0.7f, PlayerActionQuality.GOOD, 50f)]
+	[InlineData(2.2f, PlayerActionQuality.TOO_LATE, -10f)]
+	[InlineData(-1f, PlayerActionQuality.TOO_LATE, -10f)]
+	public void TheStartPressIsGradedByItsTimeInTheCountdown(float _press, PlayerActionQuality _quality, float _score)
+	{
+		RaceScene race = Race();
+		Until(() => race.mode.Fsm.GetCurrentState() == race.mode.countdownState);
+		if (_press >= 0f)
+		{
+			RaceScene.Step(_press);
+			RaceScene.Tap();
+		}
+		else
+		{
+			RaceScene.Step(3.3f);
+		}
+		Assert.Same(race.mode.accelerationState, race.mode.Fsm.GetCurrentState());
+		Assert.Equal(_quality.ToString(), race.mode.GetStartLineQuality());
+		Assert.Equal(_score, Score(race, ScoreTypes.EXIT));
+		Assert.Equal(_score / 100f, race.mode.countdownState.GetNormalizedScore());
+		Assert.Equal(1f, race.player.Ia.throttle);
+		Assert.True(race.player.Ia.controEnabled);
+	}
+
+	[Fact]
+	public void AChargePressedTooEarlyOrNotAtAllHurtsThePlayerAndTheNextChargeIsThePlayers()
+	{
+		RaceScene race = Race();
+		Launch(race);
+		race.mode.chargingState.timeToLaunchQTE = 0.2f;
+		race.Mode(GameModeTypes.CHARGE);
+		Until(() => DRHud.Instance.chargeQTE.gameObject.activeSelf);
+		RaceScene.Tap();
+		Assert.Equal(PlayerActionQuality.TOO_EARLY, race.mode.chargingState.lastEvaluation);
+		Assert.Same(race.player.runningState, race.player.Fsm.GetCurrentState());
+		Collide(race.enemy.CarTransform);
+		Assert.Equal(90f, race.player.LifeModule.GetCurrentLife());
+		Assert.Equal(new[] { -20f, 100f }, new[] { Score(race, ScoreTypes.CHARGE), Score(race, ScoreTypes.CHARGE_MAX) });
+
+		// The player's turn: its car rams, and a collision before any press is too late.
+		Until(() => race.player.Fsm.GetCurrentState() == race.player.chargingState, 6f);
+		Collide(race.player.CarTransform);
+		Assert.Equal(PlayerActionQuality.TOO_LATE, race.mode.chargingState.lastEvaluation);
+		Assert.Equal(70f, race.player.LifeModule.GetCurrentLife());
+		Assert.Equal(-0.3f, race.mode.DamageReceivedCharging(), 3);
+		Assert.Equal(PlayerActionQuality.FAIR, race.mode.chargingState.GetAverageQuality());
+	}
+}
