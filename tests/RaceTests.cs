@@ -194,13 +194,30 @@ public class RaceTests : RaceTest
 		campaign.SelectCampaign(campaign.campaigns[0]);
 	}
 
-	private RaceScene Race(int _mission = 0, float _introTime = 1f)
+	private RaceScene Race(int _mission = 0, float _introTime = 1f, Action<RaceScene> _setUp = null)
 	{
 		campaign.GetRace(RaceType.SeasonMission, _mission).playerCopilot = 1;
 		RaceScene race = RaceScene.Build();
 		race.camera.introState.introTime = _introTime;
 		race.camera.introState.enemyTime = _introTime / 2f;
+		if (_setUp != null)
+		{
+			_setUp(race);
+		}
 		return race.Wake();
+	}
+
+	private static Circuit Branch(RaceScene _race, string _name, bool _short, bool _eligible = true, float _x = 0f, bool _selector = true)
+	{
+		Circuit branch = _race.Track(_name, new Vector3(_x, 0f, 40f), Vector3.zero, new Vector3(0f, 0f, 20f), new Vector3(0f, 0f, 40f), new Vector3(0f, 0f, 60f));
+		branch.isShort = _short;
+		branch.nonElegible = !_eligible;
+		branch.gameObject.AddComponent<CircuitWidth>().fixedOffset = 2f;
+		if (_selector)
+		{
+			branch.gameObject.AddComponent<PathSelector>().nextPossiblePaths = new[] { _race.loop };
+		}
+		return branch;
 	}
 
 	private static T Field<T>(object _target, string _name)
@@ -305,8 +322,11 @@ public class RaceTests : RaceTest
 		TiltAfterTheZone(3f);
 		race.Mode(GameModeTypes.ATTACK);
 		Assert.True(Score(race, ScoreTypes.CURVE) > 0.6f * Score(race, ScoreTypes.CURVE_MAX), Score(race, ScoreTypes.CURVE) + " " + Score(race, ScoreTypes.CURVE_MAX));
+		Assert.Equal(new FSM.FSMState[] { race.player.attackingState, race.enemy.defendingState }, new[] { race.player.Fsm.GetCurrentState(), race.enemy.Fsm.GetCurrentState() });
 		RaceScene.Step(2f);
 		race.Mode(GameModeTypes.DEFENSE);
+		Assert.Equal(new FSM.FSMState[] { race.player.defendingState, race.enemy.attackingState }, new[] { race.player.Fsm.GetCurrentState(), race.enemy.Fsm.GetCurrentState() });
+		Assert.True(race.player.Copilot.gameObject.activeSelf);
 		RaceScene.Step(2f);
 		race.mode.EndGame(true);
 		Assert.Equal(new[] { "CountdownState", "AccelerationState", "TransitionIntroState", "ChargingState", "TransitionIntroState", "CurveState",
@@ -380,5 +400,146 @@ public class RaceTests : RaceTest
 		Assert.Equal(70f, race.player.LifeModule.GetCurrentLife());
 		Assert.Equal(-0.3f, race.mode.DamageReceivedCharging(), 3);
 		Assert.Equal(PlayerActionQuality.FAIR, race.mode.chargingState.GetAverageQuality());
+	}
+
+	[Fact]
+	public void TheCarsFollowTheirPathsTakeTheNextAtItsEndAndTheEnemyKeepsItsDistance()
+	{
+		RaceScene race = Race();
+		System.Collections.Generic.List<string> next = new System.Collections.Generic.List<string>();
+		race.player.Ia.OnLap += _ia => next.Add(_ia.GetCircuit().name);
+		Launch(race);
+		race.Mode(GameModeTypes.ATTACK);
+		RaceScene.Step(8f);
+		Assert.Equal(new[] { "Loop" }, next);
+		Assert.Same(race.loop, race.enemy.Ia.GetCircuit());
+		Assert.True(race.distance.enabled);
+		Assert.InRange(race.player.CarTransform.InverseTransformPoint(race.enemy.CarTransform.position).z, 8f, 13f);
+
+		race.Mode(GameModeTypes.DEFENSE);
+		RaceScene.Step(8f);
+		Assert.InRange(race.player.CarTransform.InverseTransformPoint(race.enemy.CarTransform.position).z, -13f, -8f);
+		// Round the loop, which leads to itself, keeping to its lane.
+		Until(() => next.Count == 2, 20f);
+		Assert.Equal(new[] { "Loop", "Loop" }, next);
+		Assert.InRange(race.player.Ia.TargetPoint, 0, 2);
+		Assert.InRange((race.player.CarTransform.position - new Vector3(40f, 0f, 40f)).magnitude, 35f, 45f);
+	}
+
+	[Fact]
+	public void TheNextPathIsChosenByTheModeTheRoleAndTheGapAndTheChargingCarsShareIt()
+	{
+		Circuit[] branches = null;
+		RaceScene race = Race(0, 1f, _race => branches = new[] { Branch(_race, "A", true, false), Branch(_race, "B", true, false), Branch(_race, "Short", true), Branch(_race, "Long", false) });
+		PathSelector selector = race.startTrack.GetComponent<PathSelector>();
+		selector.nextPossiblePathsCharge = new[] { branches[2], branches[3] };
+		Launch(race);
+		race.Mode(GameModeTypes.CHARGE);
+		Until(() => race.player.Ia.GetCircuit() != race.startTrack && race.enemy.Ia.GetCircuit() != race.startTrack);
+		Assert.Same(race.player.Ia.GetCircuit(), race.enemy.Ia.GetCircuit());
+
+		// The attacking enemy takes a short branch, never an ineligible one; the attacking player
+		// any, but a long one when the enemy is over 20 m from its place.
+		selector.nextPossiblePaths = branches;
+		race.Mode(GameModeTypes.ATTACK);
+		System.Collections.Generic.HashSet<string> enemy = new System.Collections.Generic.HashSet<string>();
+		System.Collections.Generic.HashSet<string> player = new System.Collections.Generic.HashSet<string>();
+		for (int i = 0; i < 20; i++)
+		{
+			enemy.Add(selector.SelectNewPath(race.enemy.CarTransform).name);
+			player.Add(selector.SelectNewPath(race.player.CarTransform).name);
+		}
+		Assert.Equal(new[] { "Short" }, enemy);
+		Assert.True(player.SetEquals(new[] { "Short", "Long" }));
+		race.distance.targetDistance = 40f;
+		Assert.Same(branches[3], selector.SelectNewPath(race.player.CarTransform));
+	}
+
+	[Fact]
+	public void AMissionsPathDefinitionChoosesTheStartTheModesAndEachCarsPaths()
+	{
+		PathsCollection.PathDefinition paths = new PathsCollection.PathDefinition();
+		Circuit playerPath = null;
+		RaceScene race = Race(0, 1f, _race =>
+		{
+			GameObject start = _race.Add("SecondStart", new Vector3(100f, 0f, 0f));
+			StartPoint point = start.AddComponent<StartPoint>();
+			point.playerPosition = _race.Add("PlayerPosition", new Vector3(-2f, 0f, 4f), start.transform).transform;
+			point.enemyPosition = _race.Add("EnemyPosition", new Vector3(2f, 0f, 4f), start.transform).transform;
+			point.accelerationTrack = _race.Track("SecondTrack", new Vector3(100f, 0f, 0f), Vector3.zero, new Vector3(0f, 0f, 10f), new Vector3(0f, 0f, 20f), new Vector3(0f, 0f, 30f));
+			point.accelerationTrack.gameObject.AddComponent<CircuitWidth>();
+			point.accelerationTrack.gameObject.AddComponent<PathSelector>();
+			playerPath = Branch(_race, "PlayerPath", false, true, 98f, false);
+			Circuit enemyPath = Branch(_race, "EnemyPath", false, true, 102f);
+			paths.name = "Mission1";
+			paths.startPoint = point;
+			paths.gameModesSequence.Add(GameModeTypes.CURVE);
+			paths.gameModeTriggers.Add(_race.modeTrigger);
+			paths.playerPaths.Add(playerPath);
+			paths.enemyPaths.Add(enemyPath);
+			_race.Add("Paths").AddComponent<PathsCollection>().pathsCollection.Add(paths);
+		});
+		Assert.False(race.startPoint.gameObject.activeSelf);
+		Assert.Equal(GameModeTypes.CURVE, race.modeTrigger.newMode);
+		Assert.InRange(race.player.CarTransform.position.x, 95f, 100f);
+		Launch(race);
+		Until(() => race.enemy.Ia.GetCircuit().name == "EnemyPath");
+		Assert.Same(playerPath, race.player.Ia.GetCircuit());
+
+		// A path without a PathSelector ends the driving.
+		Until(() => errors.Count > 0);
+		Assert.StartsWith("No path selector for the path: PlayerPath", errors[0]);
+		errors.Clear();
+		Assert.False(race.player.Ia.controEnabled);
+		Assert.Equal(0f, race.enemy.Controller.Steering);
+
+		paths.playerPaths.AddRange(new[] { race.loop, race.loop, race.startTrack });
+		paths.RemovePlayerPath(1);
+		paths.enemyPaths.AddRange(new[] { race.loop, race.loop });
+		paths.RemoveEnemyPath(0);
+		Assert.Equal(new[] { playerPath }, paths.playerPaths);
+		Assert.Empty(paths.enemyPaths);
+	}
+
+	[Fact]
+	public void ALeftCurveLeadsTheZoneLeftAndATiltOffTheBarFails()
+	{
+		RaceScene race = Race();
+		Launch(race);
+		race.Mode(GameModeTypes.CURVE);
+		Input.SetAcceleration(new Vector3(1f, 0f, 0f));
+		Assert.Equal(2f, DRInput.Instance.accelerometerLerpSmooth);
+		RaceScene.Step(0.9f);
+		Assert.True(DRHud.Instance.curveSlider.goodZoneSp.transform.localPosition.x < -20f);
+		Assert.Equal(CurveSlider.CurveColor.RED, DRHud.Instance.curveSlider.GetCurrentColor());
+		RaceScene.Step(2f);
+		race.Mode(GameModeTypes.ATTACK);
+		Assert.Equal(10f, DRInput.Instance.accelerometerLerpSmooth);
+		Assert.InRange(Score(race, ScoreTypes.CURVE), 0f, 0.1f * Score(race, ScoreTypes.CURVE_MAX));
+		Assert.Equal(new object[] { "FAIL", 100 }, new object[] { race.mode.GetCurveQuality(), race.mode.GetCurveScore() });
+	}
+
+	[Fact]
+	public void ThePlayersCarKilledEndsTheRaceLost()
+	{
+		RaceScene race = Race();
+		Launch(race);
+		race.Mode(GameModeTypes.ATTACK);
+		RaceScene.Step(1f);
+		Transform car = race.player.CarTransform;
+		race.player.LifeModule.ApplyDamage(1000f, race.enemy.CarTransform.gameObject, car, car.position, Vector3.up, false, LifeModule.DamageTypes.NORMAL);
+		Assert.Same(race.mode.raceEndState, race.mode.Fsm.GetCurrentState());
+		Assert.Same(race.mode.attackingState, race.mode.LatestGameModeBeforeEnd);
+		Assert.Same(race.player.raceEndState, race.player.Fsm.GetCurrentState());
+		Assert.Same(race.enemy.raceEndState, race.enemy.Fsm.GetCurrentState());
+		Assert.True(race.player.LifeModule.IsDead());
+		Assert.Same(race.camera.deathState, race.camera.Fsm.GetCurrentState());
+		Assert.Equal(new[] { 0, 1 }, new[] { Blackboard.saveGame.racesWon, Blackboard.saveGame.racesLost });
+		Assert.Equal(MenuStates.UPGRADE_CAR, Blackboard.Instance.menuInitialState);
+		Assert.Equal(0, campaign.GetNextSeasonMissionIndex());
+		Assert.Null(CampaignManager.SelectedRace);
+		Assert.NotNull(CampaignManager.LatestPlayedRace);
+		RaceScene.Step(1f);
+		Assert.Equal(0f, race.player.Controller.Throttle);
 	}
 }
