@@ -212,6 +212,30 @@ public class RaceScene
 		Cross(modeTrigger, enemy);
 	}
 
+	// Waits out the intro and presses the start in the middle of the countdown's best window.
+	public void Launch()
+	{
+		Until(() => mode.Fsm.GetCurrentState() == mode.countdownState);
+		Step(1.5f);
+		Tap();
+	}
+
+	// Steps until the condition holds, for at most _seconds, and asserts it.
+	public static void Until(System.Func<bool> _condition, float _seconds = 10f)
+	{
+		for (float t = 0f; t < _seconds && !_condition(); t += 1f / 60f)
+		{
+			EngineLoop.Step(1f / 60f);
+		}
+		Xunit.Assert.True(_condition());
+	}
+
+	// The car is hit: the engine sends no collision messages.
+	public static void Collide(Transform _car)
+	{
+		_car.SendMessage("OnCollisionEnter", new Collision { contacts = new[] { new ContactPoint { point = _car.position, normal = Vector3.right } } });
+	}
+
 	// A tap on the HUD: the button is down during the next frame and up during the one after.
 	public static void Tap(DRButtonKey _key = DRButtonKey.SECONDARY_ATTACK)
 	{

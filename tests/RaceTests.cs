@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -262,21 +263,6 @@ public class RaceTests : RaceTest
 		Assert.Equal(new[] { true, false, false }, new[] { race.lights.greenLight.gameObject.activeSelf, race.lights.yellowLight.gameObject.activeSelf, race.lights.redLight.gameObject.activeSelf });
 	}
 
-	// Steps until the condition holds, for at most _seconds.
-	private static void Until(Func<bool> _condition, float _seconds = 10f)
-	{
-		for (float t = 0f; t < _seconds && !_condition(); t += 1f / 60f)
-		{
-			EngineLoop.Step(1f / 60f);
-		}
-		Assert.True(_condition());
-	}
-
-	private static void Collide(Transform _car)
-	{
-		_car.SendMessage("OnCollisionEnter", new Collision { contacts = new[] { new ContactPoint { point = _car.position, normal = Vector3.right } } });
-	}
-
 	private static float Score(RaceScene _race, ScoreTypes _type)
 	{
 		return _race.mode.ScoreSystem.GetScore(_type).Value;
@@ -297,24 +283,22 @@ public class RaceTests : RaceTest
 	public void TheRacePlaysItsPhasesIntoTheEndAndItsScoresAddUp()
 	{
 		RaceScene race = Race();
-		System.Collections.Generic.List<string> states = new System.Collections.Generic.List<string>();
+		List<string> states = new List<string>();
 		race.mode.Fsm.OnStateChange += (_old, _new) => states.Add(_new.ToString());
-		Until(() => race.mode.Fsm.GetCurrentState() == race.mode.countdownState);
-		RaceScene.Step(1.5f);
-		RaceScene.Tap();
+		race.Launch();
 		Assert.Same(race.mode.accelerationState, race.mode.Fsm.GetCurrentState());
 		Assert.Equal(100f, Score(race, ScoreTypes.EXIT));
 
 		race.mode.chargingState.timeToLaunchQTE = 0.2f;
 		race.Mode(GameModeTypes.CHARGE);
-		Until(() => DRHud.Instance.chargeQTE.gameObject.activeSelf);
+		RaceScene.Until(() => DRHud.Instance.chargeQTE.gameObject.activeSelf);
 		Assert.Same(race.enemy.chargingState, race.enemy.Fsm.GetCurrentState());
 		Assert.True(Time.timeScale < 0.5f);
-		Until(() => race.mode.chargingState.timeSinceQteLaunched >= 0.92f);
+		RaceScene.Until(() => race.mode.chargingState.timeSinceQteLaunched >= 0.92f);
 		RaceScene.Tap();
 		Assert.Equal(PlayerActionQuality.EXCELLENT, race.mode.chargingState.lastEvaluation);
 		Assert.Same(race.player.chargingState, race.player.Fsm.GetCurrentState());
-		Collide(race.enemy.CarTransform);
+		RaceScene.Collide(race.enemy.CarTransform);
 		Assert.Equal(135f, race.enemy.LifeModule.GetCurrentLife());
 
 		race.Mode(GameModeTypes.CURVE, true);
@@ -344,13 +328,6 @@ public class RaceTests : RaceTest
 		Assert.Equal(score, Blackboard.saveGame.accumulatedScore);
 	}
 
-	private static void Launch(RaceScene _race)
-	{
-		Until(() => _race.mode.Fsm.GetCurrentState() == _race.mode.countdownState);
-		RaceScene.Step(1.5f);
-		RaceScene.Tap();
-	}
-
 	// Seconds into the countdown when the start is pressed, or never.
 	[Theory]
 	[InlineData(0.2f, PlayerActionQuality.TOO_EARLY, -20f)]
@@ -360,7 +337,7 @@ public class RaceTests : RaceTest
 	public void TheStartPressIsGradedByItsTimeInTheCountdown(float _press, PlayerActionQuality _quality, float _score)
 	{
 		RaceScene race = Race();
-		Until(() => race.mode.Fsm.GetCurrentState() == race.mode.countdownState);
+		RaceScene.Until(() => race.mode.Fsm.GetCurrentState() == race.mode.countdownState);
 		if (_press >= 0f)
 		{
 			RaceScene.Step(_press);
@@ -382,20 +359,20 @@ public class RaceTests : RaceTest
 	public void AChargePressedTooEarlyOrNotAtAllHurtsThePlayerAndTheNextChargeIsThePlayers()
 	{
 		RaceScene race = Race();
-		Launch(race);
+		race.Launch();
 		race.mode.chargingState.timeToLaunchQTE = 0.2f;
 		race.Mode(GameModeTypes.CHARGE);
-		Until(() => DRHud.Instance.chargeQTE.gameObject.activeSelf);
+		RaceScene.Until(() => DRHud.Instance.chargeQTE.gameObject.activeSelf);
 		RaceScene.Tap();
 		Assert.Equal(PlayerActionQuality.TOO_EARLY, race.mode.chargingState.lastEvaluation);
 		Assert.Same(race.player.runningState, race.player.Fsm.GetCurrentState());
-		Collide(race.enemy.CarTransform);
+		RaceScene.Collide(race.enemy.CarTransform);
 		Assert.Equal(90f, race.player.LifeModule.GetCurrentLife());
 		Assert.Equal(new[] { -20f, 100f }, new[] { Score(race, ScoreTypes.CHARGE), Score(race, ScoreTypes.CHARGE_MAX) });
 
 		// The player's turn: its car rams, and a collision before any press is too late.
-		Until(() => race.player.Fsm.GetCurrentState() == race.player.chargingState, 6f);
-		Collide(race.player.CarTransform);
+		RaceScene.Until(() => race.player.Fsm.GetCurrentState() == race.player.chargingState, 6f);
+		RaceScene.Collide(race.player.CarTransform);
 		Assert.Equal(PlayerActionQuality.TOO_LATE, race.mode.chargingState.lastEvaluation);
 		Assert.Equal(70f, race.player.LifeModule.GetCurrentLife());
 		Assert.Equal(-0.3f, race.mode.DamageReceivedCharging(), 3);
@@ -406,9 +383,9 @@ public class RaceTests : RaceTest
 	public void TheCarsFollowTheirPathsTakeTheNextAtItsEndAndTheEnemyKeepsItsDistance()
 	{
 		RaceScene race = Race();
-		System.Collections.Generic.List<string> next = new System.Collections.Generic.List<string>();
+		List<string> next = new List<string>();
 		race.player.Ia.OnLap += _ia => next.Add(_ia.GetCircuit().name);
-		Launch(race);
+		race.Launch();
 		race.Mode(GameModeTypes.ATTACK);
 		RaceScene.Step(8f);
 		Assert.Equal(new[] { "Loop" }, next);
@@ -420,7 +397,7 @@ public class RaceTests : RaceTest
 		RaceScene.Step(8f);
 		Assert.InRange(race.player.CarTransform.InverseTransformPoint(race.enemy.CarTransform.position).z, -13f, -8f);
 		// Round the loop, which leads to itself, keeping to its lane.
-		Until(() => next.Count == 2, 20f);
+		RaceScene.Until(() => next.Count == 2, 20f);
 		Assert.Equal(new[] { "Loop", "Loop" }, next);
 		Assert.InRange(race.player.Ia.TargetPoint, 0, 2);
 		Assert.InRange((race.player.CarTransform.position - new Vector3(40f, 0f, 40f)).magnitude, 35f, 45f);
@@ -433,17 +410,17 @@ public class RaceTests : RaceTest
 		RaceScene race = Race(0, 1f, _race => branches = new[] { Branch(_race, "A", true, false), Branch(_race, "B", true, false), Branch(_race, "Short", true), Branch(_race, "Long", false) });
 		PathSelector selector = race.startTrack.GetComponent<PathSelector>();
 		selector.nextPossiblePathsCharge = new[] { branches[2], branches[3] };
-		Launch(race);
+		race.Launch();
 		race.Mode(GameModeTypes.CHARGE);
-		Until(() => race.player.Ia.GetCircuit() != race.startTrack && race.enemy.Ia.GetCircuit() != race.startTrack);
+		RaceScene.Until(() => race.player.Ia.GetCircuit() != race.startTrack && race.enemy.Ia.GetCircuit() != race.startTrack);
 		Assert.Same(race.player.Ia.GetCircuit(), race.enemy.Ia.GetCircuit());
 
 		// The attacking enemy takes a short branch, never an ineligible one; the attacking player
 		// any, but a long one when the enemy is over 20 m from its place.
 		selector.nextPossiblePaths = branches;
 		race.Mode(GameModeTypes.ATTACK);
-		System.Collections.Generic.HashSet<string> enemy = new System.Collections.Generic.HashSet<string>();
-		System.Collections.Generic.HashSet<string> player = new System.Collections.Generic.HashSet<string>();
+		HashSet<string> enemy = new HashSet<string>();
+		HashSet<string> player = new HashSet<string>();
 		for (int i = 0; i < 20; i++)
 		{
 			enemy.Add(selector.SelectNewPath(race.enemy.CarTransform).name);
@@ -482,12 +459,12 @@ public class RaceTests : RaceTest
 		Assert.False(race.startPoint.gameObject.activeSelf);
 		Assert.Equal(GameModeTypes.CURVE, race.modeTrigger.newMode);
 		Assert.InRange(race.player.CarTransform.position.x, 95f, 100f);
-		Launch(race);
-		Until(() => race.enemy.Ia.GetCircuit().name == "EnemyPath");
+		race.Launch();
+		RaceScene.Until(() => race.enemy.Ia.GetCircuit().name == "EnemyPath");
 		Assert.Same(playerPath, race.player.Ia.GetCircuit());
 
 		// A path without a PathSelector ends the driving.
-		Until(() => errors.Count > 0);
+		RaceScene.Until(() => errors.Count > 0);
 		Assert.StartsWith("No path selector for the path: PlayerPath", errors[0]);
 		errors.Clear();
 		Assert.False(race.player.Ia.controEnabled);
@@ -505,7 +482,7 @@ public class RaceTests : RaceTest
 	public void ALeftCurveLeadsTheZoneLeftAndATiltOffTheBarFails()
 	{
 		RaceScene race = Race();
-		Launch(race);
+		race.Launch();
 		race.Mode(GameModeTypes.CURVE);
 		Input.SetAcceleration(new Vector3(1f, 0f, 0f));
 		Assert.Equal(2f, DRInput.Instance.accelerometerLerpSmooth);
@@ -523,7 +500,7 @@ public class RaceTests : RaceTest
 	public void ThePlayersCarKilledEndsTheRaceLost()
 	{
 		RaceScene race = Race();
-		Launch(race);
+		race.Launch();
 		race.Mode(GameModeTypes.ATTACK);
 		RaceScene.Step(1f);
 		Transform car = race.player.CarTransform;
@@ -541,5 +518,46 @@ public class RaceTests : RaceTest
 		Assert.NotNull(CampaignManager.LatestPlayedRace);
 		RaceScene.Step(1f);
 		Assert.Equal(0f, race.player.Controller.Throttle);
+	}
+
+	[Fact]
+	public void ModeTriggersDrawModesWithoutRepeatsSkipWhenToldAndRestOutsideTheRace()
+	{
+		GameModeTrigger[] random = new GameModeTrigger[2];
+		GameModeTrigger otherPath = null;
+		RaceScene race = Race(0, 1f, _race =>
+		{
+			_race.modeTrigger.newMode = GameModeTypes.DEFENSE;
+			for (int i = 0; i < 2; i++)
+			{
+				random[i] = _race.Add("Random" + i).AddComponent<GameModeTrigger>();
+				random[i].newMode = GameModeTypes.NONE;
+				random[i].possibleGameModes = new[] { GameModeTypes.ATTACK, GameModeTypes.DEFENSE };
+			}
+			otherPath = _race.Add("OtherPath").AddComponent<GameModeTrigger>();
+			otherPath.newMode = GameModeTypes.CURVE;
+			otherPath.onlyAvailableOnPath = "Mission2";
+		});
+		Assert.Equal(GameModeTypes.DEFENSE, race.modeTrigger.newMode);
+		Assert.NotEqual(random[0].newMode, random[1].newMode);
+		Assert.False(otherPath.gameObject.activeSelf);
+
+		race.Launch();
+		race.Cross(race.transition, race.enemy);
+		Assert.Same(race.mode.accelerationState, race.mode.Fsm.GetCurrentState());
+		race.modeTrigger.SkipNextActivation();
+		race.Cross(race.modeTrigger);
+		race.Cross(race.modeTrigger);
+		Assert.Same(race.mode.accelerationState, race.mode.Fsm.GetCurrentState());
+		race.Cross(race.modeTrigger, race.enemy);
+		Assert.Equal(GameModeTypes.DEFENSE, race.mode.GetCurrentGameMode(race.enemy.CarTransform));
+		Assert.Same(race.mode.accelerationState, race.mode.Fsm.GetCurrentState());
+		race.Cross(race.modeTrigger);
+		Assert.Same(race.mode.defenseState, race.mode.Fsm.GetCurrentState());
+
+		race.mode.EndGame(true);
+		race.Cross(race.transition);
+		race.Cross(random[0]);
+		Assert.Same(race.mode.raceEndState, race.mode.Fsm.GetCurrentState());
 	}
 }
