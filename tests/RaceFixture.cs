@@ -1,16 +1,5 @@
-using System.Collections;
 using UnityEngine;
 
-// The race scene, built with the engine stand-in as the scene file would hold it; the cars come
-// from their prefabs through the game's own SceneInitializer and CarBuilder.
-// Use: RaceScene.StartGame() (the program's own start-up, a profile past the tutorial that owns and
-// drives the default car, and the menu's leftovers that the race reads: the tutorial manager and the
-// music), select a race (CampaignManager.GetRace, or
-// DebugSelectRace), then RaceScene.Build(); step until Ready. The track: a floor, a straight
-// acceleration track of 40 m from the start point along +z, and from its end a right-hand loop
-// ("Loop", radius 40, CircuitWidth) that leads to itself; the start track's PathSelector offers the
-// loop for every mode. Tweak scene values (intro time, mode scores, ...) between Build and the
-// first Step: nothing has woken yet.
 // Tests of the campaign and the race derive from this: the selected and latest races are static and
 // outlive the engine's reset, so they are cleared after each test.
 public abstract class RaceTest : EngineTest
@@ -26,6 +15,19 @@ public abstract class RaceTest : EngineTest
 	}
 }
 
+// The race scene, built with the engine stand-in as the scene file would hold it; the cars come from
+// their prefabs (Resources/Cars) through the game's own SceneInitializer and CarBuilder.
+// Use: RaceScene.StartGame() (the program's own start-up, a profile past the tutorial that owns and
+// drives the default car, and what the menu leaves for the race: the tutorial manager and the music),
+// select a race (CampaignManager.GetRace, or DebugSelectRace; a player without a copilot cannot
+// defend), RaceScene.Build(), change scene values or add objects (Add, Track) while nothing is awake,
+// then Wake(): the scene and its HUD wake and the intro begins. Launch() presses the start in the
+// countdown; Mode() drives the cars through the transition and mode triggers, which the engine does
+// not do by itself; Cross() and Collide() send a single trigger or collision.
+// The track: a floor, a straight start track of 40 m from the start point along +z, and from its end
+// a right-hand loop ("Loop", radius 40) that leads to itself; both have a CircuitWidth and a
+// PathSelector that offers the loop in every mode. The cars' CarIA are held (controEnabled off) until
+// the race starts them.
 public class RaceScene
 {
 	public GameObject root;
@@ -186,7 +188,7 @@ public class RaceScene
 	public RaceScene Wake()
 	{
 		root.SetActive(true);
-		DRHud hud = DRHud.Instance;
+		Xunit.Assert.NotNull(DRHud.Instance);
 		for (int i = 0; i < 30 && !Ready; i++)
 		{
 			EngineLoop.Step(1f / 60f);
@@ -209,7 +211,10 @@ public class RaceScene
 		Cross(transition);
 		Step(0.5f);
 		Cross(modeTrigger);
-		Cross(modeTrigger, enemy);
+		if (enemy.IsInitialized())
+		{
+			Cross(modeTrigger, enemy);
+		}
 	}
 
 	// Waits out the intro and presses the start in the middle of the countdown's best window.

@@ -560,4 +560,24 @@ public class RaceTests : RaceTest
 		race.Cross(random[0]);
 		Assert.Same(race.mode.raceEndState, race.mode.Fsm.GetCurrentState());
 	}
+
+	[Fact]
+	public void WithoutASelectedRaceThePlayerRacesAloneInTheEquippedCar()
+	{
+		Blackboard.saveGame.ForceOwnCar("brawler");
+		Blackboard.saveGame.EquipCar("brawler");
+		RaceScene race = RaceScene.Build();
+		race.camera.introState.introTime = 1f;
+		race.Wake();
+		Assert.Equal("brawler", race.player.CarTransform.name);
+		Assert.False(race.enemy.IsInitialized());
+		Assert.Null(race.player.Copilot);
+		race.Launch();
+		race.Mode(GameModeTypes.CURVE);
+		RaceScene.Step(2f);
+		race.mode.EndGame(true);
+		Assert.Same(race.mode.raceEndState, race.mode.Fsm.GetCurrentState());
+		Assert.Equal(3f, race.mode.raceEndState.timeToLaunchGameOverWindow);
+		Assert.Equal(1, Blackboard.saveGame.racesWon);
+	}
 }
