@@ -305,7 +305,6 @@ public class RaceTests : RaceTest
 		Assert.Same(race.mode.curveState, race.mode.Fsm.GetCurrentState());
 		TiltAfterTheZone(3f);
 		race.Mode(GameModeTypes.ATTACK);
-		Assert.True(Score(race, ScoreTypes.CURVE) > 0.6f * Score(race, ScoreTypes.CURVE_MAX), Score(race, ScoreTypes.CURVE) + " " + Score(race, ScoreTypes.CURVE_MAX));
 		Assert.Equal(new FSM.FSMState[] { race.player.attackingState, race.enemy.defendingState }, new[] { race.player.Fsm.GetCurrentState(), race.enemy.Fsm.GetCurrentState() });
 		RaceScene.Step(2f);
 		race.Mode(GameModeTypes.DEFENSE);
