@@ -39,7 +39,9 @@ namespace UnityEngine
 					CopyFields(from, (Component)pair.Value, map);
 				}
 			}
-			// The copy is a root, standing where the original stands in the world.
+			// The copy is a root, standing where the original stands in the world, also when the
+			// original has a parent.
+			copy.transform.SetParentQuiet(null);
 			copy.transform.localPosition = sourceObject.transform.position;
 			copy.transform.localRotation = sourceObject.transform.rotation;
 			if (position.HasValue)
