@@ -1,11 +1,11 @@
 using UnityEngine;
 
 /// <summary>
-/// The enemy's aimer. It turns itself toward a point on the target's box and holds its weapons'
-/// trigger in bursts of burstTime, with pauses of pauseTime. Precision, from 0 to 1, keeps the aim
-/// on the box: what is lost (LoosePrecission, on hits to the part it aims for) moves each new aim
-/// up to maxAimError off the box and opens the spread of the weapons that leave their spread to be
-/// managed; it comes back at precissionRecovery a second.
+/// The enemy's aimer. From its first weapon's muzzle it turns toward a point on the target's box
+/// and holds its weapons' trigger in bursts of burstTime, with pauses of pauseTime. Precision, from
+/// 0 to 1, keeps the aim on the box: what is lost (LoosePrecission, on hits to the part it aims
+/// for) moves each new aim up to maxAimError off the box and opens the spread of the weapons that
+/// leave their spread to be managed; it comes back at precissionRecovery a second.
 /// </summary>
 public class AimingIA : WeaponTargetCaster
 {
@@ -53,6 +53,7 @@ public class AimingIA : WeaponTargetCaster
 				NewAim();
 			}
 		}
+		myTransform.position = weapons[0].shootPoint.position;
 		myTransform.LookAt(GetCurrentAimingPoint());
 		foreach (Weapon weapon in weapons)
 		{
