@@ -133,7 +133,8 @@ public class EnemyVehicle : VehicleFSM
             CarBuilder.GarageCar manager = Blackboard.carBuilder.GetCar(myOwner.CarTransform.name);
             if (manager.copilotAvailable)
             {
-                enemyOwner.primaryAimingIa.Toggle(false);
+                enemyOwner.primaryCopilotAimingIA.Toggle(false);
+                enemyOwner.secondaryCopilotAimingIA.Toggle(false);
                 // On the way into death the copilot is left enabled, and only the window is
                 // closed.
                 if (_nextState != myOwner.deathState)

@@ -230,7 +230,7 @@ public class FXController : MonoBehaviour
 		{
 			// Eases the shaken root back to its origin at 2 units per second after the offset
 			// applied on hit.
-			vehicle.root.localPosition = Vector3.MoveTowards(Vector3.zero, vehicle.root.localPosition, Time.deltaTime * 2f);
+			vehicle.root.localPosition = Vector3.MoveTowards(vehicle.root.localPosition, Vector3.zero, Time.deltaTime * 2f);
 		}
 		
 		//start lights

@@ -67,7 +67,7 @@ public class Missile : Bullet
 
 				//there is an overshooting
 				if(moveDir.sqrMagnitude > dir.sqrMagnitude)
-					moveDir = dir.normalized * (moveDir.magnitude - dir.magnitude);
+					moveDir = dir;
 
 				//if it has getting the point, point to the target's center so you can see the explosion
 				if(dir.sqrMagnitude < 0.01f)

@@ -41,7 +41,7 @@ public class PowerUpExtraDamage : PowerUps {
 		RegisterWeapons(GameMode.Instance.PlayerVehicle.Copilot.weaponCollection.MainWeapons);
 		RegisterWeapons(GameMode.Instance.PlayerVehicle.Copilot.weaponCollection.SecondaryWeapons);
 		
-		originalDamageModifier = GameMode.Instance.PlayerVehicle.LifeModule.damageModifier;
+		originalDamageModifier = GameMode.Instance.EnemyVehicle.LifeModule.damageModifier;
 		
 		originalIntensityTarget = intensityTarget;
 	}
@@ -89,7 +89,6 @@ public class PowerUpExtraDamage : PowerUps {
 	{
 		screenResolutionChanger.renderMaterial = originalMaterial;
 		
-		// Restores the enemy with the value saved from the player's modifier in Initialize.
 		GameMode.Instance.EnemyVehicle.LifeModule.damageModifier = originalDamageModifier;
 		
 		currentIntensity = 0.0f;

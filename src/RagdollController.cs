@@ -113,7 +113,7 @@ public class RagdollController : MonoBehaviour
         // Only the first rigidbody found, the hip, is pushed; the joints drag the other limbs
         // along.
         Rigidbody ragdollHipRigidbody = _ragdoll.GetComponentInChildren<Rigidbody>();
-        ragdollHipRigidbody.velocity = GameMode.Instance.EnemyVehicle.velocityWhenDeath;
+        ragdollHipRigidbody.velocity = (_isPlayer ? GameMode.Instance.PlayerVehicle : GameMode.Instance.EnemyVehicle).velocityWhenDeath;
         ragdollHipRigidbody.AddForce(forceDirection, ForceMode.VelocityChange);
         ragdollHipRigidbody.AddTorque(torqueDirection, ForceMode.VelocityChange);
 
