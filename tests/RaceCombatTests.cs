@@ -21,13 +21,13 @@ public class RaceCombatTests : RaceTest
 		get { return DRHud.Instance; }
 	}
 
-	// The first mission, the player with the gunner as copilot, and the scene's values for combat
+	// The mission (the first by default), the player with the gunner as copilot, and the scene's values for combat
 	// that the fixture leaves unset: the enemy's aimers see the player's car and the floor, bullet
 	// time has its bullet for the guns, the power-ups their screen materials and the screen effect
 	// they swap them into, and the camera its bloom.
-	private RaceScene Race(Action<RaceScene> _setUp = null)
+	private RaceScene Race(Action<RaceScene> _setUp = null, int _mission = 0)
 	{
-		Blackboard.campaignManager.GetRace(RaceType.SeasonMission, 0).playerCopilot = 1;
+		Blackboard.campaignManager.GetRace(RaceType.SeasonMission, _mission).playerCopilot = 1;
 		race = RaceScene.Build();
 		race.camera.introState.introTime = 1f;
 		race.camera.introState.enemyTime = 0.5f;
@@ -146,6 +146,9 @@ public class RaceCombatTests : RaceTest
 		Assert.Equal(new[] { 0, 1 }, new[] { Blackboard.saveGame.racesWon, Blackboard.saveGame.racesLost });
 		Assert.Same(race.camera.deathState, race.camera.Fsm.GetCurrentState());
 		Assert.Equal(0f, DRHud.Instance.transform.Find("LeftPanel/LifeBar").GetComponent<UISprite>().width);
+		// The copilot is thrown from the wreck.
+		Assert.False(race.player.Copilot.gameObject.activeSelf);
+		Assert.True(GameObject.Find("Player Ragdoll").activeSelf);
 	}
 
 	[Fact]
@@ -332,5 +335,248 @@ public class RaceCombatTests : RaceTest
 		}
 		Assert.Equal("1 0.8 20 12 False True True", before);
 		Assert.Equal(new[] { "0.5 0.8 20 12 False True False", "1 1.2 20 12 False True False", "0.5 1.6 20 12 False True False", "1 0.8 40 24 False True False", "1 0.8 20 12 True False False" }, during);
+	}
+
+	[Fact]
+	public void TheEnemyHoldsItsFireForItsDelayAndItsCopilotAimsOnlyWhileItDefends()
+	{
+		// The third mission's enemy, in a car with room for a copilot.
+		Race(null, 2);
+		race.Launch();
+		LifeModule player = race.player.LifeModule;
+		// Defending, the enemy's copilot opens fire after the delay, once its weapon is up; the
+		// car's guns stay quiet.
+		race.Mode(GameModeTypes.ATTACK);
+		Aims(race.enemy);
+		RaceScene.Step(2.9f);
+		Assert.Equal(100f, player.GetCurrentLife());
+		Fly(2f);
+		Assert.True(player.GetCurrentLife() < 100f);
+		Assert.True(race.enemy.Copilot.weaponCollection.MainWeapons[0].GetTotalShots() > 0f);
+		Assert.Equal(0f, race.enemy.Weapons.MainWeapons[0].GetTotalShots());
+
+		// Attacking, it waits again before its car's guns fire, and its copilot's aimers are
+		// released.
+		race.Mode(GameModeTypes.DEFENSE);
+		float life = player.GetCurrentLife();
+		RaceScene.Step(2.9f);
+		Assert.Equal(life, player.GetCurrentLife());
+		bool copilotTrigger = false;
+		for (int i = 0; i < 120; i++)
+		{
+			Fly(1f / 60f);
+			copilotTrigger |= race.initializer.primaryCopilotAimingIa.IsTriggerPressed() || race.initializer.secondaryCopilotAimingIa.IsTriggerPressed();
+		}
+		Assert.True(player.GetCurrentLife() < life);
+		Assert.False(copilotTrigger);
+	}
+
+	private static float Precision(AimingIA _aimer)
+	{
+		return (float)typeof(AimingIA).GetField("precission", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_aimer);
+	}
+
+	[Fact]
+	public void HitsOnTheEnemysWeaponsCostItsAimersPrecisionAndEachKindOfDamageScoresApart()
+	{
+		Race();
+		race.Launch();
+		race.Mode(GameModeTypes.ATTACK);
+		LifeModule enemy = race.enemy.LifeModule;
+		Transform car = race.enemy.CarTransform;
+		GameObject gun = race.player.Weapons.MainWeapons[0].gameObject;
+		GameObject rockets = race.player.Weapons.SecondaryWeapons[0].gameObject;
+		// As a weapon's hit lands: the damage, the part hit and its damage type.
+		enemy.ApplyDamage(2f, gun, car.Find("Root/Body/Gun"), car.position, Vector3.up, false, LifeModule.DamageTypes.WEAPON);
+		enemy.ApplyDamage(20f, rockets, car.Find("Root/Body/Rockets"), car.position, Vector3.up, false, LifeModule.DamageTypes.WEAPON);
+		Assert.Equal(new[] { 0.98f, 0f }, new[] { Precision(race.initializer.primaryWeaponAimingIa), Precision(race.initializer.secondaryWeaponAimingIa) });
+		enemy.ApplyDamage(3f, gun, car, car.position, Vector3.up, false, LifeModule.DamageTypes.NORMAL);
+		enemy.ApplyDamage(4f, gun, car, car.position, Vector3.up, false, LifeModule.DamageTypes.REDUCED);
+		enemy.ApplyDamage(5f, rockets, car, car.position, Vector3.up, false, LifeModule.DamageTypes.HEAVY);
+		enemy.ApplyDamage(6f, race.player.CarTransform.gameObject, car, car.position, Vector3.up, false, LifeModule.DamageTypes.COLLISION);
+		enemy.SetLife(enemy.GetCurrentLife() + 10f, gun, car, car.position, Vector3.up, LifeModule.DamageTypes.NORMAL);
+		Assert.Equal(new[] { 7f, 5f, 28f }, new[] { Score(ScoreTypes.NORMAL_DAMAGE), Score(ScoreTypes.HEAVY_DAMAGE), Score(ScoreTypes.CRITICAL_DAMAGE) });
+
+		// Each hit jolts the enemy's body, which settles back.
+		Transform body = car.Find("Root");
+		Assert.NotEqual(Vector3.zero, body.localPosition);
+		RaceScene.Step(0.1f);
+		Assert.Equal(Vector3.zero, body.localPosition);
+	}
+
+	[Fact]
+	public void TheRocketsChargeOnlyOnceLoadedAndAMissileHomesOnItsPointThenOnTheCarsCentre()
+	{
+		Race();
+		race.Launch();
+		race.Mode(GameModeTypes.ATTACK);
+		// Reloading since the start, the sight does not close until the rockets are back.
+		Weapon rockets = race.player.Weapons.SecondaryWeapons[0];
+		Press(Hud.secondaryButtonAttack);
+		RaceScene.Step(1f);
+		Assert.Same(race.player.playerAimingState, race.player.Fsm.GetCurrentState());
+		Assert.True(rockets.IsReloading());
+		Assert.Equal(1f, Time.timeScale);
+		RaceScene.Step(5f);
+		Assert.Equal(0.5f, Time.timeScale);
+		Press(Hud.secondaryButtonAttack, false);
+		RaceScene.Step(0.1f);
+
+		// Nothing stops it here, so it flies to the point it was aimed at and on to the car's centre.
+		Missile missile = (Missile)rockets.LastShot;
+		Transform enemy = race.enemy.CarTransform;
+		Vector3 aim = missile.GetTargetCollisionPosition() - enemy.position;
+		Assert.InRange(aim.y, 1f, 2f);
+		RaceScene.Step(1f);
+		Assert.InRange(Vector3.Distance(enemy.position, missile.transform.position), 0f, 0.01f);
+	}
+
+	[Fact]
+	public void AMissilesLethalHitReplaysInBulletTimeAndTheFirstMissileThereKills()
+	{
+		Race();
+		race.Launch();
+		race.Mode(GameModeTypes.ATTACK);
+		race.enemy.LifeModule.ApplyDamage(140f, race.player.CarTransform.gameObject, race.enemy.CarTransform, Vector3.zero, Vector3.up, false, LifeModule.DamageTypes.COLLISION);
+		Weapon rockets = race.player.Weapons.SecondaryWeapons[0];
+		RaceScene.Step(3f);
+		Press(Hud.secondaryButtonAttack);
+		RaceScene.Step(3f);
+		Press(Hud.secondaryButtonAttack, false);
+		for (int i = 0; i < 120 && race.mode.Fsm.GetCurrentState() != race.mode.bulletTimeState; i++)
+		{
+			Fly(1f / 60f);
+		}
+		Assert.Same(race.mode.bulletTimeState, race.mode.Fsm.GetCurrentState());
+		Assert.Equal(10f, race.enemy.LifeModule.GetCurrentLife());
+
+		List<Bullet> shots = new List<Bullet>();
+		rockets.OnBulletShoot += (_direction, _weapon, _target) => shots.Add(_weapon.LastShot);
+		GameObject killer = null;
+		race.enemy.LifeModule.OnKill += (_killer, _point, _normal) => killer = _killer;
+		for (int i = 0; i < 300 && race.mode.Fsm.GetCurrentState() != race.mode.raceEndState; i++)
+		{
+			Fly(1f / 60f);
+		}
+		Assert.Single(shots);
+		Assert.Same(shots[0].gameObject, killer);
+		Assert.IsType<Missile>(shots[0]);
+		Assert.Equal(1, Blackboard.saveGame.racesWon);
+	}
+
+	// How far the camera looks right of the point, in degrees.
+	private static float Yaw(Transform _camera, Vector3 _point)
+	{
+		Vector3 to = _camera.InverseTransformDirection(_point - _camera.position);
+		return -(float)Math.Atan2(to.x, to.z) * Mathf.Rad2Deg;
+	}
+
+	[Fact]
+	public void TheCombatCameraTurnsWithTheTiltTheWayTheSaveSaysWidensAsTheEnemyNearsAndFlashesOnHits()
+	{
+		Race();
+		race.Launch();
+		race.Mode(GameModeTypes.ATTACK);
+		race.distance.targetDistance = 25f;
+		RaceScene.Step(1f);
+		Transform camera = race.camera.transform;
+		Transform enemy = race.enemy.CarTransform;
+		Func<float> yaw = () => Yaw(camera, enemy.position + enemy.rotation * new Vector3(0f, 1.5f, 0f));
+		Assert.InRange(yaw(), -1f, 1f);
+		Input.SetAcceleration(new Vector3(0.2f, 0f, 0f));
+		RaceScene.Step(0.1f);
+		Assert.InRange(yaw(), 5f, 7f);
+		Blackboard.saveGame.invertX = true;
+		RaceScene.Step(0.1f);
+		Assert.InRange(yaw(), -7f, -5f);
+		Input.SetAcceleration(Vector3.zero);
+		Blackboard.saveGame.invertX = false;
+
+		// The wider the gap, the narrower the view: 60 degrees up to 14 m, 35 from 27 m.
+		Assert.Equal(60f, race.camera.camera.fieldOfView, 1);
+		RaceScene.Step(6f);
+		float gap = (enemy.position - race.player.CarTransform.position).sqrMagnitude;
+		Assert.InRange(race.camera.camera.fieldOfView, 59f - (gap - 200f) / 22f, 61f - (gap - 200f) / 22f);
+		Assert.InRange(race.camera.camera.fieldOfView, 35f, 40f);
+
+		// A hit on the player's car flashes the distortion for a moment.
+		HitDistortionEffect distortion = race.camera.GetComponent<HitDistortionEffect>();
+		race.player.LifeModule.ApplyDamage(5f, race.enemy.Weapons.MainWeapons[0].gameObject, race.player.CarTransform, Vector3.zero, Vector3.up, false, LifeModule.DamageTypes.NORMAL);
+		Assert.True(distortion.enabled);
+		RaceScene.Step(0.4f);
+		Assert.False(distortion.enabled);
+	}
+
+	[Fact]
+	public void APowerUpStopsAtItsButtonAndThroughTransitionsKeepsItsTimeAndIsSpentAtTheEnd()
+	{
+		Race(_race => _race.root.GetComponentInChildren<PowerUpArmorPlates>(true).duration = 2f);
+		PowerUps plates = UnityEngine.Object.FindObjectOfType<PowerUpArmorPlates>();
+		race.mode.RegisterPowerUp(plates);
+		race.Launch();
+		race.Mode(GameModeTypes.ATTACK);
+		LifeModule player = race.player.LifeModule;
+		Hud.powerUpButton.SendMessage("OnClick");
+		RaceScene.Step(0.5f);
+		Hud.powerUpButton.SendMessage("OnClick");
+		Assert.Equal(new object[] { false, 1f }, new object[] { plates.IsEnabled(), player.damageModifier });
+		RaceScene.Step(0.5f);
+		Assert.Equal(0.75f, plates.GetCurrentPercent(), 2);
+		Hud.powerUpButton.SendMessage("OnClick");
+		Assert.Equal(0.5f, player.damageModifier);
+
+		// Off through the transition's cinematic, back on in the next mode.
+		race.modeTrigger.newMode = GameModeTypes.DEFENSE;
+		race.Cross(race.transition);
+		Assert.Equal(new object[] { false, 1f }, new object[] { plates.IsEnabled(), player.damageModifier });
+		RaceScene.Step(0.5f);
+		race.Cross(race.modeTrigger);
+		race.Cross(race.modeTrigger, race.enemy);
+		Assert.Equal(new object[] { true, 0.5f }, new object[] { plates.IsEnabled(), player.damageModifier });
+		Assert.Equal(0.75f, plates.GetCurrentPercent(), 2);
+
+		RaceScene.Step(1.6f);
+		Assert.False(plates.IsEnabled());
+		Hud.powerUpButton.SendMessage("OnClick");
+		Assert.Equal(new object[] { false, 1f }, new object[] { plates.IsEnabled(), player.damageModifier });
+	}
+
+	[Fact]
+	public void InDefenceTheTriggerWaitsForTheCopilotsWeaponToBeUp()
+	{
+		Race();
+		race.Launch();
+		race.Mode(GameModeTypes.DEFENSE);
+		Weapon pistol = race.player.Copilot.weaponCollection.MainWeapons[0];
+		Press(Hud.mainAttackButtonSp);
+		RaceScene.Step(1f);
+		Assert.True(race.player.Copilot.gameObject.activeSelf);
+		Assert.Equal(0f, pistol.GetTotalShots());
+		Aims(race.player);
+		RaceScene.Step(1f);
+		Assert.True(pistol.GetTotalShots() > 0f);
+		Assert.Equal(0f, race.player.Weapons.MainWeapons[0].GetTotalShots());
+	}
+
+	[Fact]
+	public void TheChargeButtonStandsInForTheAttackButtonsAndTheCurveShowsNone()
+	{
+		Race();
+		Hud.mainAttackButtonSp.transform.position = new Vector3(3f, -2f, 0f);
+		race.Launch();
+		race.mode.chargingState.timeToLaunchQTE = 0.2f;
+		race.Mode(GameModeTypes.CHARGE);
+		Assert.Equal(new[] { true, false, false }, new[] { Hud.ChargeBtnToggle, Hud.MainAttackBtnToggle, Hud.SecondaryAttackBtn });
+		Assert.Equal(new Vector3(3f, -2f, 0f), Hud.chargeButtonSp.transform.position);
+		RaceScene.Until(() => race.mode.chargingState.timeSinceQteLaunched >= 0.92f);
+		Press(Hud.chargeButtonSp);
+		RaceScene.Step(1f / 30f);
+		Press(Hud.chargeButtonSp, false);
+		Assert.Equal(PlayerActionQuality.EXCELLENT, race.mode.chargingState.lastEvaluation);
+
+		race.Mode(GameModeTypes.CURVE);
+		Assert.Equal(new[] { false, false, false, true }, new[] { Hud.ChargeBtnToggle, Hud.MainAttackBtnToggle, Hud.SecondaryAttackBtn, Hud.transform.Find("LeftPanel").gameObject.activeSelf });
+		race.Mode(GameModeTypes.DEFENSE);
+		Assert.Equal(new[] { true, true }, new[] { Hud.MainAttackBtnToggle, Hud.SecondaryAttackBtn });
 	}
 }
