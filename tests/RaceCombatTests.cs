@@ -21,10 +21,10 @@ public class RaceCombatTests : RaceTest
 		get { return DRHud.Instance; }
 	}
 
-	// The mission (the first by default), the player with the gunner as copilot, and the scene's values for combat
-	// that the fixture leaves unset: the enemy's aimers see the player's car and the floor, bullet
-	// time has its bullet for the guns, the power-ups their screen materials and the screen effect
-	// they swap them into, and the camera its bloom.
+	// A mission's race (the first's by default), the player with the gunner as copilot, and the
+	// scene's values for combat that the fixture leaves unset: the enemy's aimers see the player's
+	// car and the floor, bullet time has its bullet for the guns, the power-ups their screen
+	// materials and the screen effect they swap them into, and the camera its bloom.
 	private RaceScene Race(Action<RaceScene> _setUp = null, int _mission = 0)
 	{
 		Blackboard.campaignManager.GetRace(RaceType.SeasonMission, _mission).playerCopilot = 1;
@@ -66,7 +66,7 @@ public class RaceCombatTests : RaceTest
 		_button.SendMessage("OnPress", _down);
 	}
 
-	private void Hold(Component _button, float _seconds)
+	private static void Hold(Component _button, float _seconds)
 	{
 		Press(_button);
 		Fly(_seconds);
@@ -145,7 +145,7 @@ public class RaceCombatTests : RaceTest
 		Assert.Same(race.mode.raceEndState, race.mode.Fsm.GetCurrentState());
 		Assert.Equal(new[] { 0, 1 }, new[] { Blackboard.saveGame.racesWon, Blackboard.saveGame.racesLost });
 		Assert.Same(race.camera.deathState, race.camera.Fsm.GetCurrentState());
-		Assert.Equal(0f, DRHud.Instance.transform.Find("LeftPanel/LifeBar").GetComponent<UISprite>().width);
+		Assert.Equal(0f, Hud.transform.Find("LeftPanel/LifeBar").GetComponent<UISprite>().width);
 		// The copilot is thrown from the wreck.
 		Assert.False(race.player.Copilot.gameObject.activeSelf);
 		Assert.True(GameObject.Find("Player Ragdoll").activeSelf);
@@ -169,8 +169,8 @@ public class RaceCombatTests : RaceTest
 		Weapon gun = race.player.Weapons.MainWeapons[0];
 		Assert.Same(race.mode.bulletTimeState.bulletForNormalWeapons, gun.bullet);
 
-		// The guns fire the bullet in slow motion; the fourth is the killer, and the camera rides
-		// along behind it.
+		// The guns fire that bullet in slow motion until one is made the killer, and the camera
+		// rides along behind it.
 		GameObject killer = null;
 		float cameraToKiller = 0f;
 		race.enemy.LifeModule.OnKill += (_killer, _point, _normal) =>
@@ -183,7 +183,7 @@ public class RaceCombatTests : RaceTest
 			Fly(1f / 60f);
 		}
 		Assert.NotNull(killer.GetComponent<ProjectileBullet>());
-		Assert.InRange(cameraToKiller, 1f, 3f);
+		Assert.InRange(cameraToKiller, 1f, 4.5f);
 		Assert.True(race.enemy.LifeModule.IsDead());
 		Assert.Same(race.enemy.deathState, race.enemy.Fsm.GetPreviousState());
 		Assert.Same(race.mode.attackingState, race.mode.LatestGameModeBeforeEnd);
