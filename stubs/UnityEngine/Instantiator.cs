@@ -34,14 +34,13 @@ namespace UnityEngine
 			foreach (KeyValuePair<object, object> pair in map)
 			{
 				Component from = pair.Key as Component;
-				if (from != null)
+				// A transform's place was copied with its object; its parent and children are the copy's own.
+				if (from != null && !(from is Transform))
 				{
 					CopyFields(from, (Component)pair.Value, map);
 				}
 			}
-			// The copy is a root, standing where the original stands in the world, also when the
-			// original has a parent.
-			copy.transform.SetParentQuiet(null);
+			// The copy is a root, standing where the original stands in the world.
 			copy.transform.localPosition = sourceObject.transform.position;
 			copy.transform.localRotation = sourceObject.transform.rotation;
 			if (position.HasValue)

@@ -60,15 +60,11 @@ namespace UnityEngine
 			}
 		}
 
-		// Hangs a copy under its parent while Instantiate builds it, or at the root, with no script
-		// messages.
+		// Hangs a copy under its parent while Instantiate builds it, with no script messages.
 		internal void SetParentQuiet(Transform newParent)
 		{
 			parentTransform = newParent;
-			if (newParent != null)
-			{
-				newParent.children.Add(this);
-			}
+			newParent.children.Add(this);
 		}
 
 		public Transform root
