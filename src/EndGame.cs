@@ -651,12 +651,11 @@ public class EndGame : MonoBehaviour
     public void StartSingleEndGame(bool _isHacked = false)
     {
         isHacked = _isHacked;
+        // Single play always counts as a win.
+        playerWins = true; // SINGLE PLAYER -> Player wins
         Setup(true);
         backgroundSp.gameObject.SetActive(true);
         singleGrp.SetActive(true);
-
-        // Single play always counts as a win.
-        playerWins = true; // SINGLE PLAYER -> Player wins
 
         float animTime = ANIMATION_TIME * timeScale;
         // Half the animation time is used for the background fade and for the delay before the
@@ -729,12 +728,11 @@ public class EndGame : MonoBehaviour
     public void StartNormalEndGame(bool _playerWins, bool _isHacked = false)
     {
         isHacked = _isHacked;
+        playerWins = _playerWins;
         Setup(false);
 
         backgroundSp.gameObject.SetActive(true);
         upperGrp.SetActive(true);
-
-        playerWins = _playerWins;
 
         SetWinnerLoser(playerNameLbl, playerResultLbl, playerArrowSp, playerWins);
         SetWinnerLoser(enemyNameLbl, enemyResultLbl, enemyArrowSp, !playerWins);
@@ -1018,7 +1016,7 @@ public class EndGame : MonoBehaviour
         bool showAffinity = earnedAffinity > 0;
         bool showRaceRewards = lastRace != null;
         bool showCashReward = showRaceRewards && lastRace.softReward > 0;
-        bool showGoldReward = showRaceRewards && lastRace.hardReward > 0;
+        bool showGoldReward = showRaceRewards && playerWins && lastRace.hardReward > 0;
         bool showPerformanceReward = earnedCashByPerformance > 0;
 
         int prevCash = oldSaveGame.cash;
@@ -1274,8 +1272,8 @@ public class EndGame : MonoBehaviour
         float animTime = ANIMATION_TIME;
         HOTween.To(chestCloseTex, animTime, new TweenParms().Prop("alpha", 0f).OnComplete(delegate
         {
-            HOTween.Kill(closedFlare1Tex);
-            HOTween.Kill(closedFlare2Tex);
+            HOTween.Kill(closedFlare1Tex.transform);
+            HOTween.Kill(closedFlare2Tex.transform);
             chestCloseTex.gameObject.SetActive(false);
         }));
 
@@ -1605,9 +1603,9 @@ public class EndGame : MonoBehaviour
         float appearTime = _appearTime * timeScale;
         _addedLbl.gameObject.SetActive(true);
 
-        // The bar fill only animates when the progress value equals 100. Otherwise only the
-        // "+value" label is shown and the coroutine ends.
-        bool isAffinityFull = _barProgress == 100;
+        // The bar fill only animates when the affinity is full. Otherwise only the "+value" label
+        // is shown and the coroutine ends.
+        bool isAffinityFull = _barProgress >= 1f;
         _addedLbl.text = isAffinityFull ? Localization.Get("_COMPLETE") : "+" + _addedValue.ToString("n0");
         HOTween.From(_addedLbl, appearTime, new TweenParms().Prop("alpha", 0f));
 

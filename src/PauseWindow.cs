@@ -50,18 +50,18 @@ public class PauseWindow : DRWindow {
 		if ( TutorialManager.Instance.activeStage <= TutorialStage.shootingTutorial0 )
 		{
 			quitSp.spriteName = "button_grey";
-			quitSp.color = new Color( 136, 136, 136 );
+			quitSp.color = new Color32( 136, 136, 136, 255 );
 			quitSp.transform.FindChild( "Exit Touch Btn" ).GetComponent<UISprite>().spriteName = "button_grey_hover";
-			quitLbl.effectColor = new Color( 107, 107, 107 );
+			quitLbl.effectColor = new Color32( 107, 107, 107, 255 );
 		}
 		// Restart is greyed with no fuel or in the early tutorial. OnResetTouch checks the inverse
 		// condition.
 		if ( Blackboard.saveGame.fuel == 0 || TutorialManager.Instance.activeStage <= TutorialStage.shootingTutorial0 )
 		{
 			resetSp.spriteName = "button_grey";
-			resetSp.color = new Color( 136, 136, 136 );
+			resetSp.color = new Color32( 136, 136, 136, 255 );
 			resetSp.transform.FindChild( "Replay Touch Btn" ).GetComponent<UISprite>().spriteName = "button_grey_hover";
-			resetLbl.effectColor = new Color( 107, 107, 107 );
+			resetLbl.effectColor = new Color32( 107, 107, 107, 255 );
 		}
 		
 		musicSwitch.value = SaveGame<DRSaveGame>.LoadedSaveGame.music;

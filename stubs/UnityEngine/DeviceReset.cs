@@ -13,6 +13,7 @@ namespace UnityEngine
 			RenderTexture.active = null;
 			GUI.enabled = true;
 			GUI.backgroundColor = Color.white;
+			GUI.EndPass();
 		}
 	}
 }

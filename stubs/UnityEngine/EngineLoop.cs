@@ -74,6 +74,8 @@ namespace UnityEngine
 			ResumeCoroutines(Phase.Update);
 			Holoville.HOTween.HOTween.EngineStep(Time.deltaTime, Time.unscaledDeltaTime);
 			CallAll("LateUpdate");
+			CallAll("OnGUI");
+			GUI.EndPass();
 			ResumeCoroutines(Phase.EndOfFrame);
 			RunDestroys();
 			RunSceneLoad();

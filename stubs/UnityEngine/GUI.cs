@@ -1,5 +1,8 @@
 // Stand-in for the engine's immediate-mode GUI, GL and Graphics (the engine is not here): they draw
-// nothing; no button is ever clicked and no toggle changes.
+// nothing; a button or toggle is clicked only when a test presses it by its text (GUI.Press), once, in
+// the next OnGUI pass, and only while GUI.enabled.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class GUIStyleState
@@ -21,9 +24,28 @@ namespace UnityEngine
 		public static bool enabled = true;
 		public static Color backgroundColor = Color.white;
 
+		private static readonly List<string> pressed = new List<string>();
+
+		// The stand-in's own setter, for tests.
+		public static void Press(string text)
+		{
+			pressed.Add(text);
+		}
+
+		internal static bool Clicked(string text)
+		{
+			return enabled && pressed.Remove(text);
+		}
+
+		// After each frame's OnGUI pass, and on reset.
+		internal static void EndPass()
+		{
+			pressed.Clear();
+		}
+
 		public static bool Button(Rect position, string text)
 		{
-			return false;
+			return Clicked(text);
 		}
 	}
 
@@ -39,12 +61,12 @@ namespace UnityEngine
 
 		public static bool Button(string text)
 		{
-			return false;
+			return GUI.Clicked(text);
 		}
 
 		public static bool Toggle(bool value, string text)
 		{
-			return value;
+			return GUI.Clicked(text) ? !value : value;
 		}
 
 		public static void Space(float pixels)
