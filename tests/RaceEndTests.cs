@@ -27,11 +27,11 @@ public class RaceEndTests : RaceTest
 		base.Dispose();
 	}
 
-	// The race as the map launches it: its scene, "Mission1", is built, with its music, each time it
-	// loads; the race waits in its intro.
-	private RaceScene Launch(int _mission = 0, Action<RaceScene> _setUp = null)
+	// The first mission as the map launches it: its scene, "Mission1", is built, with its music, each
+	// time it loads; the race waits in its intro.
+	private RaceScene Launch(Action<RaceScene> _setUp = null)
 	{
-		campaign.GetRace(RaceType.SeasonMission, _mission).playerCopilot = 1;
+		campaign.GetRace(RaceType.SeasonMission, 0).playerCopilot = 1;
 		EngineLoop.RegisterScene("Mission1", () =>
 		{
 			RaceScene race = scene = RaceScene.Build();
@@ -58,9 +58,9 @@ public class RaceEndTests : RaceTest
 	}
 
 	// A race launched and played into attack for a second.
-	private RaceScene Attack(int _mission = 0)
+	private RaceScene Attack(Action<RaceScene> _setUp = null)
 	{
-		RaceScene race = Launch(_mission);
+		RaceScene race = Launch(_setUp);
 		race.Launch();
 		race.Mode(GameModeTypes.ATTACK);
 		RaceScene.Step(1f);
@@ -113,7 +113,7 @@ public class RaceEndTests : RaceTest
 	{
 		Blackboard.Instance.SelectCopilot(1);
 		save.chestChance = 100;
-		RaceScene race = Attack();
+		RaceScene race = Attack(_race => CampaignManager.SelectedRace.hardReward = 10);
 		int cash = save.cash;
 		race.mode.EndGame(true);
 		Assert.Equal(1, save.racesWon);
@@ -131,13 +131,14 @@ public class RaceEndTests : RaceTest
 		Assert.False(Find("Results/Curve").activeSelf);
 		Assert.Equal("5,100", Text("Total/Amount"));
 
-		// The score's experience, the copilot's affinity, the performance cash and the prize.
+		// The score's experience, the copilot's affinity, the performance cash and the prizes.
 		Results();
 		Assert.Equal(5100, save.totalExperience);
 		Assert.Equal(200, save.GetCopilotAffinity());
 		Assert.Equal(new[] { "+5,100", "+200" }, new[] { Text("Rewards/Grid/Level/Added"), Text("Rewards/Grid/Affinity/Added") });
 		Assert.Equal(new[] { "+510", "+500" }, new[] { Text("Rewards/Grid/Performance Money(Clone)/Earned"), Text("Rewards/Grid/Race Cash Money(Clone)/Earned") });
-		Assert.Equal(cash + 1010, save.cash);
+		Assert.Equal("+10", Text("Rewards/Grid/Race Gold Money(Clone)/Earned"));
+		Assert.Equal(new[] { cash + 1010, 10 }, new[] { save.cash, save.gold });
 		Assert.True(Find("Bottom/Share").activeSelf);
 		Assert.False(Find("Bottom/Retry").activeSelf);
 
@@ -164,10 +165,7 @@ public class RaceEndTests : RaceTest
 	public void ALostRaceCutsThePrizePaysNoGoldGivesNoChestAndItsRetryReloadsTheRaceForFuel()
 	{
 		save.chestChance = 100;
-		RaceScene race = Launch(0, _race => CampaignManager.SelectedRace.hardReward = 10);
-		race.Launch();
-		race.Mode(GameModeTypes.ATTACK);
-		RaceScene.Step(1f);
+		RaceScene race = Attack(_race => CampaignManager.SelectedRace.hardReward = 10);
 		int cash = save.cash;
 		Kill(race.player, race.enemy);
 		RaceScene.Until(() => Find("Upper").activeSelf, 7f);
@@ -253,6 +251,26 @@ public class RaceEndTests : RaceTest
 		Assert.Equal(save.maxFuel, save.fuel);
 	}
 
+	[Fact]
+	public void AloneThePlayerWinsTheSingleResultsWhoseAnimationsATouchSkips()
+	{
+		RaceScene race = Launch(_race => CampaignManager.SelectedRace.enemyCar = null);
+		race.Launch();
+		race.Mode(GameModeTypes.CURVE);
+		RaceScene.Until(() => race.player.Ia.GetCircuit() == race.loop);
+		int cash = save.cash;
+		race.mode.EndGame(true);
+		RaceScene.Until(() => Find("Single").activeSelf, 4f);
+		Assert.Equal(save.GetMyName(), Text("Single/Player/Name"));
+		Assert.Contains("Win", Played());
+		Click("Background");
+		RaceScene.Until(() => Find("VideoPopup").activeSelf, 1.5f);
+		Results();
+		Assert.Equal(new[] { true, true, false, false, false, true }, new[] { "Race", "Start", "Charge", "Precision", "Health", "Curve" }.Select(s => Find("Results/" + s).activeSelf));
+		Assert.Equal(cash + 500 + int.Parse(Text("Total/Amount"), System.Globalization.NumberStyles.AllowThousands) / 10, save.cash);
+		Assert.True(Find("Bottom/Share").activeSelf);
+	}
+
 	private static PauseWindow Pause()
 	{
 		RaceScene.Tap(DRButtonKey.PAUSE);
@@ -330,7 +348,7 @@ public class RaceEndTests : RaceTest
 	[Fact]
 	public void CarsDebugsKillButtonKillsTheEnemyAndTheRaceIsWon()
 	{
-		RaceScene race = Launch(0, _race => _race.Add("CarsDebug").AddComponent<CarsDebug>().showDebugInfo = true);
+		RaceScene race = Launch(_race => _race.Add("CarsDebug").AddComponent<CarsDebug>().showDebugInfo = true);
 		race.Launch();
 		race.Mode(GameModeTypes.ATTACK);
 		GUI.Press("SHOW INFO");
