@@ -90,11 +90,6 @@ namespace UnityEngine
 			list[index] = value;
 		}
 
-		public float GetFloat(string name)
-		{
-			return GetParameter(StringToHash(name));
-		}
-
 		public void SetFloat(string name, float value)
 		{
 			SetParameter(StringToHash(name), value);
@@ -130,11 +125,6 @@ namespace UnityEngine
 		public void ResetTrigger(string name)
 		{
 			SetParameter(StringToHash(name), 0f);
-		}
-
-		public float GetLayerWeight(int layer)
-		{
-			return layer < layerWeights.Count ? layerWeights[layer] : 0f;
 		}
 
 		public void SetLayerWeight(int layer, float weight)

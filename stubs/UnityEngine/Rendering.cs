@@ -194,11 +194,6 @@ namespace UnityEngine
 			blendShapeWeights[index] = value;
 		}
 
-		public float GetBlendShapeWeight(int index)
-		{
-			return index < blendShapeWeights.Count ? blendShapeWeights[index] : 0f;
-		}
-
 		internal override Mesh RenderedMesh()
 		{
 			return sharedMesh;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -39,16 +38,6 @@ namespace UnityEngine
 		// Null when the file was read.
 		public string error { get; private set; }
 
-		public byte[] bytes
-		{
-			get { return (byte[])data.Clone(); }
-		}
-
-		public string text
-		{
-			get { return Encoding.UTF8.GetString(data); }
-		}
-
 		// A blank texture: of the image's size for a PNG, else 2 x 2.
 		public Texture2D texture
 		{
@@ -67,11 +56,11 @@ namespace UnityEngine
 		}
 	}
 
-	// Holds the fields it is given (in the stand-in's own fields and files, for tests); nothing sends it.
+	// Holds the fields it is given; nothing sends it.
 	public class WWWForm
 	{
-		public readonly Dictionary<string, string> fields = new Dictionary<string, string>();
-		public readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+		private readonly Dictionary<string, string> fields = new Dictionary<string, string>();
+		private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
 
 		public void AddField(string fieldName, string value)
 		{
