@@ -70,31 +70,10 @@ public class DrivingTests : EngineTest
 		return spline;
 	}
 
-	// A right-hand loop of radius r from the origin, heading +z, in Bezier arcs between the angles
-	// given in degrees round its centre at (r, 0, 0).
+	// A right-hand loop of radius r from the origin (see RaceScene.Loop).
 	private static BezierSplineComponent Loop(float r, params float[] angles)
 	{
-		Vector3[] points = new Vector3[angles.Length * 3 - 2];
-		for (int i = 0; i < angles.Length; i++)
-		{
-			float a = angles[i] * Mathf.Deg2Rad;
-			Vector3 tangent = new Vector3((float)System.Math.Sin(a), 0f, (float)System.Math.Cos(a));
-			points[i * 3] = new Vector3(r - r * tangent.z, 0f, r * tangent.x);
-			if (i > 0)
-			{
-				points[i * 3 - 1] = points[i * 3] - tangent * Handle(r, angles[i] - angles[i - 1]);
-			}
-			if (i < angles.Length - 1)
-			{
-				points[i * 3 + 1] = points[i * 3] + tangent * Handle(r, angles[i + 1] - angles[i]);
-			}
-		}
-		return Spline(Vector3.zero, points);
-	}
-
-	private static float Handle(float r, float degrees)
-	{
-		return 4f / 3f * (float)System.Math.Tan(degrees * Mathf.Deg2Rad / 4f) * r;
+		return Spline(Vector3.zero, RaceScene.Loop(r, angles));
 	}
 
 	private static Circuit Circuit(BezierSplineComponent spline, bool isSegment, int divs = 4)
