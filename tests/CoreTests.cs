@@ -6,12 +6,6 @@ using Xunit;
 // The core's classes that build before the rest of the core: the rewarded video offer.
 public class CoreTests : CheckedEngineTest
 {
-	public override void Dispose()
-	{
-		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		base.Dispose();
-	}
-
 	private static void Set(object target, string field, object value)
 	{
 		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);

@@ -11,7 +11,6 @@ using Xunit;
 // the screens (FSM states) the job runs on.
 public class GarageTests : CheckedEngineTest
 {
-	private class Splash : MonoBehaviour {}
 
 	// The celebration after a purchase, a camera show, is left out.
 	private class NoCelebration : MainMenu.CarBoughtState
@@ -28,24 +27,9 @@ public class GarageTests : CheckedEngineTest
 	private NotificationController notes;
 	private UpgradeCarController upgrades;
 
-	public override void Dispose()
-	{
-		// The window stack is static; the windows a test left open are gone with the engine.
-		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-		base.Dispose();
-	}
-
-	private static DRSaveGame StartGame()
-	{
-		new GameObject("Splash").AddComponent<Splash>().StartCoroutine(GameInitializer.Instance.Initialize());
-		for (int i = 0; i < 10 && !GameInitializer.Instance.initialized; i++) EngineLoop.Step(1f / 60f);
-		Assert.True(GameInitializer.Instance.initialized);
-		return Blackboard.saveGame;
-	}
-
 	private static DRSaveGame WithCar(string car)
 	{
-		DRSaveGame save = StartGame();
+		DRSaveGame save = Boot();
 		save.BuyCar(car);
 		save.EquipCar(car);
 		return save;
@@ -289,7 +273,7 @@ public class GarageTests : CheckedEngineTest
 	[Fact]
 	public void BuyingACarWithCashAddsItToTheOwnedCarsAndEquipsIt()
 	{
-		DRSaveGame save = StartGame();
+		DRSaveGame save = Boot();
 		Garage();
 		menu.Fsm.ChangeState(menu.selectCarState);
 		Click(CarButton("roadster"));
@@ -308,7 +292,7 @@ public class GarageTests : CheckedEngineTest
 	[Fact]
 	public void ACarIsBoughtWithGoldAtItsOfferOrWithTheOtherMoneyAndRefusedWithoutEnough()
 	{
-		DRSaveGame save = StartGame();
+		DRSaveGame save = Boot();
 		save.ModifyMoney(150, false);
 		save.StartNewCampaign("Campaign");
 		save.UnlockNextSeason("Campaign");
@@ -533,7 +517,7 @@ public class GarageTests : CheckedEngineTest
 		menu.Fsm.ChangeState(menu.upgradeCarState);
 		Click(upgrades.cashBtn);
 		EngineLoop.Reset();
-		DRSaveGame save = StartGame();
+		DRSaveGame save = Boot();
 		Task<TaskTypes> task = Delivery(CarSpecs.SpecType.PRIMARY_WEAPON);
 		Assert.InRange(task.GetRemainingSeconds(), 598f, 600f);
 		Step(1f);
@@ -547,7 +531,7 @@ public class GarageTests : CheckedEngineTest
 		Step(0.1f);
 		Assert.Equal(1, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
 		EngineLoop.Reset();
-		Assert.Equal(1, StartGame().GetSpecsLevels()["PRIMARY_WEAPON"]);
+		Assert.Equal(1, Boot().GetSpecsLevels()["PRIMARY_WEAPON"]);
 		Assert.Null(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON));
 	}
 
@@ -723,7 +707,7 @@ public class GarageTests : CheckedEngineTest
 	[Fact]
 	public void AnUnpaidPurchaseGrantsNothingAndAnApprovedOneGrantsThePackOrTheTank()
 	{
-		DRSaveGame save = StartGame();
+		DRSaveGame save = Boot();
 		DRBravoShop shop = Shop();
 		Billing.Store.ListProduct(PACK, "0,99", "EUR");
 		Billing.Store.ListProduct(TANK, "1,99", "EUR");
@@ -748,7 +732,7 @@ public class GarageTests : CheckedEngineTest
 		Assert.Equal(Blackboard.MAX_FUEL_AMOUNT, save.maxFuel);
 		Assert.Equal(Blackboard.MAX_FUEL_AMOUNT, save.fuel);
 		EngineLoop.Reset();
-		Assert.Equal(100, StartGame().gold);
+		Assert.Equal(100, Boot().gold);
 	}
 
 	// ---- the power-up shop ----
@@ -800,7 +784,7 @@ public class GarageTests : CheckedEngineTest
 	[Fact]
 	public void APowerUpIsBoughtBeforeARaceWithCashGoldOrAFreeToken()
 	{
-		DRSaveGame save = StartGame();
+		DRSaveGame save = Boot();
 		PowerUpsShop shop = PowerUpShop();
 		PowerUpItemShop xray = Row(shop, "X Ray");
 		Assert.Equal("1000", xray.costSoft.text);
@@ -813,7 +797,7 @@ public class GarageTests : CheckedEngineTest
 
 		// The next race: no gold buys nothing, two gold buy it.
 		EngineLoop.Reset();
-		save = StartGame();
+		save = Boot();
 		shop = PowerUpShop();
 		Click(Row(shop, "X Ray").btnHard.gameObject);
 		Assert.Null(GameMode.Instance.AvailablePowerUp);
@@ -827,7 +811,7 @@ public class GarageTests : CheckedEngineTest
 		save.freePowerUps = 1;
 		Blackboard.Instance.Save();
 		EngineLoop.Reset();
-		save = StartGame();
+		save = Boot();
 		shop = PowerUpShop();
 		Assert.False(Row(shop, "X Ray").btnCoin.gameObject.activeSelf);
 		Click(Row(shop, "X Ray").btnFree.gameObject);

@@ -18,12 +18,6 @@ public class InterfaceTests : EngineTest
 	{
 	}
 
-	public override void Dispose()
-	{
-		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		base.Dispose();
-	}
-
 	// An inactive object, so Awake sees the fields set before it is activated, as in a scene load.
 	private static GameObject Inactive(string name)
 	{

@@ -10,18 +10,10 @@ public static class MenuFixture
 {
 	private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-	private class Host : MonoBehaviour
-	{
-	}
 
 	public static void StartGame()
 	{
-		Host host = new GameObject("Splash").AddComponent<Host>();
-		host.StartCoroutine(GameInitializer.Instance.Initialize());
-		while (!GameInitializer.Instance.initialized)
-		{
-			EngineLoop.Step(1f / 60f);
-		}
+		EngineTest.Boot();
 	}
 
 	// A player past the tutorial, driving the starter car, with today's reward and
@@ -410,7 +402,6 @@ public abstract class MenuTest : EngineTest
 	public override void Dispose()
 	{
 		const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
-		typeof(DRWindow).GetField("openedWindowsStack", statics).SetValue(null, null);
 		typeof(SceneLoader).GetField("OnSceneLoaded", statics).SetValue(null, null);
 		foreach (string race in new[] { "SelectedRace", "LatestWonRace", "LatestPlayedRace" })
 		{

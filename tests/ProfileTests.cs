@@ -10,9 +10,6 @@ using Xunit;
 // gives them.
 public class ProfileTests : CheckedEngineTest
 {
-	private class Host : MonoBehaviour
-	{
-	}
 
 	// What a new process starts without: the window stack and frozen tasks.
 	public ProfileTests()
@@ -28,16 +25,7 @@ public class ProfileTests : CheckedEngineTest
 
 	private static void ResetStatics()
 	{
-		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		TaskManager<TaskTypes>.Instance.Freeze(false);
-	}
-
-	private static DRSaveGame Boot()
-	{
-		new GameObject("Host").AddComponent<Host>().StartCoroutine(GameInitializer.Instance.Initialize());
-		for (int i = 0; i < 10 && !GameInitializer.Instance.initialized; i++) EngineLoop.Step(1f / 60f);
-		Assert.True(GameInitializer.Instance.initialized);
-		return Blackboard.saveGame;
 	}
 
 	// The player closes the game and starts it again with the same data folder.

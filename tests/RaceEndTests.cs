@@ -21,12 +21,6 @@ public class RaceEndTests : RaceTest
 		save = Blackboard.saveGame;
 	}
 
-	public override void Dispose()
-	{
-		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		base.Dispose();
-	}
-
 	// The first mission as the map launches it: its scene, "Mission1", is built, with its music, each
 	// time it loads; the race waits in its intro.
 	private RaceScene Launch(Action<RaceScene> _setUp = null)

@@ -44,19 +44,10 @@ public class RaceScene
 	public TransitionTrigger transition;
 	public GameModeTrigger modeTrigger;
 
-	private class Host : MonoBehaviour
-	{
-	}
 
 	public static void StartGame()
 	{
-		Host host = new GameObject("Host").AddComponent<Host>();
-		host.StartCoroutine(GameInitializer.Instance.Initialize());
-		for (int i = 0; i < 10 && !GameInitializer.Instance.initialized; i++)
-		{
-			EngineLoop.Step(1f / 60f);
-		}
-		Object.Destroy(host.gameObject);
+		EngineTest.Boot();
 		Random.seed = 1;
 		DRSaveGame save = Blackboard.saveGame;
 		save.ForceOwnCar(Blackboard.Instance.defaultCar);

@@ -8,9 +8,6 @@ using Xunit;
 // Story dialogs, analytics, the social services, the options and the ads, through the game's scripts.
 public class SocialTests : CheckedEngineTest
 {
-	private class Host : MonoBehaviour
-	{
-	}
 
 	public SocialTests()
 	{
@@ -21,17 +18,7 @@ public class SocialTests : CheckedEngineTest
 	{
 		typeof(SaveGame<DialogsData>).GetProperty("LoadedSaveGame").SetValue(null, null);
 		typeof(Localization).GetField("table", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(DRWindow).GetField("openedWindowsStack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		base.Dispose();
-	}
-
-	// The splash's start-up: the shared state and the tracker.
-	private static void Boot()
-	{
-		Host host = new GameObject("Splash").AddComponent<Host>();
-		host.StartCoroutine(GameInitializer.Instance.Initialize());
-		for (int i = 0; i < 10 && !GameInitializer.Instance.initialized; i++) EngineLoop.Step(1f / 60f);
-		Assert.True(GameInitializer.Instance.initialized);
 	}
 
 	private static T Child<T>(GameObject parent, string name) where T : Component
