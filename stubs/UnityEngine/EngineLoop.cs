@@ -555,7 +555,14 @@ namespace UnityEngine
 			nextFrame.RemoveAll(p => p.Key < frame);
 			foreach (KeyValuePair<int, Action> p in due)
 			{
-				p.Value();
+				try
+				{
+					p.Value();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
 			}
 		}
 
