@@ -99,9 +99,12 @@ public class Task<T>
 			break;
 		case Status.PROGRESS:
 		case Status.FREEZED:
-			float remaining = GetRemainingSeconds();
+			// Only a paused clock starts again from its kept seconds; between PROGRESS and FREEZED
+			// the end stays, so the time a frozen task ran over still counts.
+			Status old = status;
 			status = _status;
-			SetRemainingSeconds(remaining);
+			if (old == Status.PAUSED)
+				SetRemainingSeconds(pausedSeconds);
 			break;
 		}
 	}

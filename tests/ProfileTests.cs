@@ -252,6 +252,27 @@ public class ProfileTests : CheckedEngineTest
 	}
 
 	[Fact]
+	public void FuelRefilledAcrossAFrozenRaceCountsTheOverdueUnits()
+	{
+		DRSaveGame save = Boot();
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Retry);
+		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Retry);
+		Step(1f / 60f);
+		Assert.Equal(2, save.fuel);
+
+		// A race of 700 s holds the tasks; the unit due in 300 s is then 400 s late.
+		Blackboard.Instance.TasksFreezeToggle(true);
+		Age(FuelTask(), 700);
+		Step(0.1f);
+		Assert.Equal(2, save.fuel);
+		Blackboard.Instance.TasksFreezeToggle(false);
+		Step(0.1f);
+		Assert.Equal(4, save.fuel);
+		Assert.InRange(FuelTask().GetRemainingSeconds(), 195f, 200f);
+	}
+
+	[Fact]
 	public void TheFuelPopupFillsTheTankForGoldOrSendsToTheShopWithoutIt()
 	{
 		DRSaveGame save = Boot();
