@@ -10,7 +10,8 @@ using UnityEngine;
 /// - one or more StartPoint, each with its accelerationTrack; a PathsCollection for the missions
 ///   that name a path definition; a SceneLightningSetup for the time of day;
 /// - DistanceController, CarSpecsInitializer, the main camera with CameraController and
-///   DoFController, the HUD (DRHud) and an object tagged "TransformBetweenCars".
+///   DoFController and an object tagged "TransformBetweenCars".
+/// The HUD (DRHud.Instance, from its prefab unless the scene holds one) is made first of all.
 /// A car comes named after its garage car, tagged and layered "Player" or "Enemy"; it carries
 /// FXController, whose carCollider the enemy aims at, and the player's car the camera anchors
 /// tagged "WeaponsCamera" and "CopilotPlayerCamera", whose copies on the enemy car are untagged.
@@ -33,6 +34,8 @@ public class SceneInitializer : MonoBehaviour
 	/// </summary>
 	private IEnumerator Start()
 	{
+		// Made before anything waits, so that the HUD's Start subscribes to OnInitialize in time.
+		DRHud hud = DRHud.Instance;
 		Race race = CampaignManager.SelectedRace;
 		string playerCarName = race != null ? race.playerCar : SaveGame<DRSaveGame>.LoadedSaveGame.currentCar;
 		GameObject playerCar = null;

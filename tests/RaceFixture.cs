@@ -175,11 +175,10 @@ public class RaceScene
 		return s;
 	}
 
-	// Wakes the scene and loads the HUD, then steps until the race has begun (the intro).
+	// Wakes the scene, then steps until the race has begun (the intro).
 	public RaceScene Wake()
 	{
 		root.SetActive(true);
-		Xunit.Assert.NotNull(DRHud.Instance);
 		for (int i = 0; i < 30 && !Ready; i++)
 		{
 			EngineLoop.Step(1f / 60f);
