@@ -26,8 +26,20 @@ namespace Host
 			return go;
 		}
 
+		// The services that live across scenes, on one object of the splash scene that their Awake
+		// keeps through every scene load: the Facebook and Fyber managers.
+		public static void BuildServices()
+		{
+			GameObject services = Inactive("Services", null);
+			services.AddComponent<FacebookManager>();
+			services.AddComponent<FyberManager>();
+			services.SetActive(true);
+		}
+
 		private static void BuildSplash()
 		{
+			BuildServices();
+
 			GameObject camera = new GameObject("HudCamera");
 			camera.tag = "HudCamera";
 			camera.AddComponent<Camera>();

@@ -14,7 +14,7 @@ public class CoreTests : CheckedEngineTest
 	[Fact]
 	public void TheVideoOfferAnswersNotWatchedOnceWhenNoVideoComesOrItIsDeclined()
 	{
-		Make("Fyber", typeof(FyberManager)).SetActive(true);
+		Boot();
 		GameObject go = Make("Video Offer", typeof(CounterVideoReward));
 		CounterVideoReward offer = go.GetComponent<CounterVideoReward>();
 		GameObject watch = new GameObject("Watch");

@@ -482,8 +482,6 @@ public class GarageTests : CheckedEngineTest
 	public void UpgradeNowPaysGoldAndTheVideoWithNoAdLeavesTheTimer()
 	{
 		DRSaveGame save = WithCar("roadster");
-		GameObject fyber = Make("Fyber", typeof(FyberManager));
-		fyber.SetActive(true);
 		DRBravoShop shop = Shop();
 		Garage();
 		menu.Fsm.ChangeState(menu.upgradeCarState);
@@ -506,7 +504,6 @@ public class GarageTests : CheckedEngineTest
 		Assert.Equal(7, save.gold);
 		Assert.Equal(1, save.GetSpecsLevels()["PRIMARY_WEAPON"]);
 		Assert.Null(Delivery(CarSpecs.SpecType.PRIMARY_WEAPON));
-		fyber.SetActive(false);
 	}
 
 	[Fact]

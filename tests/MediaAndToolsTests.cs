@@ -80,8 +80,7 @@ public class MediaAndToolsTests : CheckedEngineTest
 	[Fact]
 	public void FyberRequestsAreAnsweredWithNoAdAndTheVideoFailsOnce()
 	{
-		GameObject go = Make("Fyber", typeof(FyberManager));
-		go.SetActive(true);
+		Boot();
 		int finished = 0, failed = 0;
 
 		FyberManager.Instance.LoadVideoReward(() => finished++, () => failed++);

@@ -243,7 +243,6 @@ public class SocialTests : CheckedEngineTest
 	public void TheFacebookReminderAsksForALoginThatIsCancelledAndPaysNothing()
 	{
 		Boot();
-		Make("Facebook", typeof(FacebookManager)).SetActive(true);
 		Assert.True(FacebookManager.instance.enabled);
 		GameObject go = Make("Reminder", typeof(FacebookReminderPopUp));
 		FacebookReminderPopUp reminder = go.GetComponent<FacebookReminderPopUp>();
@@ -276,7 +275,6 @@ public class SocialTests : CheckedEngineTest
 	public void SharingTheResultsWithoutALoginAsksForOneAndStopsWhenItIsCancelled()
 	{
 		Boot();
-		Make("Facebook", typeof(FacebookManager)).SetActive(true);
 		EndGame endGame = Make("EndGame", typeof(EndGame)).GetComponent<EndGame>();
 		List<bool> answers = new List<bool>();
 		Blackboard.Instance.onFbRequest += answers.Add;
@@ -387,7 +385,6 @@ public class SocialTests : CheckedEngineTest
 	public void WithNoVideoTheEndGameOfferLeavesThePerformanceCashSingle()
 	{
 		Boot();
-		Make("Fyber", typeof(FyberManager)).SetActive(true);
 		GameObject hud = Make("Hud", typeof(Camera));
 		hud.tag = "HudCamera";
 		hud.SetActive(true);
@@ -434,7 +431,6 @@ public class SocialTests : CheckedEngineTest
 		Step(200f, 1f);
 		AdManager.Instance.TryToShowCacheIntersitial();
 		Step(0.1f);
-		Assert.NotNull(Object.FindObjectOfType<FyberManager>());
 		Assert.False(Blackboard.saveGame.hasShowedIntersitial);
 		Assert.Empty(SentSince(start));
 	}
@@ -443,7 +439,6 @@ public class SocialTests : CheckedEngineTest
 	public void TheSpecialOffersVideoThatNeverCameMovesTheTutorialOnAndPaysNothing()
 	{
 		Boot();
-		Make("Fyber", typeof(FyberManager)).SetActive(true);
 		GameObject tutorial = Make("TutorialManager", typeof(TutorialManager));
 		tutorial.GetComponent<TutorialManager>().activeStage = TutorialManager.Stages.UNIQUEREWARD;
 		Set(tutorial.GetComponent<TutorialManager>(), "saveGame", Blackboard.saveGame);

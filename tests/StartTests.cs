@@ -30,6 +30,9 @@ public class StartTests : EngineTest
 		Assert.Equal(1, PlayerPrefs.GetInt("isQualitySaved"));
 		Assert.True(GameInitializer.Instance.initialized);
 		Assert.Equal("A", GameInitializer.Instance.sampleID);
+		// The splash scene's services are kept through the scene loads.
+		Assert.True(FacebookManager.instance != null);
+		Assert.True(Object.FindObjectOfType<FyberManager>() != null);
 	}
 
 	[Fact]
