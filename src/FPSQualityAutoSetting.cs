@@ -19,6 +19,7 @@ public class FPSQualityAutoSetting : MonoBehaviour
 		{
 			enabled = false;
 		}
+		QualitySettingsConfigurator.Initialize();
 		PlayerPrefs.SetInt("isQualitySaved", 1);
 		StartCoroutine(WaitForEverythingIsLoaded());
 		if (referenceMesh != null)
@@ -37,7 +38,6 @@ public class FPSQualityAutoSetting : MonoBehaviour
 				gameObject.isStatic = true;
 			}
 		}
-		QualitySettingsConfigurator.Initialize();
 	}
 
 	private void Update()

@@ -28,6 +28,7 @@ public class StartTests : EngineTest
 	{
 		Assert.Equal(new[] { "PerformanceScene", "MainMenu" }, Start());
 		Assert.Equal(1, PlayerPrefs.GetInt("isQualitySaved"));
+		Assert.Equal(6, PlayerPrefs.GetInt("AndroidQualitySetting"));
 		Assert.True(GameInitializer.Instance.initialized);
 		Assert.Equal("A", GameInitializer.Instance.sampleID);
 	}
