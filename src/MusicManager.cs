@@ -37,9 +37,9 @@ public class MusicManager : MonoBehaviour
     {
         if (this.timeCounter < this.maxTime)
         {
-            this.volume = Mathf.Lerp(this.originalVolume, this.targetVolume, this.timeCounter / this.maxTime);
             // Dividing by timeScale undoes the scaling, so the fade runs in real seconds.
-            this.timeCounter += Time.deltaTime / Time.timeScale;
+            this.timeCounter = Mathf.Min(this.timeCounter + Time.deltaTime / Time.timeScale, this.maxTime);
+            this.volume = Mathf.Lerp(this.originalVolume, this.targetVolume, this.timeCounter / this.maxTime);
         }
         // Applied every frame, so direct edits to volume take effect outside fades.
         this.audioSource.volume = this.volume;

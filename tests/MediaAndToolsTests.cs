@@ -50,7 +50,7 @@ public class MediaAndToolsTests : CheckedEngineTest
 		Step(0.5f);
 		Assert.InRange(source.volume, 0.45f, 0.55f);
 		Step(0.6f);
-		Assert.InRange(source.volume, 0f, 0.02f);
+		Assert.Equal(0f, source.volume);
 
 		Time.timeScale = 0.5f;
 		MusicManager.Instance.Play(race);
@@ -58,7 +58,7 @@ public class MediaAndToolsTests : CheckedEngineTest
 		Step(0.5f);
 		Assert.InRange(source.volume, 0.45f, 0.55f);
 		Step(0.6f);
-		Assert.True(source.volume > 0.98f);
+		Assert.Equal(1f, source.volume);
 		Assert.Same(race, source.clip);
 		Assert.True(source.isPlaying);
 	}
