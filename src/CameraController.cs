@@ -359,8 +359,9 @@ public class CameraController : WeaponTargetCaster
 	/// <summary>
 	/// The combat camera: sits at the anchor and looks at the target, the enemy when
 	/// _lookAtTarget, the player aiming with the camera; otherwise it looks along the anchor.
+	/// The camera tester passes two more values (false, 0), which change nothing here.
 	/// </summary>
-	public void GoDefense(Transform _anchor, Transform _lookTarget, Vector3 _positionOffset, Vector3 _lookOffset, bool _lookAtTarget, float _time)
+	public void GoDefense(Transform _anchor, Transform _lookTarget, Vector3 _positionOffset, Vector3 _lookOffset, bool _lookAtTarget, float _time, bool _flag = false, int _mode = 0)
 	{
 		SetRig(_anchor, _lookTarget, _positionOffset, _lookOffset, _lookAtTarget, _time);
 		rigAims = _lookAtTarget;

@@ -11,7 +11,7 @@ public class CameraTest : MonoBehaviour
 	// Use this for initialization
 	private void Awake () 
 	{
-		cameraController.GoDefense(referencePosition, enemy, new Vector3(0f, 0.5f, -0.7f), Vector3.zero, true, 0f);
+		cameraController.GoDefense(referencePosition, enemy, new Vector3(0f, 0.5f, -0.7f), Vector3.zero, true, 0f, false, 0);
 	}
 	
 	// Update is called once per frame
