@@ -43,16 +43,13 @@ public static class SaveGame<T> where T : class, new()
 	}
 
 	/// <summary>
-	/// Writes LoadedSaveGame (nothing if none was loaded). It goes to a side file first, so a crash
-	/// while writing leaves the last save whole.
+	/// Writes LoadedSaveGame (nothing if none was loaded).
 	/// </summary>
 	public static void Save()
 	{
 		if (LoadedSaveGame == null)
 			return;
-		string path = FilePath;
-		File.WriteAllText(path + ".tmp", JsonMapper.ToJson(LoadedSaveGame));
-		File.Move(path + ".tmp", path, true);
+		File.WriteAllText(FilePath, JsonMapper.ToJson(LoadedSaveGame));
 	}
 
 	private static string FileName(Type _type)
