@@ -1,25 +1,16 @@
-// Stand-in for the Fyber SDK's session start (the SDK and the network are not here): keeps the app id
-// and token it is given.
+// Stand-in for the Fyber SDK's session start (the SDK and the network are not here): takes the app id
+// and token it is given and starts nothing.
 namespace FyberPlugin
 {
 	public class Fyber
 	{
-		private readonly string appId;
-		private string securityToken;
-
-		private Fyber(string appId)
-		{
-			this.appId = appId;
-		}
-
 		public static Fyber With(string appId)
 		{
-			return new Fyber(appId);
+			return new Fyber();
 		}
 
 		public Fyber WithSecurityToken(string securityToken)
 		{
-			this.securityToken = securityToken;
 			return this;
 		}
 
@@ -38,11 +29,8 @@ namespace FyberPlugin
 
 	public static class FyberLogger
 	{
-		private static bool logging;
-
 		public static void EnableLogging(bool enable)
 		{
-			logging = enable;
 		}
 	}
 }

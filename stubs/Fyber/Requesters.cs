@@ -17,8 +17,6 @@ namespace FyberPlugin
 
 	public class RewardedVideoRequester
 	{
-		private VirtualCurrencyRequester virtualCurrencyRequester;
-
 		public static RewardedVideoRequester Create()
 		{
 			return new RewardedVideoRequester();
@@ -27,7 +25,6 @@ namespace FyberPlugin
 		// Asked for the reward after a video ends, which never happens here.
 		public RewardedVideoRequester WithVirtualCurrencyRequester(VirtualCurrencyRequester requester)
 		{
-			virtualCurrencyRequester = requester;
 			return this;
 		}
 

@@ -3,7 +3,6 @@
 // "KEY,<language>,<language>..." and each further row a key and its texts. Without it the table is empty.
 using System;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 
 public static class Localization
@@ -80,22 +79,20 @@ public static class Localization
 		{
 			return;
 		}
-		List<List<string>> rows = ParseCsv(asset.text);
-		if (rows.Count == 0)
+		string[] rows = asset.text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+		if (rows.Length == 0)
 		{
 			return;
 		}
-		languages = rows[0].GetRange(1, rows[0].Count - 1).ToArray();
+		string[] header = rows[0].Split(',');
+		languages = new string[header.Length - 1];
+		Array.Copy(header, 1, languages, 0, languages.Length);
 		current = languages.Length > 0 ? languages[0] : string.Empty;
-		for (int i = 1; i < rows.Count; i++)
+		for (int i = 1; i < rows.Length; i++)
 		{
-			List<string> row = rows[i];
-			if (row[0].Length == 0)
-			{
-				continue;
-			}
-			string[] texts = new string[row.Count - 1];
-			for (int j = 1; j < row.Count; j++)
+			string[] row = rows[i].Split(',');
+			string[] texts = new string[row.Length - 1];
+			for (int j = 1; j < row.Length; j++)
 			{
 				texts[j - 1] = row[j].Replace("\\n", "\n");
 			}
@@ -103,62 +100,4 @@ public static class Localization
 		}
 	}
 
-	// Fields are split by commas; a quoted field may hold commas, line breaks and doubled quotes.
-	private static List<List<string>> ParseCsv(string text)
-	{
-		List<List<string>> rows = new List<List<string>>();
-		List<string> row = new List<string>();
-		StringBuilder field = new StringBuilder();
-		bool quoted = false;
-		for (int i = 0; i < text.Length; i++)
-		{
-			char c = text[i];
-			if (quoted)
-			{
-				if (c != '"')
-				{
-					field.Append(c);
-				}
-				else if (i + 1 < text.Length && text[i + 1] == '"')
-				{
-					field.Append('"');
-					i++;
-				}
-				else
-				{
-					quoted = false;
-				}
-			}
-			else if (c == '"')
-			{
-				quoted = true;
-			}
-			else if (c == ',')
-			{
-				row.Add(field.ToString());
-				field.Length = 0;
-			}
-			else if (c == '\n' || c == '\r')
-			{
-				if (c == '\r' && i + 1 < text.Length && text[i + 1] == '\n')
-				{
-					i++;
-				}
-				row.Add(field.ToString());
-				field.Length = 0;
-				rows.Add(row);
-				row = new List<string>();
-			}
-			else
-			{
-				field.Append(c);
-			}
-		}
-		if (field.Length > 0 || row.Count > 0)
-		{
-			row.Add(field.ToString());
-			rows.Add(row);
-		}
-		return rows;
-	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for NGUI's UIEventListener (the UI library is not here): keeps the delegates the code sets and
-// runs them on the messages NGUI's input camera sends (OnClick, OnPress(bool), OnDrag(Vector2), OnDragOut).
+// runs them on the messages NGUI's input camera sends (OnClick, OnPress(bool), OnDrag(Vector2)). Nothing here
+// sends OnDragOut, so onDragOut is only kept.
 using UnityEngine;
 
 public class UIEventListener : MonoBehaviour
@@ -44,14 +45,6 @@ public class UIEventListener : MonoBehaviour
 		if (onDrag != null)
 		{
 			onDrag(gameObject, delta);
-		}
-	}
-
-	private void OnDragOut(GameObject dragged)
-	{
-		if (onDragOut != null)
-		{
-			onDragOut(gameObject);
 		}
 	}
 }

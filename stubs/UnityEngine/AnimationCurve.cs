@@ -39,8 +39,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int length { get { return m_keys.Length; } }
-
 		public float Evaluate(float time)
 		{
 			int n = m_keys.Length;

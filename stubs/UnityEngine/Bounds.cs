@@ -31,33 +31,5 @@ namespace UnityEngine
 			m_center = (lo + hi) * 0.5f;
 			m_extents = (hi - lo) * 0.5f;
 		}
-
-		// Slab test. The distance is along the ray to where it enters the box; it is negative
-		// when the ray starts inside.
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			Vector3 o = ray.origin, d = ray.direction, lo = min, hi = max;
-			float near = float.NegativeInfinity, far = float.PositiveInfinity;
-			distance = 0f;
-			for (int i = 0; i < 3; i++)
-			{
-				float oi = i == 0 ? o.x : i == 1 ? o.y : o.z;
-				float di = i == 0 ? d.x : i == 1 ? d.y : d.z;
-				float loi = i == 0 ? lo.x : i == 1 ? lo.y : lo.z;
-				float hii = i == 0 ? hi.x : i == 1 ? hi.y : hi.z;
-				if (Math.Abs(di) < 1e-12f)
-				{
-					if (oi < loi || oi > hii) return false;
-					continue;
-				}
-				float t1 = (loi - oi) / di, t2 = (hii - oi) / di;
-				if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
-				if (t1 > near) near = t1;
-				if (t2 < far) far = t2;
-				if (near > far || far < 0f) return false;
-			}
-			distance = near;
-			return true;
-		}
 	}
 }

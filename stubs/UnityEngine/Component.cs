@@ -123,26 +123,6 @@ namespace UnityEngine
 		{
 			owner.SendMessage(methodName, value);
 		}
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			owner.SendMessage(methodName, value, options);
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			owner.BroadcastMessage(methodName);
-		}
-
-		public void BroadcastMessage(string methodName, object value)
-		{
-			owner.BroadcastMessage(methodName, value);
-		}
-
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-		{
-			owner.BroadcastMessage(methodName, value, options);
-		}
 	}
 
 	public partial class Behaviour : Component

@@ -24,19 +24,9 @@ namespace UnityEngine
 			Application.Report(message, LogType.Log);
 		}
 
-		public static void Log(object message, Object context)
-		{
-			Log(message);
-		}
-
 		public static void LogWarning(object message)
 		{
 			Application.Report(message, LogType.Warning);
-		}
-
-		public static void LogWarning(object message, Object context)
-		{
-			LogWarning(message);
 		}
 
 		public static void LogError(object message)
@@ -54,19 +44,7 @@ namespace UnityEngine
 			Application.Report(exception, LogType.Exception);
 		}
 
-		public static void DrawLine(Vector3 start, Vector3 end)
-		{
-		}
-
 		public static void DrawLine(Vector3 start, Vector3 end, Color color)
-		{
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 direction)
 		{
 		}
 

@@ -36,8 +36,6 @@ namespace UnityEngine
 
 	public static partial class QualitySettings
 	{
-		private static int level;
-
 		public static int pixelLightCount;
 		public static int masterTextureLimit;
 		public static float shadowDistance;
@@ -45,17 +43,14 @@ namespace UnityEngine
 
 		public static void SetQualityLevel(int index)
 		{
-			level = index;
 		}
 
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
 		{
-			level = index;
 		}
 
 		internal static void ResetAll()
 		{
-			level = 0;
 			pixelLightCount = 0;
 			masterTextureLimit = 0;
 			shadowDistance = 0f;

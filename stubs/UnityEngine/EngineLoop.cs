@@ -45,7 +45,6 @@ namespace UnityEngine
 
 		// Hooks that other parts of the stand-in fill in, where they are there.
 		static partial void PhysicsStep(float deltaTime);
-		static partial void ResetPhysics();
 		static partial void ResetDevice();
 
 		public static void RegisterScene(string name, Action build)
@@ -104,7 +103,6 @@ namespace UnityEngine
 			Resources.ClearCache();
 			PlayerPrefs.Reload();
 			Holoville.HOTween.HOTween.EngineReset();
-			ResetPhysics();
 			ResetDevice();
 		}
 
@@ -407,7 +405,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine { owner = owner, root = routine, methodName = methodName };
+			Coroutine c = new Coroutine { owner = owner, methodName = methodName };
 			c.stack.Push(routine);
 			coroutines.Add(c);
 			Advance(c);
@@ -576,11 +574,6 @@ namespace UnityEngine
 					invokes.Remove(e);
 				}
 			}
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-		{
-			return invokes.Exists(e => e.owner == (object)owner && e.methodName == methodName);
 		}
 
 		private static void RunInvokes()

@@ -35,11 +35,6 @@ namespace UnityEngine
 			get { return 0; }
 		}
 
-		public static bool GetKey(KeyCode key)
-		{
-			return held.Contains((int)key);
-		}
-
 		public static bool GetKeyDown(KeyCode key)
 		{
 			return InFrame(downFrame, (int)key);

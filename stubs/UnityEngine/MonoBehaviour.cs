@@ -38,16 +38,6 @@ namespace UnityEngine
 			EngineLoop.StopCoroutines(this, c => c.methodName == methodName);
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			EngineLoop.StopCoroutines(this, c => c.root == routine);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			EngineLoop.StopCoroutines(this, c => c == routine);
-		}
-
 		public void StopAllCoroutines()
 		{
 			EngineLoop.StopCoroutines(this, c => true);
@@ -58,29 +48,9 @@ namespace UnityEngine
 			EngineLoop.AddInvoke(this, methodName, time, -1f);
 		}
 
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-		}
-
-		public void CancelInvoke()
-		{
-			EngineLoop.CancelInvokes(this, null);
-		}
-
 		public void CancelInvoke(string methodName)
 		{
 			EngineLoop.CancelInvokes(this, methodName);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return EngineLoop.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 }

@@ -141,11 +141,6 @@ namespace UnityEngine
 			return (T)FindObjectOfType(typeof(T));
 		}
 
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return new List<Component>(EngineLoop.ActiveComponents(type)).ToArray();
-		}
-
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			List<T> found = new List<T>();

@@ -10,7 +10,6 @@ namespace UnityEngine
 	public static class Physics
 	{
 		private const int DefaultRaycastLayers = ~(1 << 2);
-		private static readonly int[] ignoredLayers = new int[32];
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
@@ -39,30 +38,13 @@ namespace UnityEngine
 			return hits.ToArray();
 		}
 
-		// Only collisions would read this table, and the stand-in has none; it is kept for completeness
-		// of the call.
+		// Only collisions would read the layers' table, and the stand-in has none, so none is kept.
 		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
 		{
 			if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31)
 			{
 				Debug.LogError("Layer numbers must be between 0 and 31");
-				return;
 			}
-			if (ignore)
-			{
-				ignoredLayers[layer1] |= 1 << layer2;
-				ignoredLayers[layer2] |= 1 << layer1;
-			}
-			else
-			{
-				ignoredLayers[layer1] &= ~(1 << layer2);
-				ignoredLayers[layer2] &= ~(1 << layer1);
-			}
-		}
-
-		internal static void ResetState()
-		{
-			Array.Clear(ignoredLayers, 0, ignoredLayers.Length);
 		}
 
 		private static List<RaycastHit> Cast(Ray ray, float maxDistance, int layerMask)

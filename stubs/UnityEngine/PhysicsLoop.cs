@@ -20,10 +20,5 @@ namespace UnityEngine
 				((Rigidbody)c).Integrate(deltaTime);
 			}
 		}
-
-		static partial void ResetPhysics()
-		{
-			Physics.ResetState();
-		}
 	}
 }

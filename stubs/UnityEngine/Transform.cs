@@ -29,11 +29,6 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public void SetParent(Transform newParent)
-		{
-			SetParent(newParent, true);
-		}
-
 		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
 			bool wasActive = gameObject.activeInHierarchy;
@@ -113,18 +108,6 @@ namespace UnityEngine
 		public Transform FindChild(string path)
 		{
 			return Find(path);
-		}
-
-		public bool IsChildOf(Transform other)
-		{
-			for (Transform t = this; t != null; t = t.parentTransform)
-			{
-				if (t == other)
-				{
-					return true;
-				}
-			}
-			return false;
 		}
 
 		public Vector3 position
@@ -211,11 +194,6 @@ namespace UnityEngine
 			return Quaternion.Inverse(rotation) * direction;
 		}
 
-		public void Translate(Vector3 translation)
-		{
-			Translate(translation, Space.Self);
-		}
-
 		public void Translate(Vector3 translation, Space relativeTo)
 		{
 			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
@@ -263,11 +241,6 @@ namespace UnityEngine
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
 			position = point + q * (position - point);
 			rotation = q * rotation;
-		}
-
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position);
 		}
 
 		public void LookAt(Vector3 worldPosition)
