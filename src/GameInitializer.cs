@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Loads the game variables and picks the active sample while the splash plays, then sets up the
-/// services that use them (GameInitializer.Services.cs). It survives scene loads.
+/// services that use them (InitializeServices). It survives scene loads.
 /// </summary>
 public class GameInitializer : MonoBehaviour
 {
