@@ -317,6 +317,25 @@ public class SocialTests : CheckedEngineTest
 		Assert.Equal("Skipping post scores because user isn't authenticated: 1200", log.Last());
 	}
 
+	// The wins' achievements are incremental and go to Play Games; a full ladder's goes to Social.
+	[Fact]
+	public void TheWinAtTheTopOfTheLadderReachesSocialWithTheLaddersAchievement()
+	{
+		Boot();
+		Player();
+		CampaignManager campaign = Blackboard.campaignManager;
+		campaign.SelectCampaign(campaign.campaigns[0]);
+		// The ladder as the race's end leaves it after its top race is won; then EndGame's report.
+		for (int i = 0; i < campaign.GetCurrentSeason().maxLaderRaces; i++) Blackboard.saveGame.IncreaseLaderLevel("Campaign", 0);
+		List<string> log = new List<string>();
+		Application.LogCallback record = (text, trace, type) => log.Add(text);
+		Application.logMessageReceived += record;
+
+		EndRace(campaign.GenerateLaderRace(9), true, 300, 0);
+		Application.logMessageReceived -= record;
+		Assert.Equal(new[] { "Social ReportProgress: achievement_season_0_ladder_completed 100" }, log.Where(l => l.StartsWith("Social")));
+	}
+
 	private static UISwitch Switch(GameObject parent, string name)
 	{
 		UISwitch toggle = Child<UISwitch>(parent, name);

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Social and UnityEngine.SocialPlatforms (the engine and its game services are
-// not here): nobody is ever signed in, and every request reports failure.
+// not here): nobody is ever signed in, and every request reports failure; each achievement's progress it
+// is sent is logged with Debug.Log.
 using System;
+using System.Globalization;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
@@ -43,6 +45,7 @@ namespace UnityEngine
 
 		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
+			Debug.Log("Social ReportProgress: " + achievementID + " " + progress.ToString(CultureInfo.InvariantCulture));
 			callback(false);
 		}
 
