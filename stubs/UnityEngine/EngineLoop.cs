@@ -21,7 +21,6 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string methodName;
 			public float time;
-			public float repeatRate;
 			public bool cancelled;
 		}
 
@@ -566,9 +565,9 @@ namespace UnityEngine
 
 		// ---- Invoke ----
 
-		internal static void AddInvoke(MonoBehaviour owner, string methodName, float delay, float repeatRate)
+		internal static void AddInvoke(MonoBehaviour owner, string methodName, float delay)
 		{
-			invokes.Add(new InvokeEntry { owner = owner, methodName = methodName, time = Time.time + delay, repeatRate = repeatRate });
+			invokes.Add(new InvokeEntry { owner = owner, methodName = methodName, time = Time.time + delay });
 		}
 
 		internal static void CancelInvokes(MonoBehaviour owner, string methodName)
@@ -596,14 +595,7 @@ namespace UnityEngine
 					invokes.Remove(e);
 					continue;
 				}
-				if (e.repeatRate > 0f)
-				{
-					e.time += e.repeatRate;
-				}
-				else
-				{
-					invokes.Remove(e);
-				}
+				invokes.Remove(e);
 				MethodInfo m = Messages.Find(e.owner.GetType(), e.methodName, null);
 				if (m == null)
 				{
