@@ -141,19 +141,10 @@ public class GarageTests : CheckedEngineTest
 		return Build("Grid", view.transform, typeof(UIWrapContent), typeof(UICenterOnChild));
 	}
 
-	// The garage: the menu with its car, upgrade and customize screens, their popups, the notifications
-	// bar and one car model for every car.
+	// The garage: the menu with its car, upgrade and customize screens, their popups and the notifications
+	// bar.
 	private void Garage()
 	{
-		GameObject prefabs = Make("Prefabs");
-		GameObject model = Build("Car", prefabs.transform, typeof(MeshRenderer), typeof(MenuCarConfiguration));
-		model.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-		MenuCarConfiguration config = model.GetComponent<MenuCarConfiguration>();
-		foreach (string part in new[] { "carInfo", "weapon1Info", "weapon2Info" })
-		{
-			Set(config, part, new MenuCarConfiguration.Detail { transform = model.transform, normalCar = new MenuCarConfiguration.Detail.Offsets(), specialCar = new MenuCarConfiguration.Detail.Offsets() });
-		}
-		foreach (CarBuilder.GarageCar car in Blackboard.carBuilder.cars) car.carPrefab = model;
 		menu = Menu();
 		notes = Build("Notifications", menu.transform, typeof(NotificationController)).GetComponent<NotificationController>();
 		menu.infoPopup = Popup<InfoPopup>();
@@ -564,7 +555,7 @@ public class GarageTests : CheckedEngineTest
 
 	private Color CarColor()
 	{
-		return menu.GetCar().GetComponent<MeshRenderer>().sharedMaterial.color;
+		return menu.GetCar().GetComponentInChildren<Renderer>().sharedMaterial.color;
 	}
 
 	[Fact]

@@ -29,29 +29,9 @@ public static class MenuFixture
 		return save;
 	}
 
-	// Every catalogue car's showroom model: its detail anchors, its sounds and a body to paint.
-	public static void ShowroomCars()
-	{
-		foreach (CarBuilder.GarageCar car in Blackboard.carBuilder.cars)
-		{
-			GameObject model = new GameObject(car.uniqueName);
-			model.SetActive(false);
-			MenuCarConfiguration config = Add<MenuCarConfiguration>(model);
-			config.carInfo.transform = Child(model.transform, "Body").transform;
-			config.weapon1Info.transform = Child(model.transform, "Gun").transform;
-			config.weapon2Info.transform = Child(model.transform, "Launcher").transform;
-			Add<FXController>(model).enabled = false;
-			model.GetComponent<FXController>().sounds = Add<VehicleSoundsContainer>(model);
-			Child(model.transform, "Body").AddComponent<SkinnedMeshRenderer>().material = new Material((Shader)null);
-			model.SetActive(true);
-			car.carPrefab = model;
-		}
-	}
-
 	// The menu scene: the camera rig and the menu's own objects, woken as a scene load wakes them.
 	public static MainMenu BuildMenu()
 	{
-		ShowroomCars();
 		new GameObject("Music", typeof(AudioSource), typeof(MusicManager));
 		GameObject shop = new GameObject("Shop");
 		shop.SetActive(false);

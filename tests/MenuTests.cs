@@ -135,6 +135,8 @@ public class MenuTests : MenuTest
 		Menu();
 		CarBuilder.GarageCar brawler = Blackboard.carBuilder.GetCar("brawler");
 		brawler.skins = new[] { brawler.skins[0], brawler.skins[1], brawler.skins[0], brawler.skins[1] };
+		// A model of its own: two cars of one model keep their buttons.
+		brawler.carPrefab = new GameObject("brawler");
 		Blackboard.saveGame.BuyCar("brawler");
 		menu.customizeCarState.UpdateSkins("brawler");
 		Transform wrap = menu.customizeCarState.skinBtns[0].transform.parent;
