@@ -729,7 +729,7 @@ public class GarageTests : CheckedEngineTest
 	// ---- the power-up shop ----
 
 	// The race's part the shop before a race needs: the race camera, the game mode, three power-ups
-	// (the X-ray one with its screen effect) and the HUD with the shop of three rows.
+	// (the X-ray one with its screen effect), the HUD camera and the HUD, loaded with its shop.
 	private PowerUpsShop PowerUpShop()
 	{
 		Tutorial();
@@ -746,22 +746,10 @@ public class GarageTests : CheckedEngineTest
 		powerUps.GetComponent<PowerUpXRay>().nameKey = "X Ray";
 		powerUps.GetComponent<PowerUpXRay>().xrayMaterial = new Material((Shader)null);
 		powerUps.SetActive(true);
-		GameObject go = Make("HUD", typeof(DRHud));
-		DRHud hud = go.GetComponent<DRHud>();
-		hud.enabled = false;
-		GameObject shopGo = Make("PowerUps Shop", typeof(PowerUpsShop));
-		shopGo.transform.parent = go.transform;
-		PowerUpsShop shop = shopGo.GetComponent<PowerUpsShop>();
-		List<PowerUpItemShop> rows = new List<PowerUpItemShop>();
-		for (int i = 0; i < 3; i++) rows.Add(Build("Row " + i, shopGo.transform, typeof(PowerUpItemShop)).GetComponent<PowerUpItemShop>());
-		shop.powerUpItems = rows.ToArray();
-		Fill(shop, shopGo.transform);
-		shopGo.SetActive(true);
-		hud.powerUpShop = shop;
-		hud.powerUpButton = Build("PowerUp Btn", go.transform, typeof(UIButton), typeof(UISprite)).GetComponent<UIButton>();
-		hud.powerUpReload = Build("Reload", hud.powerUpButton.transform, typeof(PowerUpReload)).GetComponent<PowerUpReload>();
-		Fill(hud, go.transform, 0, "pauseWindow", "endGameWindow", "tutorialTapHere", "weakPartRight", "weakPartLeft", "skipBulletTime");
-		go.SetActive(true);
+		new GameObject("HUD Camera", typeof(Camera)).tag = "HudCamera";
+		// The HUD's Start joins the race's initializer, which is left out.
+		DRHud.Instance.enabled = false;
+		PowerUpsShop shop = DRHud.Instance.powerUpShop;
 		DRHud.Instance.TogglePowerUpsShop(true);
 		Step(0.7f);
 		return shop;
