@@ -144,6 +144,9 @@ public static class MenuFixture
 		Child(menu.bossScene.transform, "Season_0/Boss Face Parent/Boss Face Tex").AddComponent<MeshRenderer>().material = new Material((Shader)null);
 		Child(menu.bossScene.transform, "Season_0/Boss Name Parent/Arrows Lbl").AddComponent<TweenPosition>().delay = 0.2f;
 		Child(menu.bossScene.transform, "Season_0/Car Name Parent/Arrows Lbl").AddComponent<TweenPosition>().delay = 0.4f;
+		// The later seasons' stages, which the boss show hides.
+		Child(menu.bossScene.transform, "Season_1");
+		Child(menu.bossScene.transform, "Season_2");
 		MainMenu.CarBoughtState bought = menu.carBoughtState;
 		bought.cameraRotations = new Vector3[5];
 		bought.lookAtOffsets = new Vector3[5];

@@ -89,7 +89,7 @@ public class MenuTests : MenuTest
 		Menu();
 		Click(Get<GameObject>(menu.homeState, "selectBtn"));
 		MainMenu.SelectCarState cars = menu.selectCarState;
-		Assert.Equal(new[] { "roadster", "brawler", "warden" }, cars.carBtns.ConvertAll(b => b.name));
+		Assert.Equal(new[] { "roadster", "brawler", "warden", "marauder" }, cars.carBtns.ConvertAll(b => b.name));
 		Click(cars.carBtns[1]);
 		Assert.Equal("brawler", menu.GetCar().name);
 		Assert.Equal("11,250", Get<UILabel>(cars, "cashLbl").text);

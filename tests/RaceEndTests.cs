@@ -392,14 +392,13 @@ public class RaceEndTests : RaceTest
 		List<string> logs = new List<string>();
 		Application.LogCallback record = (_text, _stack, _type) => logs.Add(_text);
 		Application.logMessageReceived += record;
-		CampaignManager.Season season = campaign.campaigns[0].seasons[0];
-		campaign.campaigns[0].seasons = new[] { season, season, season };
 		new GameObject("Log").AddComponent<MissionDataLog>();
 		EngineLoop.Step(1f / 60f);
 		Application.logMessageReceived -= record;
 		Assert.Equal(30, logs.Count);
 		Assert.Equal("Mission1  Soft 500   Hard  0  Level needed 150", logs[0]);
-		Assert.Equal("Mission10  Soft 1400   Hard  10  Level needed 375", logs[29]);
+		Assert.Equal("Mission10  Soft 1400   Hard  10  Level needed 375", logs[9]);
+		Assert.Equal("Mission30  Soft 2400   Hard  30  Level needed 575", logs[29]);
 	}
 
 	[Fact]

@@ -147,15 +147,25 @@ public class CampaignTests : RaceTest
 		SeasonMissionRace boss = (SeasonMissionRace)campaign.GetRace(RaceType.SeasonMission, 9);
 		Assert.Equal(new object[] { "warden", 375, 10 }, new object[] { boss.enemyCar, boss.enemyLevel, boss.hardReward });
 		campaign.EndRace(boss, true, 1f);
-		Assert.True(campaign.AllSeasonsCompleted());
+		Assert.Equal(1, campaign.GetLastSeasonAvailable());
+		Assert.False(campaign.AllSeasonsCompleted());
 		Assert.True(campaign.IsSeasonCompleted(0));
 		Assert.Equal(1f, campaign.GetSeasonProgress(0));
 		Assert.Equal(0, campaign.GetNextSeasonMissionIndex());
 
-		// With every season done, a mission won moves nothing.
+		// The later seasons won to their bosses end the campaign; then a mission won moves nothing.
+		for (int season = 1; season < 3; season++)
+		{
+			campaign.SelectSeason(season);
+			foreach (CampaignManager.SeasonMission mission in campaign.GetCurrentSeason().missions)
+			{
+				campaign.EndRace(campaign.GetRace(RaceType.SeasonMission, campaign.GetNextSeasonMissionIndex()), true, 1f);
+			}
+		}
+		Assert.True(campaign.AllSeasonsCompleted());
 		campaign.EndRace(campaign.GetRace(RaceType.SeasonMission, 0), true, 1f);
 		Assert.Equal(0, campaign.GetNextSeasonMissionIndex());
-		Assert.Equal(1, campaign.GetLastSeasonAvailable());
+		Assert.Equal(3, campaign.GetLastSeasonAvailable());
 	}
 
 	[Fact]
