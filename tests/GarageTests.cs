@@ -141,19 +141,10 @@ public class GarageTests : CheckedEngineTest
 		return Build("Grid", view.transform, typeof(UIWrapContent), typeof(UICenterOnChild));
 	}
 
-	// The garage: the menu with its car, upgrade and customize screens, their popups, the notifications
-	// bar and one car model for every car.
+	// The garage: the menu with its car, upgrade and customize screens, their popups and the notifications
+	// bar.
 	private void Garage()
 	{
-		GameObject prefabs = Make("Prefabs");
-		GameObject model = Build("Car", prefabs.transform, typeof(MeshRenderer), typeof(MenuCarConfiguration));
-		model.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-		MenuCarConfiguration config = model.GetComponent<MenuCarConfiguration>();
-		foreach (string part in new[] { "carInfo", "weapon1Info", "weapon2Info" })
-		{
-			Set(config, part, new MenuCarConfiguration.Detail { transform = model.transform, normalCar = new MenuCarConfiguration.Detail.Offsets(), specialCar = new MenuCarConfiguration.Detail.Offsets() });
-		}
-		foreach (CarBuilder.GarageCar car in Blackboard.carBuilder.cars) car.carPrefab = model;
 		menu = Menu();
 		notes = Build("Notifications", menu.transform, typeof(NotificationController)).GetComponent<NotificationController>();
 		menu.infoPopup = Popup<InfoPopup>();
@@ -561,7 +552,7 @@ public class GarageTests : CheckedEngineTest
 
 	private Color CarColor()
 	{
-		return menu.GetCar().GetComponent<MeshRenderer>().sharedMaterial.color;
+		return menu.GetCar().GetComponentInChildren<Renderer>().sharedMaterial.color;
 	}
 
 	[Fact]
@@ -735,7 +726,7 @@ public class GarageTests : CheckedEngineTest
 	// ---- the power-up shop ----
 
 	// The race's part the shop before a race needs: the race camera, the game mode, three power-ups
-	// (the X-ray one with its screen effect) and the HUD with the shop of three rows.
+	// (the X-ray one with its screen effect), the HUD camera and the HUD, loaded with its shop.
 	private PowerUpsShop PowerUpShop()
 	{
 		Tutorial();
@@ -752,22 +743,10 @@ public class GarageTests : CheckedEngineTest
 		powerUps.GetComponent<PowerUpXRay>().nameKey = "X Ray";
 		powerUps.GetComponent<PowerUpXRay>().xrayMaterial = new Material((Shader)null);
 		powerUps.SetActive(true);
-		GameObject go = Make("HUD", typeof(DRHud));
-		DRHud hud = go.GetComponent<DRHud>();
-		hud.enabled = false;
-		GameObject shopGo = Make("PowerUps Shop", typeof(PowerUpsShop));
-		shopGo.transform.parent = go.transform;
-		PowerUpsShop shop = shopGo.GetComponent<PowerUpsShop>();
-		List<PowerUpItemShop> rows = new List<PowerUpItemShop>();
-		for (int i = 0; i < 3; i++) rows.Add(Build("Row " + i, shopGo.transform, typeof(PowerUpItemShop)).GetComponent<PowerUpItemShop>());
-		shop.powerUpItems = rows.ToArray();
-		Fill(shop, shopGo.transform);
-		shopGo.SetActive(true);
-		hud.powerUpShop = shop;
-		hud.powerUpButton = Build("PowerUp Btn", go.transform, typeof(UIButton), typeof(UISprite)).GetComponent<UIButton>();
-		hud.powerUpReload = Build("Reload", hud.powerUpButton.transform, typeof(PowerUpReload)).GetComponent<PowerUpReload>();
-		Fill(hud, go.transform, 0, "pauseWindow", "endGameWindow", "tutorialTapHere", "weakPartRight", "weakPartLeft", "skipBulletTime");
-		go.SetActive(true);
+		new GameObject("HUD Camera", typeof(Camera)).tag = "HudCamera";
+		// The HUD's Start joins the race's initializer, which is left out.
+		DRHud.Instance.enabled = false;
+		PowerUpsShop shop = DRHud.Instance.powerUpShop;
 		DRHud.Instance.TogglePowerUpsShop(true);
 		Step(0.7f);
 		return shop;

@@ -89,7 +89,7 @@ public class MenuTests : MenuTest
 		Menu();
 		Click(Get<GameObject>(menu.homeState, "selectBtn"));
 		MainMenu.SelectCarState cars = menu.selectCarState;
-		Assert.Equal(new[] { "roadster", "brawler", "warden" }, cars.carBtns.ConvertAll(b => b.name));
+		Assert.Equal(new[] { "roadster", "brawler", "warden", "marauder" }, cars.carBtns.ConvertAll(b => b.name));
 		Click(cars.carBtns[1]);
 		Assert.Equal("brawler", menu.GetCar().name);
 		Assert.Equal("11,250", Get<UILabel>(cars, "cashLbl").text);
@@ -135,6 +135,8 @@ public class MenuTests : MenuTest
 		Menu();
 		CarBuilder.GarageCar brawler = Blackboard.carBuilder.GetCar("brawler");
 		brawler.skins = new[] { brawler.skins[0], brawler.skins[1], brawler.skins[0], brawler.skins[1] };
+		// A model of its own: two cars of one model keep their buttons.
+		brawler.carPrefab = new GameObject("brawler");
 		Blackboard.saveGame.BuyCar("brawler");
 		menu.customizeCarState.UpdateSkins("brawler");
 		Transform wrap = menu.customizeCarState.skinBtns[0].transform.parent;
