@@ -6,28 +6,23 @@ using Xunit;
 public class CombatTests : EngineTest
 {
 	private const float Frame = 1f / 60f;
-	// Made inactive, so that Awake sees the fields set before the object is switched on. A template
-	// that stays inactive plays the part of a prefab.
-	private static GameObject Make(string _name, Vector3 _position = default(Vector3), Transform _parent = null)
-	{
-		GameObject go = new GameObject(_name);
-		go.SetActive(false);
-		go.transform.parent = _parent;
-		go.transform.position = _position;
-		return go;
-	}
+	// Objects are made inactive (Make), so that Awake sees the fields set before the object is switched
+	// on. A template that stays inactive plays the part of a prefab.
 
 	// A kinematic body with its life, at z on the forward axis.
 	private static LifeModule Car(float _z)
 	{
-		GameObject car = Make("Car", new Vector3(0f, 0f, _z));
+		GameObject car = Make("Car");
+		car.transform.position = new Vector3(0f, 0f, _z);
 		car.AddComponent<Rigidbody>().isKinematic = true;
 		return car.AddComponent<LifeModule>();
 	}
 
 	private static BoxCollider Part(LifeModule _car, Vector3 _local, float _size, float _modifier, HitElementInfo.HitParts _name = HitElementInfo.HitParts.BODY)
 	{
-		GameObject part = Make(_name.ToString(), _car.transform.position + _local, _car.transform);
+		GameObject part = Make(_name.ToString());
+		part.transform.parent = _car.transform;
+		part.transform.position = _car.transform.position + _local;
 		part.SetActive(true);
 		BoxCollider box = part.AddComponent<BoxCollider>();
 		box.size = Vector3.one * _size;
@@ -62,7 +57,8 @@ public class CombatTests : EngineTest
 	{
 		Weapon weapon = _go.AddComponent<Weapon>();
 		weapon.targetCaster = _caster;
-		weapon.shootPoint = Make("ShootPoint", Vector3.zero, _go.transform).transform;
+		weapon.shootPoint = Make("ShootPoint").transform;
+		weapon.shootPoint.parent = _go.transform;
 		weapon.shootPoint.gameObject.SetActive(true);
 		weapon.shootParticles = Make("Muzzle").AddComponent<ParticleSystem>();
 		weapon.hitFxContainer = Make("HitFx").AddComponent<HitFXContainer>();
@@ -192,14 +188,17 @@ public class CombatTests : EngineTest
 	[Fact]
 	public void ADestructibleObstacleBreaksWhenShot()
 	{
-		GameObject barrel = Make("Barrel", new Vector3(0f, 0f, 10f));
+		GameObject barrel = Make("Barrel");
+		barrel.transform.position = new Vector3(0f, 0f, 10f);
 		barrel.AddComponent<BoxCollider>();
 		barrel.AddComponent<Rigidbody>();
 		barrel.AddComponent<LifeModule>().maxLife = 30f;
 		DynamicDestroyableObstacle obstacle = barrel.AddComponent<DynamicDestroyableObstacle>();
 		obstacle.isBreakable = true;
 		obstacle.rendererToHide = barrel.AddComponent<MeshRenderer>();
-		obstacle.objetToShow = Make("Pieces", barrel.transform.position, barrel.transform);
+		obstacle.objetToShow = Make("Pieces");
+		obstacle.objetToShow.transform.parent = barrel.transform;
+		obstacle.objetToShow.transform.position = barrel.transform.position;
 		obstacle.objetToShow.SetActive(true);
 		obstacle.positionToSpawnParticles = barrel.transform;
 		barrel.SetActive(true);
@@ -241,7 +240,14 @@ public class CombatTests : EngineTest
 		WeaponCollection weapons = car.AddComponent<WeaponCollection>();
 		WeaponCollection.WeaponsDefinition[] Define(Weapon _prefab, params string[] _anchors)
 		{
-			return _anchors.Select(anchor => new WeaponCollection.WeaponsDefinition { weaponPrefab = _prefab, anchor = Make(anchor, Vector3.zero, car.transform).transform, shootPoint = Make(anchor + "Muzzle", Vector3.zero, car.transform).transform }).ToArray();
+			return _anchors.Select(anchor =>
+			{
+				Transform mount = Make(anchor).transform;
+				mount.parent = car.transform;
+				Transform muzzle = Make(anchor + "Muzzle").transform;
+				muzzle.parent = car.transform;
+				return new WeaponCollection.WeaponsDefinition { weaponPrefab = _prefab, anchor = mount, shootPoint = muzzle };
+			}).ToArray();
 		}
 		weapons.mainWeaponsDefinition = Define(mainPrefab.GetComponent<Weapon>(), "Left", "Right");
 		weapons.secondaryWeaponsDefinition = Define(secondaryPrefab.GetComponent<Weapon>(), "Roof");
@@ -381,7 +387,8 @@ public class CombatTests : EngineTest
 	[Fact]
 	public void AnObstacleThatCannotBreakIsPushedByTheShotAndKeepsItsLife()
 	{
-		GameObject box = Make("Crate", new Vector3(0f, 0f, 10f));
+		GameObject box = Make("Crate");
+		box.transform.position = new Vector3(0f, 0f, 10f);
 		box.AddComponent<BoxCollider>();
 		Rigidbody body = box.AddComponent<Rigidbody>();
 		body.useGravity = false;
@@ -442,8 +449,10 @@ public class CombatTests : EngineTest
 		GameObject car = Make("Car");
 		WeaponCollection weapons = car.AddComponent<WeaponCollection>();
 		SimpleTurret turret = car.AddComponent<SimpleTurret>();
-		turret.turretBase = Make("Base", Vector3.zero, car.transform).transform;
-		turret.cannon = Make("Cannon", Vector3.zero, turret.turretBase).transform;
+		turret.turretBase = Make("Base").transform;
+		turret.turretBase.parent = car.transform;
+		turret.cannon = Make("Cannon").transform;
+		turret.cannon.parent = turret.turretBase;
 		turret.baseRotationSpeed = 90f;
 		turret.maxHorizontalAngle = 60f;
 		turret.minHorizontalAngle = -60f;

@@ -1,16 +1,10 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 // The core's classes that build before the rest of the core: the rewarded video offer.
-public class CoreTests : CheckedEngineTest
+public class CoreTests : EngineTest
 {
-	private static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-	}
-
 	[Fact]
 	public void TheVideoOfferAnswersNotWatchedOnceWhenNoVideoComesOrItIsDeclined()
 	{

@@ -9,7 +9,7 @@ using Xunit;
 // power-up shop, through the game's own scripts. The menu scene is not written: a test builds the menu
 // script as the scene wakes it (disabled, so that its Start, which builds every screen, is left out) and
 // the screens (FSM states) the job runs on.
-public class GarageTests : CheckedEngineTest
+public class GarageTests : EngineTest
 {
 
 	// The celebration after a purchase, a camera show, is left out.
@@ -69,26 +69,6 @@ public class GarageTests : CheckedEngineTest
 		foreach (Type type in components) Fill(go.GetComponent(type), go.transform);
 		if (parent != null) go.SetActive(true);
 		return go;
-	}
-
-	private static void Set(object target, string field, object value)
-	{
-		Field(target, field).SetValue(target, value);
-	}
-
-	private static T Get<T>(object target, string field)
-	{
-		return (T)Field(target, field).GetValue(target);
-	}
-
-	private static FieldInfo Field(object target, string name)
-	{
-		for (Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) return f;
-		}
-		throw new ArgumentException(name);
 	}
 
 	private static void Click(GameObject button)

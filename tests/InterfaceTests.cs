@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using GalsaTra;
 using UnityEngine;
 using Xunit;
@@ -18,37 +16,9 @@ public class InterfaceTests : EngineTest
 	{
 	}
 
-	// An inactive object, so Awake sees the fields set before it is activated, as in a scene load.
-	private static GameObject Inactive(string name)
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		return go;
-	}
-
-	private static T Child<T>(string name) where T : Component
-	{
-		return new GameObject(name).AddComponent<T>();
-	}
-
-	// A field as the scene would have serialized it, private ones too.
-	private static void Set(object target, string field, object value)
-	{
-		for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-			if (f != null)
-			{
-				f.SetValue(target, value);
-				return;
-			}
-		}
-		throw new MissingFieldException(field);
-	}
-
 	private static InfoPopup Info()
 	{
-		InfoPopup info = Inactive("Info").AddComponent<InfoPopup>();
+		InfoPopup info = Make("Info").AddComponent<InfoPopup>();
 		Set(info, "titleLbl", Child<UILabel>("Title"));
 		Set(info, "descLbl", Child<UILabel>("Desc"));
 		Set(info, "crossBtn", new GameObject("Cross"));
@@ -57,7 +27,7 @@ public class InterfaceTests : EngineTest
 
 	private static ExitGamePopUp Exit()
 	{
-		ExitGamePopUp exit = Inactive("Exit").AddComponent<ExitGamePopUp>();
+		ExitGamePopUp exit = Make("Exit").AddComponent<ExitGamePopUp>();
 		exit.title = Child<UILabel>("Title");
 		exit.description = Child<UILabel>("Desc");
 		exit.exitBtn = new GameObject("ExitBtn");
@@ -122,10 +92,10 @@ public class InterfaceTests : EngineTest
 	public void CloseButtonsAndParentsCloseWindowsOutsideTheStackToo()
 	{
 		InfoPopup info = Info();
-		DefaultPopup popup = Inactive("Default").AddComponent<DefaultPopup>();
+		DefaultPopup popup = Make("Default").AddComponent<DefaultPopup>();
 		popup.closeX = new GameObject("X");
 		popup.closeButton = new GameObject("Close").AddComponent<UIButton>();
-		SharePicturePopup child = Inactive("Child").AddComponent<SharePicturePopup>();
+		SharePicturePopup child = Make("Child").AddComponent<SharePicturePopup>();
 		child.parentWindow = popup;
 		Ready(info, popup, child);
 
@@ -139,7 +109,7 @@ public class InterfaceTests : EngineTest
 
 		popup.Open();
 		info.Open();
-		GameObject cross = (GameObject)typeof(InfoPopup).GetField("crossBtn", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(info);
+		GameObject cross = Get<GameObject>(info, "crossBtn");
 		cross.SendMessage("OnClick");
 		Assert.True(popup.gameObject.activeSelf);
 		popup.closeX.SendMessage("OnClick");
@@ -161,7 +131,7 @@ public class InterfaceTests : EngineTest
 	[Fact]
 	public void BarsShowTheirValueAsFillSizeOrText()
 	{
-		GameObject go = Inactive("Bars");
+		GameObject go = Make("Bars");
 		UIBar bar = go.AddComponent<UIBar>();
 		bar.frontBarSp = Child<UISprite>("Front");
 		bar.frontBarSp.type = UIBasicSprite.Type.Filled;
@@ -185,18 +155,18 @@ public class InterfaceTests : EngineTest
 		Step(1f);
 
 		Assert.Equal(0.6f, bar.frontBarSp.fillAmount, 3);
-		Assert.Equal("SPEED", ((UILabel)typeof(UIBar).GetField("statLbl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).text);
+		Assert.Equal("SPEED", Get<UILabel>(bar, "statLbl").text);
 		Assert.Equal(0.3f, fill.frontBarSp.fillAmount, 3);
 		Assert.Equal(75, size.frontBarSp.width);
 		Assert.Equal(Color.Lerp(Color.green, Color.red, 0.75f), size.frontBarSp.color);
 		Assert.Equal(0.4f, bar3d.frontBar.transform.localScale.x, 3);
-		Assert.Equal("ARMOR", ((EasyFontTextMesh)typeof(UI3DBar).GetField("statLbl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar3d)).Text);
+		Assert.Equal("ARMOR", Get<EasyFontTextMesh>(bar3d, "statLbl").Text);
 	}
 
 	[Fact]
 	public void AWidthBarSpansAboveItsMinimumAndRestartsEmptyOnEnable()
 	{
-		GameObject go = Inactive("Bar");
+		GameObject go = Make("Bar");
 		UIBar bar = go.AddComponent<UIBar>();
 		bar.frontBarSp = Child<UISprite>("Front");
 		bar.backBarSp = Child<UISprite>("Back");
@@ -215,7 +185,7 @@ public class InterfaceTests : EngineTest
 	[Fact]
 	public void SwitchesAndButtonsShowTheirState()
 	{
-		GameObject sw = Inactive("Switch");
+		GameObject sw = Make("Switch");
 		UISwitch uiSwitch = sw.AddComponent<UISwitch>();
 		UISprite background = Child<UISprite>("Bg");
 		UISprite thumb = Child<UISprite>("Thumb");
@@ -235,7 +205,7 @@ public class InterfaceTests : EngineTest
 		Assert.False(uiSwitch.value || told);
 		Assert.Equal(uiSwitch.offPosition, thumb.transform.localPosition);
 
-		GameObject pressGo = Inactive("Press");
+		GameObject pressGo = Make("Press");
 		DoubleSpriteButton press = pressGo.AddComponent<DoubleSpriteButton>();
 		press.touchedSp = Child<UISprite>("Touched");
 		pressGo.SetActive(true);
@@ -248,7 +218,7 @@ public class InterfaceTests : EngineTest
 		Step(0.2f);
 		Assert.False(press.touchedSp.gameObject.activeSelf);
 
-		GameObject lowerGo = Inactive("Lower");
+		GameObject lowerGo = Make("Lower");
 		LowerButton lower = lowerGo.AddComponent<LowerButton>();
 		lower.buttonBehaviour = LowerButton.ButtonBehaviour.SELECT;
 		UISprite lowerBg = Child<UISprite>("LowerBg");
@@ -270,13 +240,13 @@ public class InterfaceTests : EngineTest
 	[Fact]
 	public void HidingTheSkillsPanelStopsItsShow()
 	{
-		GameObject go = Inactive("Skills");
+		GameObject go = Make("Skills");
 		CarSkillsDetailController skills = go.AddComponent<CarSkillsDetailController>();
 		Set(skills, "upperLbl", go.AddComponent<EasyFontTextMesh>());
 		UI3DBar[] stats = new UI3DBar[3];
 		for (int i = 0; i < 3; i++)
 		{
-			GameObject stat = Inactive("Stat" + i);
+			GameObject stat = Make("Stat" + i);
 			stats[i] = Bar3D(stat);
 			Set(skills, "stat" + i, stats[i]);
 		}
@@ -296,7 +266,7 @@ public class InterfaceTests : EngineTest
 
 	private static CurveSlider Slider()
 	{
-		GameObject go = Inactive("Curve");
+		GameObject go = Make("Curve");
 		CurveSlider slider = go.AddComponent<CurveSlider>();
 		slider.goodZoneSp = Child<UISprite>("Good");
 		slider.normalZoneSp = Child<UISprite>("Normal");
@@ -353,7 +323,7 @@ public class InterfaceTests : EngineTest
 		Color fail = Color.red, good = Color.yellow, excellent = Color.green;
 		AnimationCurve linear = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
 
-		GameObject ringGo = Inactive("Ring");
+		GameObject ringGo = Make("Ring");
 		ChargeQTE ring = ringGo.AddComponent<ChargeQTE>();
 		ring.innerCircle = Child<UISprite>("Inner");
 		ring.outerCircle = Child<UISprite>("Outer");
@@ -377,7 +347,7 @@ public class InterfaceTests : EngineTest
 		ring.Refresh(0.9f);
 		Assert.Equal(fail, ring.outerCircle.color);
 
-		GameObject pairGo = Inactive("Pair");
+		GameObject pairGo = Make("Pair");
 		ChargeQTE2 pair = pairGo.AddComponent<ChargeQTE2>();
 		pair.leftCircle = Child<UISprite>("Left");
 		pair.rightCircle = Child<UISprite>("Right");
@@ -402,12 +372,12 @@ public class InterfaceTests : EngineTest
 	[Fact]
 	public void PowerUpWidgetsFillWithTheRemainingTime()
 	{
-		GameObject powerGo = Inactive("PowerUp");
+		GameObject powerGo = Make("PowerUp");
 		TimedPowerUp powerUp = powerGo.AddComponent<TimedPowerUp>();
 		powerUp.duration = 2f;
 		powerGo.SetActive(true);
 
-		GameObject hud = Inactive("Hud");
+		GameObject hud = Make("Hud");
 		PowerUpReload reload = hud.AddComponent<PowerUpReload>();
 		reload.reloadBar = hud.AddComponent<UIFillBar>();
 		reload.reloadBar.frontBarSp = Child<UISprite>("Bar");
@@ -435,7 +405,7 @@ public class InterfaceTests : EngineTest
 	// An instant gun of two rounds whose caster hits nothing.
 	private static Weapon Gun()
 	{
-		GameObject go = Inactive("Gun");
+		GameObject go = Make("Gun");
 		Weapon weapon = go.AddComponent<Weapon>();
 		weapon.targetCaster = go.AddComponent<WeaponTargetCaster>();
 		weapon.goToCollisionPoint = true;
@@ -461,7 +431,7 @@ public class InterfaceTests : EngineTest
 	{
 		Weapon primary = Gun();
 		Weapon secondary = Gun();
-		GameObject hud = Inactive("Hud");
+		GameObject hud = Make("Hud");
 		ReloadingCircle circle = hud.AddComponent<ReloadingCircle>();
 		circle.reloadBar = FillBar();
 		circle.ammo = Child<UILabel>("Ammo");
@@ -518,7 +488,7 @@ public class InterfaceTests : EngineTest
 	[Fact]
 	public void TheTextAdapterSetsAndReadsItsTextMesh()
 	{
-		GameObject go = Inactive("Text");
+		GameObject go = Make("Text");
 		TextMesh mesh = go.AddComponent<TextMesh>();
 		TextAdapter adapter = go.AddComponent<Unity3DTextAdapter>();
 		go.SetActive(true);

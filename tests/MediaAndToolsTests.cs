@@ -5,22 +5,8 @@ using IxvoZo;
 using UnityEngine;
 using Xunit;
 
-// An engine test with a builder for scene objects.
-public abstract class CheckedEngineTest : EngineTest
-{
-	// An inactive object with the components; the caller sets fields, then activates it, as a scene load
-	// would.
-	protected static GameObject Make(string name, params Type[] components)
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		foreach (Type type in components) go.AddComponent(type);
-		return go;
-	}
-}
-
 // Music, ads, quality settings, camera helpers and the developer tools, through the game's own scripts.
-public class MediaAndToolsTests : CheckedEngineTest
+public class MediaAndToolsTests : EngineTest
 {
 	public override void Dispose()
 	{

@@ -71,7 +71,7 @@ public static class MenuFixture
 		{
 			popups[i].SetValue(menu, made[i]);
 		}
-		Set(menu, "hudCamera", Child(root.transform, "UI Camera").AddComponent<Camera>());
+		EngineTest.Set(menu, "hudCamera", Child(root.transform, "UI Camera").AddComponent<Camera>());
 		// The speech boxes are prefabs, copied for each speaker, not scene objects.
 		menu.panelDialogWindow = Child(root.transform, "Dialog Panel");
 		ManagerDialogWindow dialogWindow = Add<ManagerDialogWindow>(Child(menu.panelDialogWindow.transform, "DialogWindow"));
@@ -117,10 +117,10 @@ public static class MenuFixture
 		Add<LowerButton>(menu.upgradeCarState.upgradeCopilotBtn);
 		GameObject requirements = Child(upgrades.transform, "Requirements");
 		requirements.AddComponent<UIGrid>();
-		Get<GameObject>(upgrades, "requiredLvlGrp").transform.parent = requirements.transform;
+		EngineTest.Get<GameObject>(upgrades, "requiredLvlGrp").transform.parent = requirements.transform;
 
 		MainMenu.SelectCopilotState copilots = menu.selectCopilotState;
-		GameObject copilotBtn = Get<GameObject>(copilots, "copilotBtnPrefab");
+		GameObject copilotBtn = EngineTest.Get<GameObject>(copilots, "copilotBtnPrefab");
 		copilotBtn.transform.parent = Child(root.transform.Find("selectCopilotState/scrollView"), "Wrap").transform;
 		Add<UIWrapContent>(copilotBtn.transform.parent.gameObject);
 		Child(copilotBtn.transform, "Copilot Name Lbl").AddComponent<UILabel>();
@@ -192,40 +192,17 @@ public static class MenuFixture
 		DRHud drHud = hud.AddComponent<DRHud>();
 		foreach (string name in new[] { "tutorialTapHere", "skipBulletTime", "pauseWindow", "endGameWindow" })
 		{
-			Set(drHud, name, Child(hud.transform, name));
+			EngineTest.Set(drHud, name, Child(hud.transform, name));
 		}
 		foreach (string name in new[] { "chargeButtonSp", "mainAttackButtonSp", "secondaryButtonAttack", "powerUpButton", "pauseButtonSp" })
 		{
-			Set(drHud, name, Child(hud.transform, name).AddComponent<UIButton>());
+			EngineTest.Set(drHud, name, Child(hud.transform, name).AddComponent<UIButton>());
 		}
-		Set(drHud, "secondaryAttackButtonSp", Child(hud.transform, "secondaryAttackButtonSp").AddComponent<UIEventListener>());
+		EngineTest.Set(drHud, "secondaryAttackButtonSp", Child(hud.transform, "secondaryAttackButtonSp").AddComponent<UIEventListener>());
 		drHud.weakPartRight = drHud.weakPartLeft = Child(hud.transform, "weakPart").AddComponent<WeakPartUI>();
 		drHud.weakPartRight.gameObject.SetActive(false);
 		hud.SetActive(true);
 		return game;
-	}
-
-	public static T Get<T>(object target, string field)
-	{
-		return (T)FieldOf(target.GetType(), field).GetValue(target);
-	}
-
-	public static void Set(object target, string field, object value)
-	{
-		FieldOf(target.GetType(), field).SetValue(target, value);
-	}
-
-	private static FieldInfo FieldOf(Type type, string field)
-	{
-		for (Type t = type; t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, Fields);
-			if (f != null)
-			{
-				return f;
-			}
-		}
-		throw new MissingFieldException(type.Name, field);
 	}
 
 	public static GameObject Child(Transform parent, string path)

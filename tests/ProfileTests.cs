@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 // The profile and the economy — the save, money, fuel, experience, the daily reward, chests and offers —
 // through the program's start-up (GameInitializer, as the splash runs it) and the windows the menu scene
 // gives them.
-public class ProfileTests : CheckedEngineTest
+public class ProfileTests : EngineTest
 {
 
 	// What a new process starts without: the window stack and frozen tasks.
@@ -36,40 +35,6 @@ public class ProfileTests : CheckedEngineTest
 		DRSaveGame save = Boot();
 		Step(1f / 60f);
 		return save;
-	}
-
-	// A field as the scene would have serialized it, private ones too.
-	private static void Set(object target, string field, object value)
-	{
-		for (Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-			if (f != null)
-			{
-				f.SetValue(target, value);
-				return;
-			}
-		}
-		throw new MissingFieldException(field);
-	}
-
-	private static T Widget<T>(string name, Component parent = null) where T : Component
-	{
-		T widget = new GameObject(name).AddComponent<T>();
-		if (parent != null) widget.transform.parent = parent.transform;
-		return widget;
-	}
-
-	// A window of the menu scene: built inactive with its fields, then shown once, so that its Start
-	// hides it until it is opened.
-	private static T Window<T>(params object[] fields) where T : DRWindow
-	{
-		GameObject go = Make(typeof(T).Name, typeof(T));
-		T window = go.GetComponent<T>();
-		for (int i = 0; i < fields.Length; i += 2) Set(window, (string)fields[i], fields[i + 1]);
-		go.SetActive(true);
-		Step(1f / 60f);
-		return window;
 	}
 
 	private static Task<TaskTypes> FuelTask()
@@ -133,8 +98,8 @@ public class ProfileTests : CheckedEngineTest
 		DRSaveGame save = Boot();
 		GameObject go = Make("Money", typeof(MoneyWindowController));
 		MoneyWindowController window = go.GetComponent<MoneyWindowController>();
-		UILabel cash = Widget<UILabel>("Cash", window);
-		UILabel gold = Widget<UILabel>("Gold", window);
+		UILabel cash = Child<UILabel>("Cash", window);
+		UILabel gold = Child<UILabel>("Gold", window);
 		Set(window, "cashLbl", cash);
 		Set(window, "goldLbl", gold);
 		Set(window, "spendCashParticles", new GameObject("Cash Fx"));
@@ -161,7 +126,7 @@ public class ProfileTests : CheckedEngineTest
 
 		// A window without a gold label shows the cash only.
 		GameObject cashOnly = Make("Cash only", typeof(MoneyWindowController));
-		UILabel cash2 = Widget<UILabel>("Cash", cashOnly.transform);
+		UILabel cash2 = Child<UILabel>("Cash", cashOnly.transform);
 		Set(cashOnly.GetComponent<MoneyWindowController>(), "cashLbl", cash2);
 		cashOnly.SetActive(true);
 		Step(1f / 60f);
@@ -177,8 +142,8 @@ public class ProfileTests : CheckedEngineTest
 		Blackboard.Instance.ModifyMoney(40);
 		GameObject buy = new GameObject("Buy");
 		GameObject cross = new GameObject("Cross");
-		BuyUsingOtherMoneyPopup popup = Window<BuyUsingOtherMoneyPopup>("titleLbl", Widget<UILabel>("Title"), "descLbl", Widget<UILabel>("Desc"),
-			"priceLbl", Widget<UILabel>("Price"), "cashSp", Widget<UISprite>("Cash"), "goldSp", Widget<UISprite>("Gold"), "buyBtn", buy, "crossBtn", cross);
+		BuyUsingOtherMoneyPopup popup = Window<BuyUsingOtherMoneyPopup>(Make("BuyUsingOtherMoneyPopup", typeof(BuyUsingOtherMoneyPopup)), "titleLbl", Child<UILabel>("Title"), "descLbl", Child<UILabel>("Desc"),
+			"priceLbl", Child<UILabel>("Price"), "cashSp", Child<UISprite>("Cash"), "goldSp", Child<UISprite>("Gold"), "buyBtn", buy, "crossBtn", cross);
 		int bought = 0;
 
 		popup.Setup(false, 25, 2500, 0f, "UPGRADE", () => bought++);
@@ -197,8 +162,8 @@ public class ProfileTests : CheckedEngineTest
 		GameObject go = Make("Fuel", typeof(FuelWindowController));
 		FuelWindowController window = go.GetComponent<FuelWindowController>();
 		bars = new UISprite[Blackboard.MAX_FUEL_AMOUNT];
-		for (int i = 0; i < bars.Length; i++) bars[i] = Widget<UISprite>("Bar" + i, window);
-		time = Widget<UILabel>("Time", window);
+		for (int i = 0; i < bars.Length; i++) bars[i] = Child<UISprite>("Bar" + i, window);
+		time = Child<UILabel>("Time", window);
 		Set(window, "fuelBars", bars);
 		Set(window, "timeLabel", time);
 		Set(window, "fuelWindow", go.AddComponent<UISprite>());
@@ -278,7 +243,7 @@ public class ProfileTests : CheckedEngineTest
 		DRSaveGame save = Boot();
 		FuelWindow(out UISprite[] bars, out UILabel time);
 		GameObject fill = new GameObject("Fill");
-		FuelPopup popup = Window<FuelPopup>("priceLbl", Widget<UILabel>("Price"), "fillBtn", fill);
+		FuelPopup popup = Window<FuelPopup>(Make("FuelPopup", typeof(FuelPopup)), "priceLbl", Child<UILabel>("Price"), "fillBtn", fill);
 		int shop = 0;
 		popup.showShopSinceMoneyIsntEnough += () => shop++;
 		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
@@ -325,9 +290,9 @@ public class ProfileTests : CheckedEngineTest
 		DRSaveGame save = Boot();
 		GameObject go = Make("Level", typeof(LevelWindowController));
 		LevelWindowController window = go.GetComponent<LevelWindowController>();
-		UISprite bar = Widget<UISprite>("Bar", window);
+		UISprite bar = Child<UISprite>("Bar", window);
 		bar.width = 110;
-		UILabel level = Widget<UILabel>("Level", window);
+		UILabel level = Child<UILabel>("Level", window);
 		Set(window, "expBarSp", bar);
 		Set(window, "levelLbl", level);
 		Set(window, "addExpParticles", new GameObject("Fx"));
@@ -353,9 +318,9 @@ public class ProfileTests : CheckedEngineTest
 		// The level-up popup counts the levels up, then fills the tank.
 		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
 		Blackboard.Instance.DecreaseFuel(EventTracker.DecreaseFuel.Modes.Start);
-		UILabel popupLevel = Widget<UILabel>("Level", new GameObject("Group").transform);
+		UILabel popupLevel = Child<UILabel>("Level", new GameObject("Group").transform);
 		GameObject cross = new GameObject("Cross");
-		LevelUpPopup popup = Window<LevelUpPopup>("levelLbl", popupLevel, "crossBtn", cross, "fuelText", new GameObject("Text"), "fuelGameObject", new GameObject("Fuel"));
+		LevelUpPopup popup = Window<LevelUpPopup>(Make("LevelUpPopup", typeof(LevelUpPopup)), "levelLbl", popupLevel, "crossBtn", cross, "fuelText", new GameObject("Text"), "fuelGameObject", new GameObject("Fuel"));
 		popup.Setup(1, 3);
 		popup.Open();
 		Step(0.3f);
@@ -368,9 +333,9 @@ public class ProfileTests : CheckedEngineTest
 
 	private static RewardObject Card(string name)
 	{
-		RewardObject card = Widget<RewardObject>(name);
-		foreach (string label in new[] { "rewardName", "rewardAmountName", "rewardAmount" }) Set(card, label, Widget<UILabel>(label, card));
-		Set(card, "rewardTex", Widget<UITexture>("Icon", card));
+		RewardObject card = Child<RewardObject>(name);
+		foreach (string label in new[] { "rewardName", "rewardAmountName", "rewardAmount" }) Set(card, label, Child<UILabel>(label, card));
+		Set(card, "rewardTex", Child<UITexture>("Icon", card));
 		Set(card, "rewardAmountGrp", new GameObject("Amount"));
 		return card;
 	}
@@ -385,7 +350,7 @@ public class ProfileTests : CheckedEngineTest
 	{
 		thanks = new GameObject("Thanks");
 		cards = new[] { Card("Yesterday"), Card("Today"), Card("Tomorrow") };
-		DailyRewardPopup popup = Window<DailyRewardPopup>("yesterday", cards[0], "today", cards[1], "tomorrow", cards[2], "thanksBtn", thanks);
+		DailyRewardPopup popup = Window<DailyRewardPopup>(Make("DailyRewardPopup", typeof(DailyRewardPopup)), "yesterday", cards[0], "today", cards[1], "tomorrow", cards[2], "thanksBtn", thanks);
 		if (!popup.CheckAvailability()) return null;
 		popup.Open();
 		return popup;
@@ -482,7 +447,7 @@ public class ProfileTests : CheckedEngineTest
 
 		GameObject thanks = new GameObject("Thanks");
 		RewardObject card = Card("Reward");
-		ChestRewardPopup popup = Window<ChestRewardPopup>("reward", card, "thanksBtn", thanks);
+		ChestRewardPopup popup = Window<ChestRewardPopup>(Make("ChestRewardPopup", typeof(ChestRewardPopup)), "reward", card, "thanksBtn", thanks);
 		popup.ShowPopup(1);
 		Assert.Equal("10", Amount(card).text);
 		Assert.Equal(0, save.gold);
@@ -498,8 +463,8 @@ public class ProfileTests : CheckedEngineTest
 	{
 		GameObject go = Make("Offer", typeof(OfferButton));
 		OfferButton button = go.GetComponent<OfferButton>();
-		badge = Widget<UISprite>("Badge", button);
-		label = Widget<UILabel>("Discount", badge);
+		badge = Child<UISprite>("Badge", button);
+		label = Child<UILabel>("Discount", badge);
 		Set(button, "offerSp", badge);
 		Set(button, "offerLbl", label);
 		go.SetActive(true);

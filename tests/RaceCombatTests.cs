@@ -373,7 +373,7 @@ public class RaceCombatTests : RaceTest
 
 	private static float Precision(AimingIA _aimer)
 	{
-		return (float)typeof(AimingIA).GetField("precission", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_aimer);
+		return Get<float>(_aimer, "precission");
 	}
 
 	[Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -347,7 +346,7 @@ public class RaceEndTests : RaceTest
 		race.Mode(GameModeTypes.ATTACK);
 		GUI.Press("SHOW INFO");
 		RaceScene.Step(0.1f);
-		Assert.True((bool)typeof(CarsDebug).GetField("show", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<CarsDebug>()));
+		Assert.True(Get<bool>(UnityEngine.Object.FindObjectOfType<CarsDebug>(), "show"));
 		GUI.Press("KILL ENEMY FAST");
 		EngineLoop.Step(1f / 60f);
 		Assert.True(race.enemy.LifeModule.IsDead());

@@ -231,11 +231,6 @@ public class RaceTests : RaceTest
 		return branch;
 	}
 
-	private static T Field<T>(object _target, string _name)
-	{
-		return (T)_target.GetType().GetField(_name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(_target);
-	}
-
 	[Fact]
 	public void TheSceneInitializerBuildsAndPlacesBothCarsStartsTheRaceAndWakesItsListeners()
 	{
@@ -260,7 +255,7 @@ public class RaceTests : RaceTest
 		// What waited for OnInitialize: the HUD shows the boss's name, the labels follow the
 		// enemy's life, the ragdolls wait and the start lights follow the race.
 		Assert.Equal("Warden", DRHud.Instance.transform.Find("RightPanel/Name").GetComponent<UILabel>().text);
-		Assert.NotNull(Field<GameObject>(race.mode.GetComponent<RagdollController>(), "instanitatedEnemyRagdoll"));
+		Assert.NotNull(Get<GameObject>(race.mode.GetComponent<RagdollController>(), "instanitatedEnemyRagdoll"));
 		race.enemy.LifeModule.ApplyDamage(15f, player.gameObject, enemy, enemy.position, Vector3.up, false, LifeModule.DamageTypes.NORMAL);
 		Assert.Equal(192, DRHud.Instance.transform.Find("RightPanel/LifeBar").GetComponent<UISprite>().width);
 		Assert.NotNull(FloatingLabelManager.Instance.transform.Find("Floating Parent/150"));

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Billing;
 using UnityEngine;
 using Xunit;
 
 // The in-app shop: its window, an item button, the message popup and the restore button, over the
 // store stand-in.
-public class ShopTests : CheckedEngineTest
+public class ShopTests : EngineTest
 {
 	private const string PACK = "com.game.pack1";
 	private const string NO_ADS = "com.game.noads";
@@ -81,8 +80,7 @@ public class ShopTests : CheckedEngineTest
 		button.priceText = Child(go, "Price", typeof(UILabel)).GetComponent<UILabel>();
 		button.nameText = Child(go, "Name", typeof(UILabel)).GetComponent<UILabel>();
 		button.rewardText = Child(go, "Reward", typeof(UILabel)).GetComponent<UILabel>();
-		typeof(BravoShopItemButton).GetField("offerSp", BindingFlags.Instance | BindingFlags.NonPublic)
-			.SetValue(button, Child(go, "Offer", typeof(UISprite)).GetComponent<UISprite>());
+		Set(button, "offerSp", Child(go, "Offer", typeof(UISprite)).GetComponent<UISprite>());
 		go.SetActive(true);
 		return go;
 	}

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // Story dialogs, analytics, the social services, the options and the ads, through the game's scripts.
-public class SocialTests : CheckedEngineTest
+public class SocialTests : EngineTest
 {
 
 	public SocialTests()
@@ -19,13 +19,6 @@ public class SocialTests : CheckedEngineTest
 		typeof(SaveGame<DialogsData>).GetProperty("LoadedSaveGame").SetValue(null, null);
 		typeof(Localization).GetField("table", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		base.Dispose();
-	}
-
-	private static T Child<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
 	}
 
 	private static void Click()
@@ -51,8 +44,8 @@ public class SocialTests : CheckedEngineTest
 		GameObject prefabs = Make("Prefabs");
 		GameObject go = Make("DialogWindow", typeof(ManagerDialogWindow));
 		ManagerDialogWindow window = go.GetComponent<ManagerDialogWindow>();
-		window.tableLeft = Child<UITable>(go, "Left");
-		window.tableRight = Child<UITable>(go, "Right");
+		window.tableLeft = Child<UITable>("Left", go.transform);
+		window.tableRight = Child<UITable>("Right", go.transform);
 		window.leftBoxDialogResource = Bubble(prefabs, "LeftBox");
 		window.rightBoxDialogResource = Bubble(prefabs, "RightBox");
 		go.SetActive(true);
@@ -62,11 +55,11 @@ public class SocialTests : CheckedEngineTest
 
 	private static BoxDialog Bubble(GameObject parent, string name)
 	{
-		BoxDialog box = Child<BoxDialog>(parent, name);
-		box.namePerson = Child<UILabel>(box.gameObject, "Name");
-		box.dialog = Child<UILabel>(box.gameObject, "Text");
-		box.avatar = Child<UITexture>(box.gameObject, "Avatar");
-		box.flash = Child<UITexture>(box.gameObject, "Flash");
+		BoxDialog box = Child<BoxDialog>(name, parent.transform);
+		box.namePerson = Child<UILabel>("Name", box);
+		box.dialog = Child<UILabel>("Text", box);
+		box.avatar = Child<UITexture>("Avatar", box);
+		box.flash = Child<UITexture>("Flash", box);
 		return box;
 	}
 
@@ -223,22 +216,6 @@ public class SocialTests : CheckedEngineTest
 		errors.Clear();
 	}
 
-	private static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-	}
-
-	// A window as a scene holds it: its fields set, woken, and hidden by its Start.
-	private static T Window<T>(GameObject go, params string[] objects) where T : DRWindow
-	{
-		T window = go.GetComponent<T>();
-		foreach (string name in objects) Set(window, name, Child<Transform>(go, name).gameObject);
-		go.SetActive(true);
-		EngineLoop.Step(1f / 60f);
-		Assert.False(go.activeSelf);
-		return window;
-	}
-
 	[Fact]
 	public void TheFacebookReminderAsksForALoginThatIsCancelledAndPaysNothing()
 	{
@@ -246,12 +223,13 @@ public class SocialTests : CheckedEngineTest
 		Assert.True(FacebookManager.instance.enabled);
 		GameObject go = Make("Reminder", typeof(FacebookReminderPopUp));
 		FacebookReminderPopUp reminder = go.GetComponent<FacebookReminderPopUp>();
-		reminder.fbLabel = Child<UILabel>(go, "Fb");
-		reminder.cashLabel = Child<UILabel>(go, "Cash");
-		reminder.fbReward = Child<Transform>(go, "Reward").gameObject;
-		reminder.fbRewardPremium = Child<Transform>(go, "Premium").gameObject;
-		Set(reminder, "facebookLogin", Child<UIEventListener>(go, "Login"));
-		Window<FacebookReminderPopUp>(go, "crossBtn");
+		reminder.fbLabel = Child<UILabel>("Fb", go.transform);
+		reminder.cashLabel = Child<UILabel>("Cash", go.transform);
+		reminder.fbReward = Child<Transform>("Reward", go.transform).gameObject;
+		reminder.fbRewardPremium = Child<Transform>("Premium", go.transform).gameObject;
+		Set(reminder, "facebookLogin", Child<UIEventListener>("Login", go.transform));
+		Window<FacebookReminderPopUp>(go, "crossBtn", Child<Transform>("crossBtn", go.transform).gameObject);
+		Assert.False(go.activeSelf);
 		DRSaveGame save = Blackboard.saveGame;
 		int cash = save.cash, gold = save.gold, start = GameAnalytics.Sent.Count;
 		List<bool> answers = new List<bool>();
@@ -295,8 +273,8 @@ public class SocialTests : CheckedEngineTest
 		GameObject go = Make("Ranking", typeof(UIButton), typeof(UIEventListener), typeof(PlayServicesLeaderboard));
 		PlayServicesLeaderboard board = go.GetComponent<PlayServicesLeaderboard>();
 		board.leaderboardId = "global";
-		board.loadingSprite = Child<Transform>(go, "Loading");
-		board.rankingSprite = Child<Transform>(go, "Icon");
+		board.loadingSprite = Child<Transform>("Loading", go.transform);
+		board.rankingSprite = Child<Transform>("Icon", go.transform);
 		go.SetActive(true);
 		EngineLoop.Step(1f / 60f);
 		List<string> log = new List<string>();
@@ -336,9 +314,9 @@ public class SocialTests : CheckedEngineTest
 
 	private static UISwitch Switch(GameObject parent, string name)
 	{
-		UISwitch toggle = Child<UISwitch>(parent, name);
-		Set(toggle, "backgroundSp", Child<UISprite>(toggle.gameObject, "Bg"));
-		Set(toggle, "thumbSp", Child<UISprite>(toggle.gameObject, "Thumb"));
+		UISwitch toggle = Child<UISwitch>(name, parent.transform);
+		Set(toggle, "backgroundSp", Child<UISprite>("Bg", toggle));
+		Set(toggle, "thumbSp", Child<UISprite>("Thumb", toggle));
 		return toggle;
 	}
 
@@ -347,9 +325,12 @@ public class SocialTests : CheckedEngineTest
 		GameObject go = Make("Options", typeof(OptionsPopup));
 		OptionsPopup options = go.GetComponent<OptionsPopup>();
 		foreach (string name in new[] { "musicSwitch", "soundSwitch", "invertX", "invertY" }) Set(options, name, Switch(go, name));
-		foreach (string name in new[] { "fbBtnLbl", "appVersionLbl", "fbRewardLbl", "fbRewardPremiumLbl" }) Set(options, name, Child<UILabel>(go, name));
-		Set(options, "languageSp", Child<UITexture>(go, "Flag"));
-		return Window<OptionsPopup>(go, "closeCross", "leftArrow", "rightArrow", "fbBtn", "restoreBtn", "fbLoginRewardGrp", "fbRewardPremium");
+		foreach (string name in new[] { "fbBtnLbl", "appVersionLbl", "fbRewardLbl", "fbRewardPremiumLbl" }) Set(options, name, Child<UILabel>(name, go.transform));
+		Set(options, "languageSp", Child<UITexture>("Flag", go.transform));
+		foreach (string name in new[] { "closeCross", "leftArrow", "rightArrow", "fbBtn", "restoreBtn", "fbLoginRewardGrp", "fbRewardPremium" }) Set(options, name, Child<Transform>(name, go.transform).gameObject);
+		Window<OptionsPopup>(go);
+		Assert.False(go.activeSelf);
+		return options;
 	}
 
 	private static void Touch(OptionsPopup options, string path, string message = "OnClick")
@@ -395,11 +376,6 @@ public class SocialTests : CheckedEngineTest
 		Assert.Equal("Spanish", saved.language);
 	}
 
-	private static void SetAll(object target, params object[] pairs)
-	{
-		for (int i = 0; i < pairs.Length; i += 2) Set(target, (string)pairs[i], pairs[i + 1]);
-	}
-
 	[Fact]
 	public void WithNoVideoTheEndGameOfferLeavesThePerformanceCashSingle()
 	{
@@ -411,20 +387,20 @@ public class SocialTests : CheckedEngineTest
 		go.transform.parent = hud.transform;
 		EndGame endGame = go.GetComponent<EndGame>();
 		GameObject offer = Make("Offer", typeof(CounterVideoReward));
-		SetAll(offer.GetComponent<CounterVideoReward>(), "watchBtn", Child<Transform>(offer, "Watch").gameObject, "crossBtn", Child<Transform>(offer, "Cross").gameObject);
+		SetAll(offer.GetComponent<CounterVideoReward>(), "watchBtn", Child<Transform>("Watch", offer.transform).gameObject, "crossBtn", Child<Transform>("Cross", offer.transform).gameObject);
 		offer.SetActive(true);
 		// The reward window's prefab: its cash counter and the video bonus mark.
 		GameObject prefabs = Make("Prefabs");
-		GameObject reward = Child<UIWidget>(prefabs, "Reward").gameObject;
+		GameObject reward = Child<UIWidget>("Reward", prefabs.transform).gameObject;
 		EndGameRewardWindow window = reward.AddComponent<EndGameRewardWindow>();
-		window.totalMoneyLbl = Child<UILabel>(reward, "Total");
-		window.earnedMoneyLbl = Child<UILabel>(reward, "Earned");
-		SetAll(window, "titleLbl", Child<UILabel>(reward, "Title"), "specificNameLbl", Child<UILabel>(reward, "Name"), "cashGrp", Child<Transform>(reward, "Cash").gameObject, "goldGrp", Child<Transform>(reward, "Gold").gameObject);
-		Child<UILabel>(reward, "x2Icon");
+		window.totalMoneyLbl = Child<UILabel>("Total", reward.transform);
+		window.earnedMoneyLbl = Child<UILabel>("Earned", reward.transform);
+		SetAll(window, "titleLbl", Child<UILabel>("Title", reward.transform), "specificNameLbl", Child<UILabel>("Name", reward.transform), "cashGrp", Child<Transform>("Cash", reward.transform).gameObject, "goldGrp", Child<Transform>("Gold", reward.transform).gameObject);
+		Child<UILabel>("x2Icon", reward.transform);
 		DRSaveGame save = Blackboard.saveGame;
-		SetAll(endGame, "fbRewardLbl", Child<UILabel>(go, "Fb"), "fbRewardPremiumLbl", Child<UILabel>(go, "FbPremium"),
-			"counterPopup", offer.GetComponent<CounterVideoReward>(), "resultsGrp", Child<Transform>(go, "Results").gameObject,
-			"fuelPopup", Child<FuelPopup>(prefabs, "Fuel"), "rewardsParentGrid", Child<UIGrid>(Child<Transform>(go, "Rewards").gameObject, "Grid"), "rewardGrp", reward,
+		SetAll(endGame, "fbRewardLbl", Child<UILabel>("Fb", go.transform), "fbRewardPremiumLbl", Child<UILabel>("FbPremium", go.transform),
+			"counterPopup", offer.GetComponent<CounterVideoReward>(), "resultsGrp", Child<Transform>("Results", go.transform).gameObject,
+			"fuelPopup", Child<FuelPopup>("Fuel", prefabs.transform), "rewardsParentGrid", Child<UIGrid>("Grid", Child<Transform>("Rewards", go.transform)), "rewardGrp", reward,
 			"saveGame", save, "oldSaveGame", LitJson.JsonMapper.ToObject<DRSaveGame>(LitJson.JsonMapper.ToJson(save)), "earnedCashByPerformance", 450, "audioSourceArray", new List<AudioSource>());
 		go.SetActive(true);
 		Step(0.1f);
@@ -463,8 +439,9 @@ public class SocialTests : CheckedEngineTest
 		Set(tutorial.GetComponent<TutorialManager>(), "saveGame", Blackboard.saveGame);
 		tutorial.SetActive(true);
 		GameObject go = Make("Offer", typeof(InfoPopupExt));
-		SetAll(go.GetComponent<InfoPopupExt>(), "titleLbl", Child<UILabel>(go, "Title"), "descLbl", Child<UILabel>(go, "Desc"));
-		InfoPopupExt popup = Window<InfoPopupExt>(go, "crossBtn", "videoButton");
+		InfoPopupExt popup = Window<InfoPopupExt>(go, "titleLbl", Child<UILabel>("Title", go.transform), "descLbl", Child<UILabel>("Desc", go.transform),
+			"crossBtn", Child<Transform>("crossBtn", go.transform).gameObject, "videoButton", Child<Transform>("videoButton", go.transform).gameObject);
+		Assert.False(go.activeSelf);
 		int cash = Blackboard.saveGame.cash, start = GameAnalytics.Sent.Count;
 
 		popup.SetupWithoutLocalization("SPECIAL OFFER", "Get enough money to start with an SP!");
