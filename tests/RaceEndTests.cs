@@ -107,6 +107,9 @@ public class RaceEndTests : RaceTest
 		Blackboard.Instance.SelectCopilot(1);
 		save.chestChance = 100;
 		RaceScene race = Attack(_race => CampaignManager.SelectedRace.hardReward = 10);
+		// The mission's opponent is named on the HUD and on the intro's card.
+		Transform hud = DRHud.Instance.transform;
+		Assert.Equal(new[] { "Novice", "Novice" }, new[] { hud.Find("RightPanel/Name"), hud.Find("RightPresentation/Name") }.Select(t => t.GetComponent<UILabel>().text));
 		int cash = save.cash;
 		race.mode.EndGame(true);
 		Assert.Equal(1, save.racesWon);
@@ -115,7 +118,7 @@ public class RaceEndTests : RaceTest
 
 		// After the end's delay the results: the win, and the score, each stat of the race shown.
 		RaceScene.Until(() => Find("Upper").activeSelf, 7f);
-		Assert.Equal(new[] { "_WIN", "_LOSE" }, new[] { Text("Upper/Player/Result"), Text("Upper/Enemy/Result") });
+		Assert.Equal(new[] { "_WIN", "_LOSE", "Novice" }, new[] { Text("Upper/Player/Result"), Text("Upper/Enemy/Result"), Text("Upper/Enemy/Name") });
 		Assert.Contains("Win", Played());
 		Assert.DoesNotContain("Lose", Played());
 		RaceScene.Until(() => Find("VideoPopup").activeSelf, 20f);
@@ -365,7 +368,7 @@ public class RaceEndTests : RaceTest
 		SceneLoader.LoadScene("CampaignTest");
 		RaceScene.Step(0.1f);
 		GUI.Press("Season: 0");
-		GUI.Press("Mission: ");
+		GUI.Press("Mission: Novice");
 		EngineLoop.Step(1f / 60f);
 		Race race = CampaignManager.SelectedRace;
 		Assert.Equal(0, race.levelOrIndex);
@@ -378,7 +381,7 @@ public class RaceEndTests : RaceTest
 		Assert.NotNull(UnityEngine.Object.FindObjectOfType<CampaignAndRaceTest>());
 
 		// The next mission, launched: its level.
-		GUI.Press("Mission: ");
+		GUI.Press("Mission: Scrapper");
 		GUI.Press("Play Race");
 		RaceScene.Step(0.1f);
 		Assert.Equal(1, CampaignManager.SelectedRace.levelOrIndex);
