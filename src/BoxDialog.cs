@@ -59,6 +59,7 @@ public class BoxDialog : MonoBehaviour
 
         fullText = Localization.Get(_dialog).Replace("[NAME_PLAYER]", myName);
         dialog.text = string.Empty;
+        StopAllCoroutines();
         StartCoroutine(TypeText());
     }
 
