@@ -64,7 +64,7 @@ public static class BravoExtensionMethods
 
 			// Minutes leaves out whole hours, so 3661f shows as 01:01. Milliseconds runs 0 to 999,
 			// and Substring(0,8) keeps two digits: 61.5f gives 01:01:500, which becomes 01:01:50.
-			formatedTime = string.Format("{0:D2}:{1:D2}:{2:D2}", 
+			formatedTime = string.Format("{0:D2}:{1:D2}:{2:D3}", 
 											                  elapsedTime.Minutes, 
 											                  elapsedTime.Seconds, 
 											                  elapsedTime.Milliseconds);
