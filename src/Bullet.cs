@@ -102,6 +102,10 @@ public abstract class Bullet : MonoBehaviour {
 			if(OnKillerBulletFail != null)
 				OnKillerBulletFail(this, _collision);
 
+			LifeModule tOldLm = Target.GetComponent<LifeModule>();
+			if(tOldLm != null)
+				tOldLm.OnLifeChange -= HandleOnLifeChange;
+
 			Target = tCollidedObject;
 			
 			preCalculatedHitPart = tColliderCollided;
