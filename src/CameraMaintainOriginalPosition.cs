@@ -13,7 +13,7 @@ private Vector3 originalOffset;
 void Start () {
 	// The offset is taken once, so on axes masked out of the target the camera keeps its start
 	// position.
-	originalOffset = transform.position - target.position;
+	originalOffset = transform.position - Vector3.Scale(target.position, followAxisMask);
 }
 
 void FixedUpdate () {
