@@ -263,7 +263,7 @@ public class CampaignAndRaceTest : MonoBehaviour {
 			GUILayout.Label (_str);
 
 			// While a sentence is on screen, any left click moves the dialog on.
-			if (Input.GetMouseButtonDown (0)){
+			if (Input.GetMouseButtonDown (0) && Event.current.type == EventType.Repaint){
 				DialogManager.Instance.AdvanceDialogManually();
 			}
 		}

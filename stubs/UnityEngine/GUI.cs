@@ -1,6 +1,6 @@
 // Stand-in for the engine's immediate-mode GUI, GL and Graphics (the engine is not here): they draw
 // nothing; a button or toggle is clicked only when a test presses it by its text (GUI.Press), once, in
-// the next OnGUI pass, and only while GUI.enabled.
+// the next OnGUI pass, and only while GUI.enabled. That one pass a frame is the repaint event.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,6 +16,21 @@ namespace UnityEngine
 
 		public GUIStyle(string styleName)
 		{
+		}
+	}
+
+	public enum EventType
+	{
+		Repaint
+	}
+
+	public class Event
+	{
+		public static Event current = new Event();
+
+		public EventType type
+		{
+			get { return EventType.Repaint; }
 		}
 	}
 
