@@ -180,9 +180,8 @@ public class CampaignManager : MonoBehaviour {
 					break;
 					
 				case RaceType.Daily:
-					// The race is not marked won until this call, so this looks up the first daily
-					// index still unwon.
-					this.saveGame.EndDailyRace(SelectedCampaign.id, GetNextDailyMission());
+					// Marks the daily slot that was actually played as won.
+					this.saveGame.EndDailyRace(SelectedCampaign.id, _race.levelOrIndex);
 					break;
 					
 				case RaceType.Lader:
@@ -328,7 +327,8 @@ public class CampaignManager : MonoBehaviour {
 	
 	public bool AreAllSeasonMissionCompleted()
 	{
-		return GetCurrentSeasonMissionLevel() == GetCurrentSeason().missions.Length;
+		// Winning the last mission unlocks the next season and starts the mission index again.
+		return IsSeasonCompleted(SelectedSeasonIndex);
 	}
 	
 	public LaderRace GenerateLaderRace(int _laderLevel)
@@ -475,7 +475,7 @@ public class CampaignManager : MonoBehaviour {
 		// The enemy level is the save's car value scaled by the difficulty multiplier.
 		challenge.enemyLevel = (int)(this.saveGame.GetCarValue(null) * multTotal);
 		
-		challenge.softReward = GetChallengeSoftReward(_difficulty, 0, this.SelectedSeasonIndex);
+		challenge.softReward = GetChallengeSoftReward(_difficulty, System.Array.IndexOf(this.campaigns, this.SelectedCampaign), this.SelectedSeasonIndex);
 
 		// Every challengeRacesForSpecialPrize-th challenge in the season pays the hard prize, e.g.
 		// with 5 and four already played: (4+1) % 5 = 0.
@@ -488,7 +488,7 @@ public class CampaignManager : MonoBehaviour {
 	
 	/// <summary>
 	/// Base reward for the difficulty times the season increment, truncated, e.g. 400 * 1.5 = 600.
-	/// GenerateChallengeRace always passes campaign 0.
+	/// GenerateChallengeRace passes the selected campaign's index.
 	/// </summary>
 	public int GetChallengeSoftReward(int _difficulty, int _campaign, int _season)
 	{

@@ -92,11 +92,11 @@ public class CampaignTests : RaceTest
 		Assert.Same(first, campaign.GetRace(RaceType.Daily, 0));
 		Assert.Equal(new object[] { 750, 0, false }, new object[] { first.softReward, first.hardReward, first.specialPrize });
 
-		// Winning any daily race wins the first slot still open.
+		// Winning a daily race wins its own slot.
 		campaign.EndRace(campaign.GetRace(RaceType.Daily, 1), true, 1f);
-		Assert.True(first.alreadyWon);
-		Assert.Equal(1, campaign.GetNextDailyMission());
-		campaign.EndRace(campaign.GetRace(RaceType.Daily, 1), true, 1f);
+		Assert.False(first.alreadyWon);
+		Assert.Equal(0, campaign.GetNextDailyMission());
+		campaign.EndRace(first, true, 1f);
 		DailyRace last = (DailyRace)campaign.GetRace(RaceType.Daily, 2);
 		Assert.Equal(new object[] { 750, 1500, true }, new object[] { last.softReward, last.hardReward, last.specialPrize });
 		campaign.EndRace(last, true, 1f);
@@ -143,6 +143,7 @@ public class CampaignTests : RaceTest
 		Assert.Equal("Warden", campaign.GetSeasonBossMission().bossName);
 		Assert.Equal(0.9f, campaign.GetSeasonProgress(0), 3);
 		Assert.False(campaign.AllSeasonsCompleted());
+		Assert.False(campaign.AreAllSeasonMissionCompleted());
 
 		SeasonMissionRace boss = (SeasonMissionRace)campaign.GetRace(RaceType.SeasonMission, 9);
 		Assert.Equal(new object[] { "warden", 375, 10 }, new object[] { boss.enemyCar, boss.enemyLevel, boss.hardReward });
@@ -150,6 +151,7 @@ public class CampaignTests : RaceTest
 		Assert.Equal(1, campaign.GetLastSeasonAvailable());
 		Assert.False(campaign.AllSeasonsCompleted());
 		Assert.True(campaign.IsSeasonCompleted(0));
+		Assert.True(campaign.AreAllSeasonMissionCompleted());
 		Assert.Equal(1f, campaign.GetSeasonProgress(0));
 		Assert.Equal(0, campaign.GetNextSeasonMissionIndex());
 
