@@ -193,7 +193,7 @@ public class CopilotManager : MonoBehaviour {
 
     /// <summary>
     /// Only objects still on the Default layer are moved, so children placed on other layers keep
-    /// them. The root is briefly activated because GetComponentsInChildren skips inactive objects.
+    /// them. The root is briefly activated and the search includes inactive children.
     /// Its own active state is restored afterwards.
     /// </summary>
     private void SetLayer(GameObject _target, int _layer)
@@ -201,7 +201,7 @@ public class CopilotManager : MonoBehaviour {
         _target.layer = _layer;
         bool wasSelfActive = _target.activeSelf;
         _target.SetActive(true);
-        Transform[] allChildren = _target.GetComponentsInChildren<Transform>();
+        Transform[] allChildren = _target.GetComponentsInChildren<Transform>(true);
 
         foreach (Transform tr in allChildren)
         {
