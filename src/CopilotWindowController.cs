@@ -30,6 +30,7 @@ public class CopilotWindowController : MonoBehaviour {
 	}
 
 	public void OpenWindow () {
+		StopCoroutine("DelayedWindowClose");
 		// The open pose is the closed pose turned openAngle degrees about the local back axis.
 		targetRotation = originalRotation * Quaternion.AngleAxis(openAngle, Vector3.back);
 	}
