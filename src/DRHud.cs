@@ -573,7 +573,9 @@ public class DRHud : MonoBehaviour
         {
             if (_intro)
             {
-                // Stops any slide still running on this transform before starting a new one.
+                // Finishes any slide still running on this transform, so the panel is at its
+                // resting position, then stops it before starting a new one.
+                HOTween.Complete(leftPanel.transform);
                 HOTween.Kill(leftPanel.transform);
                 if (_toggle)
                 {
@@ -620,6 +622,7 @@ public class DRHud : MonoBehaviour
         {
             if (_intro)
             {
+                HOTween.Complete(rightPanel.transform);
                 HOTween.Kill(rightPanel.transform);
                 if (_toggle)
                 {
@@ -660,6 +663,7 @@ public class DRHud : MonoBehaviour
         {
             if (_intro)
             {
+                HOTween.Complete(scoreParent.transform);
                 HOTween.Kill(scoreParent.transform);
                 if (_toggle)
                 {

@@ -42,6 +42,15 @@ namespace Holoville.HOTween
 			}
 		}
 
+		// Jumps every tween of the target to its end, firing OnComplete.
+		public static void Complete(object target)
+		{
+			foreach (Tweener t in tweens.ToArray())
+			{
+				if (!t.killed && ReferenceEquals(t.target, target)) t.Complete();
+			}
+		}
+
 		// The engine stand-in's own hook, called once per frame after the scripts' Update.
 		public static void EngineStep(float scaledDeltaTime, float unscaledDeltaTime)
 		{
