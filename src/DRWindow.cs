@@ -60,6 +60,9 @@ public abstract class DRWindow : MonoBehaviour
 	/// Both branches hide the window straight away; OnClose fires after it has been deactivated.
 	/// </summary>
 	public virtual void Close(bool _withAnimation) {		
+		if(hidden && !gameObject.activeSelf) {
+			RemoveFromStack(this);
+		}
 		hidden = false;
 		if(_withAnimation) {
 			CloseTweenFinished();
@@ -97,6 +100,13 @@ public abstract class DRWindow : MonoBehaviour
 		gameObject.SetActive(false);
 	}
 	
+	private static void RemoveFromStack(DRWindow _window) {
+		List<DRWindow> windows = new List<DRWindow>(openedWindowsStack);
+		windows.RemoveAll(w => w == null || w == _window);
+		windows.Reverse();
+		openedWindowsStack = new Stack<DRWindow>(windows);
+	}
+	
 	protected virtual void OnEnable() {
 		if(!isReady) {
 			return;
@@ -121,6 +131,7 @@ public abstract class DRWindow : MonoBehaviour
 					closeButton.onClick.Clear();
 					closeButton.onClick.Add(new EventDelegate(Close));
 				}
+				RemoveFromStack(null);
 				if(openedWindowsStack.Count > 0) {
 					openedWindowsStack.Peek().Hide();
 				}

@@ -73,6 +73,10 @@ public class InterfaceTests : EngineTest
 		Assert.False(exit.gameObject.activeSelf);
 		Assert.True(info.gameObject.activeSelf);
 		Assert.Equal(1, DRWindow.GetOpenedWindows());
+		// A window closed while hidden beneath another leaves the stack.
+		exit.Open();
+		info.Close();
+		Assert.Equal(1, DRWindow.GetOpenedWindows());
 
 		exit.Open();
 		DRWindow.CloseAll();
