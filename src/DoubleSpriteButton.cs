@@ -73,9 +73,8 @@ public class DoubleSpriteButton : MonoBehaviour {
 	/// </summary>
 	/// <param name="_target"></param>
 	private void OnClicked(GameObject _target){
-		// This is only wired up in SELECT mode, where the check is always false, so clicks never
-		// change the highlight.
-		if (buttonBehaviour != ButtonBehaviour.SELECT) SelectBtn (true);
+		// This is only wired up in SELECT mode, where a click turns the highlight on.
+		if (buttonBehaviour == ButtonBehaviour.SELECT) SelectBtn (true);
 	}
 
 	/// <summary>
