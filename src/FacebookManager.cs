@@ -126,12 +126,19 @@ public class FacebookManager : MonoBehaviour {
 	{
 		Util.Log ("APICallback");
 		
-		// On error it retries with the longer meQueryString. That reply comes back here too, so
-		// another error sends it again.
+		// On error it retries once with the longer meQueryString. An error on that reply is
+		// logged and not sent again.
 		if (result.Error != null)
 		{
 	    	Util.LogError(result.Error);	
-	    	FB.API(meQueryString, HttpMethod.GET, APICallback);
+	    	FB.API(meQueryString, HttpMethod.GET, delegate(FBResult retryResult) {
+	    		if (retryResult.Error != null)
+	    		{
+	    			Util.LogError(retryResult.Error);
+	    			return;
+	    		}
+	    		APICallback(retryResult);
+	    	});
 	    	return;
 	  	}		
 	  	
