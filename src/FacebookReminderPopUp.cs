@@ -21,6 +21,7 @@ public class FacebookReminderPopUp : DRWindow
 	{
 		// The cross is subscribed on every Open, and only the Close(bool) path removes it.
 		UIEventListener.Get(crossBtn).onClick += Close;
+		facebookLogin.onClick -= FacebookLoginHandler;
 		facebookLogin.onClick += FacebookLoginHandler;
 
 		// Integer division truncates, e.g. 25500 shows as "+25k".
