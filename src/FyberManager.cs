@@ -44,7 +44,7 @@ public class FyberManager : MonoBehaviour {
 	public static FyberManager Instance {
 		get {
 			if (instance == null) {
-				instance = new FyberManager ();
+				instance = new GameObject ("FyberManager").AddComponent<FyberManager> ();
 				DontDestroyOnLoad (instance.gameObject);
 			}
 			return instance;
