@@ -153,6 +153,7 @@ public class GameModeTrigger : MonoBehaviour
 					// This ignores possibleGameModes, so attack or defence can be chosen even if
 					// not listed.
 					newMode = selection == 0? GameModeTypes.ATTACK:GameModeTypes.DEFENSE;
+					nonActionModeUsed = false;
 				}
 			}
 			else //Avoiding repetition of the same game mode in a row
