@@ -203,10 +203,9 @@ public class LapCounter : MonoBehaviour
 		if(!stopUpdatingPositions) {
 			data.Sort(comparisonFunc);
 			for(int i = 0; i < data.Count; i++) {
-				// The new position is stored only when a listener exists, so with no subscribers
-				// every racer keeps its old position.
-				if(i != data[i].position && onPositionChanged != null) {
-					onPositionChanged(data[i], i);
+				// The new position is stored whether or not a listener exists.
+				if(i != data[i].position) {
+					if(onPositionChanged != null) { onPositionChanged(data[i], i); }
 					data[i].position = i;
 				}
 			}

@@ -140,7 +140,6 @@ public class DrivingTests : EngineTest
 		List<string> laps = new List<string>();
 		List<string> iaLaps = new List<string>();
 		counter.onLapCompleted += (target, n) => laps.Add(target.target.name + " " + n);
-		counter.onPositionChanged += (target, position) => { };
 		CarIA[] ias = new CarIA[2];
 		for (int i = 0; i < 2; i++)
 		{
