@@ -51,11 +51,13 @@ public class MenuCameraTraveller : MonoBehaviour
         camController.orbital.enabled   = !isFocusing;
         camController.noise.enabled     = isFocusing;
 
-        if (callback != null)
-            callback();
+        var _pending = callback;
 
-        // Cleared after invoking so a later completion cannot fire the same callback twice.
+        // Cleared before invoking so a later completion cannot fire the same callback twice.
         callback = null;
+
+        if (_pending != null)
+            _pending();
     }
 
     /// <summary>
