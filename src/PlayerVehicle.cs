@@ -328,6 +328,7 @@ public class PlayerVehicle : VehicleFSM
             }
             
             weaponsCollection.SecondaryWeapons[0].OnReloading -= HandleOnReloading;
+            weaponsCollection.SecondaryWeapons[0].OnBulletShoot -= HandleOnBulletShoot;
 
             // Defending, bullet time and death keep the copilot open.
             if(_nextState != playerOwner.defendingState && _nextState != playerOwner.bulletTimeState && copilot != null && _nextState != myOwner.deathState)
