@@ -35,10 +35,11 @@ public class ShopPopup : DRWindow
 	public override void Open()
 	{
 		UIEventListener.Get(this.closeCross).onClick += new UIEventListener.VoidDelegate(this.Close);
-		// Click handlers are not removed in Close, so each reopen adds another one and a tap
-		// credits coins more than once.
+		// A handler left by an earlier open, closed by any path, is removed first, so each item has
+		// exactly one.
 		for (int i = 0; i < this.itemsBtns.Length; i++)
 		{
+			UIEventListener.Get(this.itemsBtns[i].gameObject).onClick -= new UIEventListener.VoidDelegate(this.OnItemTouch);
 			UIEventListener.Get(this.itemsBtns[i].gameObject).onClick += new UIEventListener.VoidDelegate(this.OnItemTouch);
 			this.itemsBtns[i].Setup(this.items[i].itemName, this.items[i].money, this.items[i].price.ToString(), this.items[i].claim);
 		}
