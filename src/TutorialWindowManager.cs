@@ -35,7 +35,7 @@ public class TutorialWindowManager : MonoBehaviour {
 	
 	void Update()
 	{
-		if ( tapToContinue.activeSelf && Input.GetKeyDown( KeyCode.Escape ) )
+		if ( tapToContinue.activeSelf && Input.GetKeyDown( KeyCode.Escape ) && !HOTween.IsTweening( transform.FindChild("Tutorial Popup") ) )
 		{
 			Deactivate();
 		}

@@ -43,7 +43,9 @@ public class TutorialTests : MenuTest
 		Assert.False(window.tapToContinue.activeSelf);
 		Step(1.5f);
 		Assert.True(window.tapToContinue.activeSelf);
-		Click(window.background);
+		// The back key pressed while the window slides out moves no further stage on.
+		Click(window.background, 1f / 60f);
+		Back();
 		Assert.Equal(Stages.WAITFORSTARTSTATE, tutorial.activeStage);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.False(window.gameObject.activeSelf);

@@ -51,6 +51,16 @@ namespace Holoville.HOTween
 			}
 		}
 
+		// True while a tween of the target runs or waits out its delay.
+		public static bool IsTweening(object target)
+		{
+			foreach (Tweener t in tweens)
+			{
+				if (ReferenceEquals(t.target, target) && t.Playing) return true;
+			}
+			return false;
+		}
+
 		// The engine stand-in's own hook, called once per frame after the scripts' Update.
 		public static void EngineStep(float scaledDeltaTime, float unscaledDeltaTime)
 		{

@@ -60,6 +60,8 @@ namespace Holoville.HOTween
 			get { return target is UnityEngine.Object o && o == null; }
 		}
 
+		internal bool Playing { get { return !killed && !finished && !paused; } }
+
 		internal bool Infinite { get { return parms.loops < 0; } }
 
 		internal bool TimeScaleIndependent
