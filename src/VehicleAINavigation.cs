@@ -62,7 +62,7 @@ public class VehicleAINavigation : MonoBehaviour {
 		}
 
 
-		if( myNavmeshagent.path != null ){
+		if( myNavmeshagent.hasPath ){
 			// Uses the angle from the last Steer call: 0° gives 1.228, 45° about 0.733.
 			balanceThrottle = -1f * 0.011f * Mathf.Abs(angle) + 1.228f;
 

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.NavMeshAgent and NavMeshPath (the engine is not here): there is no navmesh; the
-// agent holds the values set on it, and its path is the straight line to the destination.
+// Stand-in for UnityEngine.NavMeshAgent (the engine is not here): there is no navmesh; the agent holds
+// the values set on it, and its path is the straight line to the destination.
 namespace UnityEngine
 {
 	public class NavMeshAgent : Behaviour
@@ -10,35 +10,29 @@ namespace UnityEngine
 		public Vector3 velocity;
 
 		private Vector3 destination;
-		private NavMeshPath currentPath;
+		private bool pathSet;
 
 		public bool SetDestination(Vector3 target)
 		{
 			destination = target;
-			currentPath = new NavMeshPath();
+			pathSet = true;
 			return true;
 		}
 
 		public void ResetPath()
 		{
-			currentPath = null;
+			pathSet = false;
 		}
 
 		public bool hasPath
 		{
-			get { return currentPath != null; }
+			get { return pathSet; }
 		}
 
 		// Paths are found at once.
 		public bool pathPending
 		{
 			get { return false; }
-		}
-
-		// Null while there is no path.
-		public NavMeshPath path
-		{
-			get { return currentPath; }
 		}
 
 		public float remainingDistance
@@ -50,9 +44,5 @@ namespace UnityEngine
 		{
 			get { return hasPath ? (destination - transform.position).normalized * speed : Vector3.zero; }
 		}
-	}
-
-	public class NavMeshPath
-	{
 	}
 }
