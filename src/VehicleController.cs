@@ -288,8 +288,8 @@ public class VehicleController : IVehicle
             longitudinalDragForce = Vector3.ClampMagnitude(longitudinalDragForce, maxDragForce);
             Debug.DrawRay(myTransform.position, longitudinalDragForce * 100f, Color.red);
             // Full steering of 1 gives a factor of 1, and no steering gives steeringDragModifier.
-            // The value is linear in Steering, so steering of -1 gives 2 * modifier - 1.
-            float finalDrag = (1f - steeringDragModifier) * Steering + steeringDragModifier;
+            // The value is linear in the steering magnitude, so steering of -1 also gives 1.
+            float finalDrag = (1f - steeringDragModifier) * Mathf.Abs(Steering) + steeringDragModifier;
             float ratioSpeed = CurrentSpeed.z / (maxSpeed * 0.8f);
             ratioSpeed = ratioSpeed * ratioSpeed;
             // At rest the lateral drag is multiplied by zVelocityDragModifier (10). It falls
