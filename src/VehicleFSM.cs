@@ -80,6 +80,7 @@ public abstract class VehicleFSM : MonoBehaviour
 
         private float originalFixedOffset;
         private float originalRandomOffset;
+        private bool isCharging;
 
         public override void Enter(Hashtable _parameters)
         {
@@ -89,6 +90,7 @@ public abstract class VehicleFSM : MonoBehaviour
                 return;
 
             originalDragCoef = myOwner.Controller.lateralDragCoeficent;
+            isCharging = true;
 
             // The "target" entry must be a Transform; a missing or wrong entry makes target null
             // and the next line throws.
@@ -127,7 +129,8 @@ public abstract class VehicleFSM : MonoBehaviour
         private IEnumerator Delay(float _delay)
         {
             yield return new WaitForSeconds(_delay);
-            ChangeState(myOwner.runningState);
+            if (isCharging)
+                ChangeState(myOwner.runningState);
         }
 
         public override void Exit(FSM.FSMState _nextState)
@@ -136,6 +139,8 @@ public abstract class VehicleFSM : MonoBehaviour
 
             if (!myOwner.IsInitialized())
                 return;
+
+            isCharging = false;
 
             // Restores the drag read on Enter; Enter never changes it, so this only undoes changes
             // made elsewhere while charging.
