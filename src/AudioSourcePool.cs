@@ -69,7 +69,7 @@ public class AudioSourcePool {
 		
 		if(newAudio==null)
 		{
-			newAudio=(AudioSource) audioSources.First.Value;
+			newAudio=audioSources.First.Value;
 		}
 		
 		

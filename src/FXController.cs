@@ -400,10 +400,10 @@ public class FXController : MonoBehaviour
 	
 	private void WeakPartAnimationUpdate(TweenEvent _data)
 	{
-		HitElementInfo hitElementInfo = ((object[])_data.parms)[0] as HitElementInfo;
+		HitElementInfo hitElementInfo = _data.parms[0] as HitElementInfo;
 		Renderer hitPartRenderer = hitElementInfo.renderer;
 		
-		Color hitPartColor = (Color)((object[])_data.parms)[1];
+		Color hitPartColor = (Color)_data.parms[1];
 		Color targetColor = hitPartColor;
 		targetColor.a = 0f;
 		
@@ -420,10 +420,10 @@ public class FXController : MonoBehaviour
 	
 	private void WeakPartAnimationComplete(TweenEvent _data)
 	{            
-		HitElementInfo hitElementInfo = ((object[])_data.parms)[0] as HitElementInfo;
+		HitElementInfo hitElementInfo = _data.parms[0] as HitElementInfo;
 		Renderer hitPartRenderer = hitElementInfo.renderer;
 		
-		Color originalColor = (Color)((object[])_data.parms)[1];
+		Color originalColor = (Color)_data.parms[1];
 			
 		// With x-ray active the part stays visible so the x-ray view is not broken.
 		if( !xRay.IsEnabled() )

@@ -218,7 +218,7 @@ public class OptionsPopup : DRWindow
 		{
 			// Nudges the pressed arrow 5 units outward; on release it tweens back to its rest
 			// position.
-			to.x += (float)((!flag) ? 5 : -5);
+			to.x += (!flag) ? 5 : -5;
 		}
 		// Killing the running tween first stops a press tween and a release tween fighting over
 		// the same transform.

@@ -86,11 +86,11 @@ public abstract class WeaponSight : MonoBehaviour
 		{
 			if (DRInput.Instance.useFingerReticle)
 			{
-				((Component)tutorialHand.transform.FindChild("TutorialHand")).gameObject.SetActive(true);
+				tutorialHand.transform.FindChild("TutorialHand").gameObject.SetActive(true);
 			}
 			else
 			{
-				((Component)tutorialHand.transform.FindChild("TutorialTILT")).gameObject.SetActive(true);
+				tutorialHand.transform.FindChild("TutorialTILT").gameObject.SetActive(true);
 			}
 		}
 		enemycollider = GameMode.Instance.EnemyVehicle.Controller.GetComponent<FXController>().carCollider;
