@@ -180,6 +180,10 @@ public class EndGame : MonoBehaviour
             
             saveGame.onFuelChange -= OnFuelChange;
             fuelPopup.showShopSinceMoneyIsntEnough -= ShowShopIfNotFuel;
+            if (FacebookManager.instance != null)
+            {
+                FacebookManager.instance.OnGetUserData -= FbUserDataCallback;
+            }
             #endregion
         }
     }
@@ -199,8 +203,8 @@ public class EndGame : MonoBehaviour
             OnNextTouch(null);
         }
 
-        // R replays the reward sequence.
-        if (Input.GetKeyDown(KeyCode.R) && opened)
+        // In the editor, R replays the reward sequence.
+        if (Input.GetKeyDown(KeyCode.R) && opened && Application.isEditor)
         {
             StartCoroutine(DelayedShowRewards());
         }
@@ -332,8 +336,9 @@ public class EndGame : MonoBehaviour
         else
         {
             Blackboard.Instance.FbLogin("End Game");
-            // The subscription is added after the login request. OnRetryTouch and OnNextTouch
-            // remove it.
+            // The subscription is added after the login request, once however often share is
+            // tapped. OnRetryTouch and OnNextTouch remove it.
+            Blackboard.Instance.onFbRequest -= FbLoginCallback;
             Blackboard.Instance.onFbRequest += FbLoginCallback;
         }
     }
@@ -343,6 +348,7 @@ public class EndGame : MonoBehaviour
         if (_isLogged)
         {
             FacebookManager.instance.OnLoggedIn();
+            FacebookManager.instance.OnGetUserData -= FbUserDataCallback;
             FacebookManager.instance.OnGetUserData += FbUserDataCallback;
         }
     }
@@ -1296,6 +1302,12 @@ public class EndGame : MonoBehaviour
 
     private void TweenFinish()
     {
+        // After a skip the bottom tween also completes on a later frame; the finish runs once.
+        if (!canSkip)
+        {
+            return;
+        }
+
         // From this point the screen can no longer be skipped. Normal speed is restored for the
         // chest and popups.
         skipAnimation = false;

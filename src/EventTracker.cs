@@ -220,7 +220,12 @@ public class EventTracker : MonoBehaviour
 			{
 				// Each checkpoint fires once. The index moves on after sending, so later frames
 				// wait for the next threshold. Times are seconds since the scene loaded, so the 15
-				// entry sends on the first frame past 15 s.
+				// entry sends on the first frame past 15 s, and a clock back under the last sent
+				// checkpoint is a new race, which starts again from the first.
+				if (raceTimeIndex > 0 && Time.timeSinceLevelLoad < raceTrackingTimes[raceTimeIndex - 1])
+				{
+					raceTimeIndex = 0;
+				}
 				if (raceTimeIndex < raceTrackingTimes.Length && Time.timeSinceLevelLoad >= raceTrackingTimes[raceTimeIndex])
 				{
 					SeasonMissionRace race = CampaignManager.SelectedRace as SeasonMissionRace;
@@ -1504,7 +1509,9 @@ public class EventTracker : MonoBehaviour
 				et.UnlockAchievement(ACHIEVEMENT_TYPE.WINS_TOTAL_3);
 
 				CampaignManager campaignManager = FindObjectOfType<CampaignManager>();
-				// raceType was stored as the enum's name, so it is parsed back here.
+				// raceType was stored as the enum's name, so it is parsed back here. A race reported
+				// without its race object has no type, and counts for no race type.
+				if (raceType != null)
 				switch ((RaceType) Enum.Parse(typeof(RaceType), raceType))
 				{
 				case RaceType.Daily:

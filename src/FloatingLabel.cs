@@ -133,8 +133,8 @@ public class FloatingLabel : MonoBehaviour {
 		damage += _amount;
 		if(myLabel.text != _text) {
 			myLabel.text = _text;
-			myLabel.color = _color;
 		}
+		myLabel.color = _color;
 	}
 
 	public void SetCameras(Camera _UICamera, Camera _3DCamera){

@@ -2998,7 +2998,10 @@ public class MainMenu : MonoBehaviour
 			myOwner.camController.FocusOn(null, null, null, Vector3.zero, Vector3.zero, -1.0f, 1.0f);
 			myOwner.EnableTouches(false);
 			
-			prevBtn.GetComponent<LowerButton>().SelectBtn(false, false);
+			// With no copilot hired and none tapped, no button was selected.
+			if(prevBtn != null) {
+				prevBtn.GetComponent<LowerButton>().SelectBtn(false, false);
+			}
 			
 			ShowGraphics(false, true);
 			ShowCopilotGraphics(false, true);
@@ -3024,7 +3027,9 @@ public class MainMenu : MonoBehaviour
 				myOwner.SpawnCopilot(); // Respawn the saved Copilot!
 			}
 			
-			myOwner.GetCopilotController().ToggleSecondary(false);
+			if(myOwner.GetCopilotController() != null) {
+				myOwner.GetCopilotController().ToggleSecondary(false);
+			}
 			
 			base.Exit(_nextState);
 		}

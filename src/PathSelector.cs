@@ -58,7 +58,6 @@ public class PathSelector : MonoBehaviour
 			possiblePaths = FilterPaths("Player", "Enemy", false, _target, gameModeToSelect, possiblePaths);
 		}
 		
-		// If every branch was filtered out, the array is empty and this index is out of range.
 		Circuit nextPath = possiblePaths[Random.Range(0, possiblePaths.Length)];
 		return nextPath;
 	}
@@ -162,7 +161,7 @@ public class PathSelector : MonoBehaviour
 			paths.AddRange (_allPaths);
 		}
 
-		// Drops branches marked nonElegible.
+		// Drops branches marked nonElegible, unless that would leave none.
 		for (int i = 0; i < paths.Count; i++) 
 		{
 			if(paths[i].nonElegible)
@@ -170,6 +169,11 @@ public class PathSelector : MonoBehaviour
 				paths.RemoveAt (i);
 				i--;
 			}
+		}
+
+		if(paths.Count == 0)
+		{
+			paths.AddRange (_allPaths);
 		}
 
 		return paths.ToArray ();

@@ -11,7 +11,7 @@ public class PowerUpExtraDamage : PowerUps {
 	private Material originalMaterial;
 	private ScreenResolutionChanger screenResolutionChanger;
 	
-	public float damageIncrease = 0.5f;
+	public float damageIncrease = 1.5f;
 	public float intensityTarget = 0.5f;
 	public AudioClip damageExtraShoot;
 	
@@ -36,8 +36,7 @@ public class PowerUpExtraDamage : PowerUps {
 		
 		RegisterWeapons(GameMode.Instance.PlayerVehicle.Weapons.MainWeapons);
 		RegisterWeapons(GameMode.Instance.PlayerVehicle.Weapons.SecondaryWeapons);
-		// Copilot weapons are hooked here too, but only the player's own weapons are unhooked in
-		// ToggleOff.
+		// Copilot weapons are hooked here too, and ToggleOff unhooks them with the player's own.
 		RegisterWeapons(GameMode.Instance.PlayerVehicle.Copilot.weaponCollection.MainWeapons);
 		RegisterWeapons(GameMode.Instance.PlayerVehicle.Copilot.weaponCollection.SecondaryWeapons);
 		
@@ -79,7 +78,6 @@ public class PowerUpExtraDamage : PowerUps {
 	{	
 		screenResolutionChanger.renderMaterial = onScreenEffectMaterial;
 		
-		// The default 0.5 lowers the enemy's damage modifier rather than raising it.
 		GameMode.Instance.EnemyVehicle.LifeModule.damageModifier *= damageIncrease;
 		
 		currentIntensity = 2.0f;
@@ -94,5 +92,7 @@ public class PowerUpExtraDamage : PowerUps {
 		currentIntensity = 0.0f;
 		RegisterWeapons(GameMode.Instance.PlayerVehicle.Weapons.MainWeapons,true);
 		RegisterWeapons(GameMode.Instance.PlayerVehicle.Weapons.SecondaryWeapons,true);
+		RegisterWeapons(GameMode.Instance.PlayerVehicle.Copilot.weaponCollection.MainWeapons,true);
+		RegisterWeapons(GameMode.Instance.PlayerVehicle.Copilot.weaponCollection.SecondaryWeapons,true);
 	}
 }

@@ -51,14 +51,14 @@ public class RagdollController : MonoBehaviour
 		}
 
 		GameObject instanitatedRagdoll = null;
-		GameObject instanitatedSkin = null; 
+		CopilotController instanitatedSkin = null; 
 
 		if (!_isPlayer) {
 			instanitatedRagdoll = instanitatedEnemyRagdoll;
-			instanitatedSkin = GameMode.Instance.EnemyVehicle.Copilot.gameObject;
+			instanitatedSkin = GameMode.Instance.EnemyVehicle.Copilot;
 		} else {
 			instanitatedRagdoll = instanitatedPlayerRagdoll;
-			instanitatedSkin = GameMode.Instance.PlayerVehicle.Copilot.gameObject;
+			instanitatedSkin = GameMode.Instance.PlayerVehicle.Copilot;
 		}
 
 		// Does nothing if either side's ragdoll was never spawned, for example when that vehicle

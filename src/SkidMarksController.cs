@@ -52,7 +52,8 @@ public class SkidMarksController : MonoBehaviour
 	
 	public void Remove ( VehicleSkidMark _mark, bool _remove = false ) 
     {
-        free.Add ( _mark );
+        // A mark already free is not listed twice, so it is never handed to two users.
+        if ( !free.Contains ( _mark ) ) free.Add ( _mark );
         if ( _remove ) _mark.gameObject.SetActive ( false );
 	}
 	

@@ -290,6 +290,10 @@ public class DrivingTests : EngineTest
 		Step(4f);
 		Assert.True(Mathf.Abs(car.CurrentSpeed.x) < 1.2f);
 		Assert.Equal(2, skids.free.Count);
+		// Clearing the road frees no mark twice.
+		skids.RemoveAlives();
+		Assert.Equal(2, skids.free.Count);
+		Assert.False(skids.alives[0].gameObject.activeSelf);
 
 		skids.DeleteTires();
 		Step(1f / 60f);

@@ -62,6 +62,11 @@ public class MenuTests : MenuTest
 		Assert.Equal(MenuStates.HOME, Blackboard.Instance.menuInitialState);
 		Back();
 		Assert.Same(menu.homeState, State);
+		// With no copilot hired, the copilots' screen is left untouched.
+		Click(menu.homeState.copilotBtn);
+		Assert.Same(menu.selectCopilotState, State);
+		Back();
+		Assert.Same(menu.homeState, State);
 	}
 
 	[Fact]

@@ -303,7 +303,6 @@ public class RaceCombatTests : RaceTest
 			{
 				powerUp.duration = 1f;
 			}
-			_race.root.GetComponentInChildren<PowerUpExtraDamage>(true).damageIncrease = 1.5f;
 		});
 		race.Launch();
 		// The enemy's car is armoured.
@@ -333,6 +332,8 @@ public class RaceCombatTests : RaceTest
 			Assert.False(powerUp.IsEnabled());
 			Assert.Equal(before, values());
 		}
+		// The extra damage no longer hooks the copilot's shots.
+		Assert.DoesNotContain(Get<Weapon.OnBulletShootHandler>(pistol, "OnBulletShoot").GetInvocationList(), d => d.Target is PowerUpExtraDamage);
 		Assert.Equal("1 0.8 20 12 False True True", before);
 		Assert.Equal(new[] { "0.5 0.8 20 12 False True False", "1 1.2 20 12 False True False", "0.5 1.6 20 12 False True False", "1 0.8 40 24 False True False", "1 0.8 20 12 True False False" }, during);
 	}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using GameAnalyticsSDK;
 using UnityEngine;
 using Xunit;
 
@@ -137,6 +138,12 @@ public class RaceEndTests : RaceTest
 		Assert.Equal(new[] { cash + 1010, 10 }, new[] { save.cash, save.gold });
 		Assert.True(Find("Bottom/Share").activeSelf);
 		Assert.False(Find("Bottom/Retry").activeSelf);
+		// R, the editor's replay key, pays nothing more.
+		Input.PressKey(KeyCode.R);
+		RaceScene.Step(1f / 60f);
+		Input.ReleaseKey(KeyCode.R);
+		RaceScene.Step(10f);
+		Assert.Equal(cash + 1010, save.cash);
 
 		// The winner's chest: opened, its reward shown, and granted on thanks.
 		Click("Chest/Closed");
@@ -250,6 +257,7 @@ public class RaceEndTests : RaceTest
 	[Fact]
 	public void AloneThePlayerWinsTheSingleResultsWhoseAnimationsATouchSkips()
 	{
+		save.chestChance = 100;
 		RaceScene race = Launch(_race => CampaignManager.SelectedRace.enemyCar = null);
 		race.Launch();
 		race.Mode(GameModeTypes.CURVE);
@@ -265,6 +273,10 @@ public class RaceEndTests : RaceTest
 		Assert.Equal(new[] { true, true, false, false, false, true }, new[] { "Race", "Start", "Charge", "Precision", "Health", "Curve" }.Select(s => Find("Results/" + s).activeSelf));
 		Assert.Equal(cash + 500 + int.Parse(Text("Total/Amount"), System.Globalization.NumberStyles.AllowThousands) / 10, save.cash);
 		Assert.True(Find("Bottom/Share").activeSelf);
+		// The skipped screen draws its chest once, and waits for it to be opened.
+		RaceScene.Step(1f);
+		Assert.True(Find("Chest/Closed").activeSelf);
+		Assert.False(Find("Bottom/Next").GetComponent<Collider>().enabled);
 	}
 
 	private static PauseWindow Pause()
@@ -277,7 +289,12 @@ public class RaceEndTests : RaceTest
 	[Fact]
 	public void ThePauseWindowPausesAndResumesTheRaceItsRetrySpendsFuelAndReloadsAndQuitSaves()
 	{
-		RaceScene race = Attack();
+		// Each race of the mission sits through a long intro, past the tracker's first checkpoint.
+		int sent = GameAnalytics.Sent.Count;
+		RaceScene race = Launch(_race => _race.camera.introState.introTime = 16f);
+		RaceScene.Step(16f);
+		race.Launch();
+		race.Mode(GameModeTypes.ATTACK);
 		GameObject sight = DRHud.Instance.weaponSight.gameObject;
 		Assert.True(sight.activeSelf);
 		PauseWindow pause = Pause();
@@ -298,6 +315,8 @@ public class RaceEndTests : RaceTest
 		RaceScene again = Loaded();
 		Assert.NotSame(race.mode, again.mode);
 		Assert.Same(selected, CampaignManager.SelectedRace);
+		RaceScene.Step(16f);
+		Assert.Equal(2, GameAnalytics.Sent.Skip(sent).Count(e => e.Contains(":15SECONDS:ENEMY LIFE")));
 
 		// Quit: the menu asked for, opening on the car upgrades, and the profile saved.
 		again.Launch();

@@ -262,6 +262,10 @@ public class RaceTests : RaceTest
 		Assert.Equal(192, DRHud.Instance.transform.Find("RightPanel/LifeBar").GetComponent<UISprite>().width);
 		Assert.NotNull(FloatingLabelManager.Instance.transform.Find("Floating Parent/150"));
 		RaceScene.Step(6f);
+		// A later hit of the same size but another kind takes the same label, in its own colour.
+		FloatingLabelManager.Instance.heavy = Color.red;
+		race.enemy.LifeModule.ApplyDamage(15f, player.gameObject, enemy, enemy.position, Vector3.up, false, LifeModule.DamageTypes.HEAVY);
+		Assert.Equal(Color.red, FloatingLabelManager.Instance.transform.Find("Floating Parent/150").GetComponent<UILabel>().color);
 		Assert.Same(race.mode.countdownState, race.mode.Fsm.GetCurrentState());
 		RaceScene.Step(1f);
 		Assert.True(race.lights.redLight.gameObject.activeSelf);
@@ -436,6 +440,9 @@ public class RaceTests : RaceTest
 		Assert.True(player.SetEquals(new[] { "Short", "Long" }));
 		race.distance.targetDistance = 40f;
 		Assert.Same(branches[3], selector.SelectNewPath(race.player.CarTransform));
+		// With only ineligible branches, one of them is still taken.
+		selector.nextPossiblePaths = new[] { branches[0] };
+		Assert.Same(branches[0], selector.SelectNewPath(race.enemy.CarTransform));
 	}
 
 	[Fact]

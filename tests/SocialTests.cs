@@ -159,6 +159,8 @@ public class SocialTests : EngineTest
 		new EventTracker.LevelUpEvent(2);
 		new EventTracker.TutorialWindowOpenedTrckingInfo("_charge");
 		EndRace(new Race { raceType = RaceType.Challenge, levelOrIndex = 2, playerCar = "brawler", playerLevel = 3, enemyLevel = 5 }, true, 400, 0);
+		// A win reported without its race still counts.
+		EndRace(null, true, 400, 0);
 		List<string> sent = SentSince(start);
 		Assert.Equal("Design: FIRST EXECUTION", sent[0]);
 		Assert.Contains("Resource: Sink SoftCoin 20000, Car, brawler", sent);
@@ -258,9 +260,13 @@ public class SocialTests : EngineTest
 		Blackboard.Instance.onFbRequest += answers.Add;
 		int start = GameAnalytics.Sent.Count;
 
-		typeof(EndGame).GetMethod("OnShareTouch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(endGame, new object[] { null });
+		// Tapped twice, it waits for the login's answer once.
+		MethodInfo share = typeof(EndGame).GetMethod("OnShareTouch", BindingFlags.NonPublic | BindingFlags.Instance);
+		share.Invoke(endGame, new object[] { null });
+		share.Invoke(endGame, new object[] { null });
+		Assert.Single(Get<Blackboard.OnFbLogin>(Blackboard.Instance, "onFbRequest").GetInvocationList(), d => d.Target == endGame);
 		Step(0.5f);
-		Assert.Equal(new[] { false }, answers);
+		Assert.Equal(new[] { false, false }, answers);
 		Assert.False(Blackboard.saveGame.hasLoggedInFb);
 		// Nothing is asked of the Graph API: its failures would be logged as errors.
 		Assert.Empty(SentSince(start));
